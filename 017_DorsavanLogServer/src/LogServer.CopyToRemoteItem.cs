@@ -1,0 +1,22 @@
+using Dorsavan.Constants;
+using Dorsavan.LogServerDatabase;
+
+namespace Dorsavan.LogServer {
+    public class CopyToAppItem {
+        public AppEventType Type { get; set; }
+        public IItem Id { get; set; }
+
+        /// <summary>
+        /// Used for log output. A null Type or Id is printed as an empty value, not as an error.
+        /// </summary>
+        public override string ToString() {
+            string s = string.Format(
+                "Type = {0}, Id = {1}",
+                Type,
+                Id
+            );
+
+            return s;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talderia.Dorsavan.Data
+{
+    public enum EGraphType
+    {
+        Pruhy,
+        Sloupce
+    }
+}

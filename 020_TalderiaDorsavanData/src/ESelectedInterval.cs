@@ -1,0 +1,9 @@
+namespace Talderia.Dorsavan.Data
+{
+    public enum ESelectedInterval
+    {
+        Hour,
+        Day,
+        Week
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace Talderia.Dorsavan.Data
+{
+    public class Week
+    {
+        /// <summary>
+        /// Both bounds are whole dates and both are inclusive, as WeekUtils produces them.
+        /// </summary>
+        public DateTime From { get; set; }
+        public DateTime To { get; set; }
+
+        public override string ToString()
+        {
+            string msg = string.Format("{0} - {1}", this.From.ToShortDateString(), this.To.ToShortDateString());
+            return msg;
+        }
+    }
+}

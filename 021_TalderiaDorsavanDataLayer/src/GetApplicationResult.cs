@@ -1,0 +1,21 @@
+#region Using Directives
+
+using System.Collections;
+using System.Collections.Generic;
+using Talderia.Dorsavan.Data;
+
+#endregion
+
+namespace Talderia.Dorsavan.DataLayer
+{
+    /// <summary>
+    /// Page of application rows from the data layer; isNextPage tells the caller whether another
+    /// page can be requested.
+    /// </summary>
+    public class GetApplicationResult : BaseResult<ApplicationRow>
+    {
+        public GetApplicationResult(bool isNextPage, IEnumerable<ApplicationRow> data): base(isNextPage, data)
+        {
+        }         
+    }
+}

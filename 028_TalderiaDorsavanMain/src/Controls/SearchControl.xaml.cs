@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Talderia.Dorsavan.Main.Controls
+{
+	public partial class SearchControl : UserControl
+	{
+		/// <summary>
+		/// Code-behind only loads the XAML layout and holds no logic.
+		/// </summary>
+		public SearchControl()
+		{
+			InitializeComponent();
+		}
+	}
+}

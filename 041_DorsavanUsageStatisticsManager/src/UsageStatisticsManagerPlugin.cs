@@ -1,0 +1,164 @@
+namespace Dorsavan.UsageStatisticsManager
+{
+    using System;
+    using Dorsavan.Configuration.Provider;
+    using Dorsavan.ServicePluginManager;
+    using Dorsavan.Scheduler;
+    using Dorsavan.Scheduler.Triggers;
+    using Talderia.Dorsavan.DataLayer;
+    using Dorsavan.AppLog;
+
+    /// <summary>
+    /// Sends usage statistics once at startup and then on the SendCron schedule until the die
+    /// signal is set.
+    /// </summary>
+    public class UsageStatisticsManagerPlugin : LicenceDependentPlugin
+    {
+        private IConfigurationProvider _configuration;
+        
+        public UsageStatisticsManagerPlugin()
+            : this(new ConfigurationProvider())
+        {
+        }
+
+        public UsageStatisticsManagerPlugin(IConfigurationProvider configurationProvider)
+        {
+            ModuleName = "UsageStatisticsManager";
+            _configuration = configurationProvider;
+        }
+
+        public override void Run(object objParam)
+        {
+            this.WriteLog("UsageStatisticsManagerPlugin.DoWorkInternal() start");
+
+            //load scheduled at time
+            string cronField = _configuration.Configuration.UsageStatisticsManager.SendCron.GetValue();
+
+            //-- Job and trigger creation 
+            IScheduler schd = null;
+            try
+            {
+                schd = SchedulerFactory.GetScheduler(null);
+                Job jUpdate = new Job(this);
+                ITrigger tUpdate = TriggerFactory.CreateCronTrigger("triggerCronStatistics", cronField);
+                schd.ScheduleJob(jUpdate, tUpdate);
+
+                // One send happens at startup, before waiting for the first cron firing. An
+                // exception here leaves Run through the finally block, which disposes the
+                // scheduler.
+                TriggerSend();
+
+                // Run blocks here until the die signal is set. The scheduler stays alive only
+                // while this wait lasts.
+                this.DieSignal.WaitOne();
+                this.WriteLog("UsageStatisticsManagerPlugin.DoWorkInternal() die set");
+            }
+            finally
+            {
+                // The scheduler is null if GetScheduler threw, so it is disposed only when it was
+                // created.
+                if (schd != null)
+                {
+                    schd.Dispose();
+                }
+            }
+            this.WriteLog("UsageStatisticsManagerPlugin.DoWorkInternal() end");
+        }
+
+        public void TriggerSend()
+        {
+            this.WriteLog("UsageStatisticsManagerPlugin.TriggerSend() start");
+
+            // no info, no statistics
+            int counter = _configuration.AppData.Gui.Statistics.RunCounter.GetValue();
+            // Returning on a zero count means nothing is sent until the user interface has run at
+            // least once. It also keeps GetData from dividing by zero when it works out the
+            // average run time.
+            if (counter == 0)
+            {
+                this.WriteLog("UsageStatisticsManagerPlugin.TriggerSend() no statistics");
+                return;
+            }
+
+            UsageStatisticsData data = this.GetData();
+            this.WriteLog("UsageStatisticsManagerPlugin.TriggerSend() data obtained");
+
+            StatisticsSender client = new StatisticsSender(_configuration);
+            client.SendChangedPerDay(data);
+            this.WriteLog("UsageStatisticsManagerPlugin.TriggerSend() end");
+        }
+
+        private UsageStatisticsData GetData()
+        {
+            this.WriteLog("UsageStatisticsManagerPlugin.GetData() start");
+            // retrieve data from db
+            SQLiteDataProvider provider = new SQLiteDataProvider(_configuration.Local.Data2Db.WaDbConnectionString.GetValue(), new Talderia.Dorsavan.Interfaces.DateTimeProvider());
+            RuleResult statistics = provider.GetStatistics();
+
+            UsageStatisticsData data = new UsageStatisticsData();
+            var installDate = Licence.LicenceUtils.GetProductInstallDateFromRegistry();
+            // The registry value is parsed with the invariant culture, so the result does not
+            // depend on the service account's locale. A missing or malformed value throws here.
+            data.InstallDate = DateTime.Parse(installDate, System.Globalization.CultureInfo.InvariantCulture);
+            data.LicenceState = Licence.LicenceUtils.GetLicenceInfo().LicenceState;
+
+            data.RunGuiCounter = _configuration.AppData.Gui.Statistics.RunCounter.GetValue();
+            TimeSpan time = _configuration.AppData.Gui.Statistics.RunTimeTotal.GetValue();
+            // RunCounter is read again here, not passed in from TriggerSend, so it can differ from
+            // the value checked there. If it reads 0 the division throws DivideByZeroException.
+            // Example: 3 runs over a 90-minute total give a 30-minute average.
+            data.RunGuiAverageTime = new TimeSpan(time.Ticks / data.RunGuiCounter);
+
+            data.LogsFromComputers = provider.GetComputers().Count;
+
+            data.DomainRule.PositiveCount = statistics.DomainPositiveCount;
+            data.DomainRule.NegativeCount = statistics.DomainNegativeCount;
+            data.AppRule.PositiveCount = statistics.AppPositiveCount;
+            data.AppRule.NegativeCount = statistics.AppNegativeCount;
+            data.DomainUserRule.PositiveCount = statistics.DomainSetByUserPositiveCount;
+            data.DomainUserRule.NegativeCount = statistics.DomainSetByUserNegativeCount;
+            // Only the user-set domain rule carries a neutral count.
+            data.DomainUserRule.NeutralCount = statistics.DomainSetByUserNeutralCount;
+
+            data.InstallId = Licence.LicenceUtils.GetInstallId();
+            this.WriteLog("UsageStatisticsManagerPlugin.GetData() end");
+            return data;
+        }
+
+        internal class Job : ISchedulerJob
+        {
+            private string _jobName;
+            protected ConfigurationProvider _configuration;
+            protected UsageStatisticsManagerPlugin _plugin;
+
+            public Job(UsageStatisticsManagerPlugin plugin) :
+                this(plugin, "SendUsageStatisticsJob") { }
+
+            public Job(UsageStatisticsManagerPlugin plugin, string jobName)
+            {
+                _plugin = plugin;
+                _jobName = jobName;
+                _configuration = new ConfigurationProvider();
+            }
+
+            public void Execute(object context)
+            {
+                try
+                {
+                    // TriggerSend runs on the scheduler's call, separate from the startup send in
+                    // Run.
+                    _plugin.TriggerSend();
+                }
+                catch (Exception e)
+                {
+                    // Failures are logged and reported rather than rethrown, so a failed send
+                    // stays inside this job.
+                    _plugin.WriteLog(e);
+                    AppLogClient.QuickSendException(e);
+                }
+            }
+
+            public string JobName { get { return _jobName; } }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Dorsavan.WaDbProvider.Entities
+{
+    /// <summary>
+    /// Lookup row naming a browser. Id is protected because the database assigns it.
+    /// </summary>
+    public class WaDbBrowser
+    {
+        public virtual int Id { get; protected set; }
+        public virtual string Name { get; set; }
+
+        public override string ToString()
+        {
+            var result =
+                string.Format("WaDbBrowser: Id = {0}, Name = {1}", Id, Name);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Dorsavan.WaDbProvider.Entities
+{
+    /// <summary>
+    /// Lookup row naming a protocol. Id is protected because the database assigns it.
+    /// </summary>
+    public class WaDbProtocol
+    {
+        public virtual int Id { get; protected set; }
+        public virtual string Name { get; set; }
+
+        public override string ToString()
+        {
+            var result =
+                string.Format("WaDbProtocol: Id = {0}, Name = {1}", Id, Name);
+            return result;
+        }
+    }
+}
