@@ -27,7 +27,7 @@ namespace Dorsavan.Configuration
             /// before Start so the first change event has something to diff against.
             /// </summary>
             public ChangedNotifier(ConfigurationPoolRegistry registryPool, Regex filter)
-                : base(filter)
+                : base(IgnoreCase(filter))
             {
                 _registryKey = registryPool.GetKey(true);
                 _monitor = new RegistryUtils.RegistryMonitor(_registryKey);
@@ -400,6 +400,10 @@ namespace Dorsavan.Configuration
             // A subkey is opened here and closed in finally; the caller's key is never closed
             // here.
             RegistryKey key = (path != null) ? settingKey.OpenSubKey(path) : settingKey;
+            if (key == null)
+            {
+                return;
+            }
             try
             {
                 var subKeyNames = key.GetSubKeyNames();
@@ -532,6 +536,7 @@ namespace Dorsavan.Configuration
             var propertyNames = properties.Keys.ToList();
             if (filter != null)
             {
+                filter = IgnoreCase(filter);
                 foreach (var propertyName in propertyNames)
                 {
                     if (!filter.Match(propertyName).Success)
@@ -546,6 +551,15 @@ namespace Dorsavan.Configuration
         public override ConfigurationProperty[] ExportToPropertyArray(Regex filter)
         {
             return ExportProperties(filter).Values.ToArray();
+        }
+
+        /// <summary>
+        /// Registry names are case-insensitive, and Mono's registry gives key names back in lower
+        /// case, so filters match names whatever their case.
+        /// </summary>
+        private static Regex IgnoreCase(Regex filter)
+        {
+            return new Regex(filter.ToString(), filter.Options | RegexOptions.IgnoreCase);
         }
 
         /// <summary>

@@ -26,6 +26,30 @@ namespace Dorsavan.Constants {
 		/// <summary>
 		/// The application event is about module traces.
 		/// </summary>
-		Trace = 5
+		Trace = 5,
+		/// <summary>
+		/// No type: the default region of the log database.
+		/// </summary>
+		None = 6,
+		/// <summary>
+		/// The application event is about a process.
+		/// </summary>
+		Process = 7,
+		/// <summary>
+		/// The application event is about the log service itself.
+		/// </summary>
+		Log = 8,
+		/// <summary>
+		/// The application event is about a user login.
+		/// </summary>
+		Login = 9,
+		/// <summary>
+		/// The application event is about the start and the end of the system.
+		/// </summary>
+		DORSAVANTrayStart = 10,
+		/// <summary>
+		/// The application event is about the application log.
+		/// </summary>
+		AppLogEvent = 11
 	}
 }

@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 
 using Dorsavan.Configuration.Computer;
 using Dorsavan.Constants;
-using Dorsavan.Licence;
 
 
 namespace Dorsavan.AppEvents {

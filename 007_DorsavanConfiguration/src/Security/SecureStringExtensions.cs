@@ -46,6 +46,18 @@ namespace Dorsavan.Configuration.Security {
             // Return the byte array
             return array;
         }
+
+        /// <summary>
+        /// Builds a secure string from UTF-16 bytes, the reverse of GetByteArray.
+        /// </summary>
+        public static SecureString ToSecureString(this byte[] data) {
+            SecureString str = new SecureString();
+            for (int i = 0; i + 1 < data.Length; i += 2) {
+                str.AppendChar((char)(data[i] | (data[i + 1] << 8)));
+            }
+            str.MakeReadOnly();
+            return str;
+        }
     }
 
     /// <summary>

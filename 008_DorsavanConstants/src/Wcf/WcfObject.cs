@@ -1,0 +1,104 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+namespace Dorsavan.Constants.Wcf
+{
+    /// <summary>
+    /// Creates the disposable wrappers, and decides the binding and address of the endpoints
+    /// between the processes of one computer.
+    /// </summary>
+    public static class WcfObject
+    {
+        /// <summary>
+        /// Mono's WCF has no named-pipe channels that a client can call, so there the local
+        /// endpoints use net.tcp on the loopback address.
+        /// </summary>
+        public static bool IsMono
+        {
+            get { return Type.GetType("Mono.Runtime") != null; }
+        }
+
+        public static Binding GetLocalBinding()
+        {
+            if (IsMono)
+            {
+                return new NetTcpBinding(SecurityMode.None);
+            }
+            return new NetNamedPipeBinding();
+        }
+
+        /// <summary>
+        /// net.pipe://localhost/{path} on Windows, net.tcp://127.0.0.1:{port}/{path} under Mono.
+        /// </summary>
+        public static Uri GetLocalAddress(string path, int port)
+        {
+            if (IsMono)
+            {
+                return new Uri(string.Format("net.tcp://127.0.0.1:{0}/{1}", port, path));
+            }
+            return new Uri("net.pipe://localhost/" + path);
+        }
+
+        public static WcfObject<ServiceHost> GetHost(ServiceHost host)
+        {
+            return new WcfObject<ServiceHost>(host);
+        }
+
+        public static WcfFactory<T> GetFactory<T>(ChannelFactory<T> factory)
+        {
+            return new WcfFactory<T>(factory);
+        }
+    }
+
+    /// <summary>
+    /// Holds a host, a factory or a channel; Dispose closes it, or aborts it when it is faulted or
+    /// the close fails.
+    /// </summary>
+    public class WcfObject<T> : IDisposable
+    {
+        public T Base { get; private set; }
+
+        public WcfObject(T baseObject)
+        {
+            Base = baseObject;
+        }
+
+        public void Dispose()
+        {
+            var communicationObject = Base as ICommunicationObject;
+            if (communicationObject == null)
+            {
+                return;
+            }
+            try
+            {
+                if (communicationObject.State == CommunicationState.Faulted)
+                {
+                    communicationObject.Abort();
+                }
+                else
+                {
+                    communicationObject.Close();
+                }
+            }
+            catch (Exception)
+            {
+                communicationObject.Abort();
+            }
+        }
+    }
+
+    public class WcfFactory<T> : WcfObject<ChannelFactory<T>>
+    {
+        public WcfFactory(ChannelFactory<T> factory)
+            : base(factory)
+        {
+        }
+
+        public WcfObject<T> CreateChannel()
+        {
+            return new WcfObject<T>(Base.CreateChannel());
+        }
+    }
+}

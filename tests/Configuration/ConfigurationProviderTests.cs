@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Dorsavan.Configuration;
+using Dorsavan.Configuration.Provider;
+using Dorsavan.Configuration.Security;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Dorsavan.Tests.Configuration
+{
+    public class ConfigurationProviderTests
+    {
+        /// <summary>
+        /// A provider over a registry key of its own, so the tests leave the real settings alone.
+        /// </summary>
+        private static ConfigurationProvider CreateProvider(string basePath)
+        {
+            return new ConfigurationProvider(new ConfigurationPool(new ConfigurationPoolRegistry(Registry.CurrentUser, basePath)));
+        }
+
+        private static string NewBasePath()
+        {
+            return @"Software\DorsavanTests\" + Guid.NewGuid().ToString("N");
+        }
+
+        [Fact]
+        public void SettingsWrittenByOneProviderAreReadByANewOneAndDeletedOnesReadTheirDefault()
+        {
+            var writer = new ConfigurationProvider();
+            writer.Local.Common.Email.SetValue("mail@example.org");
+            writer.Local.CoreService.Clients.SetValue(new[] { "name-0", "name-1", "name-2" });
+            writer.Local.Common.FirstRun.SetValue(false);
+            try
+            {
+                var reader = new ConfigurationProvider();
+                Assert.Equal("mail@example.org", reader.Local.Common.Email.GetValue());
+                Assert.Equal(new[] { "name-0", "name-1", "name-2" }, reader.Local.CoreService.Clients.GetValue());
+                Assert.False(reader.Local.Common.FirstRun.GetValue());
+
+                writer.Local.CoreService.Clients.SetValue(new[] { "name-0" });
+                Assert.Equal(new[] { "name-0" }, reader.Local.CoreService.Clients.GetValue());
+            }
+            finally
+            {
+                writer.ConfigurationPool.DeleteProperty("local.common.email");
+                writer.ConfigurationPool.DeleteProperty("local.coreService.clients#");
+                writer.ConfigurationPool.DeleteProperty("local.common.firstRun");
+            }
+            var fresh = new ConfigurationProvider();
+            Assert.Equal(string.Empty, fresh.Local.Common.Email.GetValue());
+            Assert.Empty(fresh.Local.CoreService.Clients.GetValue());
+            Assert.True(fresh.Local.Common.FirstRun.GetValue());
+        }
+
+        [Fact]
+        public void TypedItemsReadTheFormsOtherWritersUse()
+        {
+            string basePath = NewBasePath();
+            var provider = CreateProvider(basePath);
+            var pool = provider.ConfigurationPool;
+            pool.SetSingleValue("configuration.common.monitoringEnabled", "0");
+            Assert.False(provider.Configuration.Common.MonitoringEnabled.GetValue());
+            pool.SetSingleValue("configuration.common.monitoringEnabled", "False");
+            Assert.False(provider.Configuration.Common.MonitoringEnabled.GetValue());
+            pool.SetSingleValue("configuration.common.monitoringEnabled", "not a bool");
+            Assert.True(provider.Configuration.Common.MonitoringEnabled.GetValue());
+
+            pool.SetSingleValue("appData.gui.statistics.runTimeTotal", "02.03:04:05");
+            Assert.Equal(new TimeSpan(2, 3, 4, 5), provider.AppData.Gui.Statistics.RunTimeTotal.GetValue());
+
+            provider.AppData.LogServerService[3].LastDi.SetValue(new byte[] { 1, 2, 3 });
+            Assert.Equal(new byte[] { 1, 2, 3 }, CreateProvider(basePath).AppData.LogServerService[3].LastDi.GetValue());
+            Registry.CurrentUser.DeleteSubKeyTree(basePath);
+        }
+
+        [Fact]
+        public void ChangeNotifierNamesTheChangedKeysAndDelayedJobRunsOnceForABurst()
+        {
+            string basePath = NewBasePath();
+            var provider = CreateProvider(basePath);
+            var keys = new List<string>();
+            int elapsed = 0;
+            using (var changed = new ManualResetEvent(false))
+            using (var job = new ConfigurationDelayedJob(1500))
+            using (IConfigurationChangedNotifier notifier = provider.ConfigurationPool.GetChangedNotifier(new Regex(@"^configuration\.licence")))
+            {
+                notifier.ChangeEvent += (sender, args) => { lock (keys) keys.AddRange(args.Keys); changed.Set(); };
+                notifier.ChangeEvent += job.ConfigurationHandler;
+                job.Elapsed += (sender, args) => Interlocked.Increment(ref elapsed);
+
+                var other = CreateProvider(basePath);
+                other.Local.Common.Email.SetValue("not watched");
+                other.Configuration.Licence.LicenceNumber.SetValue("first");
+                Assert.True(changed.WaitOne(5000));
+                Thread.Sleep(700);
+                other.Configuration.Licence.LicenceNumber.SetValue("second");
+                Thread.Sleep(4000);
+            }
+            lock (keys)
+            {
+                Assert.Contains("configuration.licence.licenceNumber", keys);
+                Assert.DoesNotContain("local.common.email", keys);
+            }
+            Assert.Equal(1, elapsed);
+            Registry.CurrentUser.DeleteSubKeyTree(basePath);
+        }
+
+        [Fact]
+        public void ImportWritesTheSetAndClearsWhatItsRegexMatchesAndExportGivesItBack()
+        {
+            string basePath = NewBasePath();
+            var pool = CreateProvider(basePath).ConfigurationPool;
+            pool.SetSingleValue("configuration.cloud.AS3Bucket", "old");
+            pool.SetSingleValue("configuration.cloud.AS3Key", "stale");
+            pool.SetSingleValue("local.common.email", "kept");
+
+            pool.ImportConfigurationPropertySet(new ConfigurationPropertySet
+            {
+                PropertyArray = new[]
+                {
+                    new ConfigurationProperty("configuration.cloud.AS3Bucket", "new"),
+                    new ConfigurationProperty("configuration.clientManagementService.endPoint#", "master", "backup")
+                },
+                ClearRegex = new Regex(@"^configuration\.")
+            });
+
+            var exported = pool.ExportToPropertyArray(new Regex(@"^configuration\.")).ToDictionary(p => p.Name, p => p.Value, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal(2, exported.Count);
+            Assert.Equal(new[] { "new" }, exported["configuration.cloud.AS3Bucket"]);
+            Assert.Equal(new[] { "master", "backup" }, exported["configuration.clientManagementService.endPoint#"]);
+            Assert.Equal("kept", pool.GetSingleValue("local.common.email", null));
+            Registry.CurrentUser.DeleteSubKeyTree(basePath);
+        }
+
+        [Fact]
+        public void PasswordManagerAcceptsOnlyTheSavedPassword()
+        {
+            string basePath = NewBasePath();
+            var manager = new PasswordManager(CreateProvider(basePath));
+            Assert.False(manager.IsPasswordSet());
+            Assert.Throws<PasswordNotFoundException>(() => manager.GetPasswordHash());
+
+            manager.SaveUserPassword(ToSecure("secret"));
+
+            var other = new PasswordManager(CreateProvider(basePath));
+            Assert.True(other.IsPasswordSet());
+            Assert.True(other.IsPasswordValid(ToSecure("secret")));
+            Assert.False(other.IsPasswordValid(ToSecure("Secret")));
+            Assert.DoesNotContain("secret", CreateProvider(basePath).Local.Common.Unibase.GetValue());
+            Registry.CurrentUser.DeleteSubKeyTree(basePath);
+        }
+
+        private static SecureString ToSecure(string text)
+        {
+            var secure = new SecureString();
+            foreach (char c in text) secure.AppendChar(c);
+            return secure;
+        }
+    }
+}
