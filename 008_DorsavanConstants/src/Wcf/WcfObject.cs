@@ -19,13 +19,23 @@ namespace Dorsavan.Constants.Wcf
             get { return Type.GetType("Mono.Runtime") != null; }
         }
 
-        public static Binding GetLocalBinding()
+        /// <summary>
+        /// The ports of the local endpoints under Mono.
+        /// </summary>
+        public const int LOG_SERVER_PORT = 26524;
+        public const int SUBSCRIPTION_SERVER_PORT = 26525;
+
+        /// <summary>
+        /// The binding of the local endpoints, receiving messages of at most maxMessageSize bytes
+        /// (the WCF default size unless given).
+        /// </summary>
+        public static Binding GetLocalBinding(int maxMessageSize = 65536)
         {
             if (IsMono)
             {
-                return new NetTcpBinding(SecurityMode.None);
+                return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize };
             }
-            return new NetNamedPipeBinding();
+            return new NetNamedPipeBinding { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize };
         }
 
         /// <summary>
