@@ -2,7 +2,7 @@ namespace Talderia.Dorsavan.Data
 {
     public enum EGraphType
     {
-        Pruhy,
-        Sloupce
+        Area,   // Pruhy
+        Bar     // Sloupce
     }
 }

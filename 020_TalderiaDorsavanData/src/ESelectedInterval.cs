@@ -2,8 +2,8 @@ namespace Talderia.Dorsavan.Data
 {
     public enum ESelectedInterval
     {
-        Hour,
-        Day,
-        Week
+        Year,   // one item per week
+        Month,  // one item per day
+        Day     // one item per hour; an hour can be selected
     }
 }

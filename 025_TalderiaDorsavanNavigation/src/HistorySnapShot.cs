@@ -5,7 +5,7 @@ using Talderia.Dorsavan.Data;
 namespace Talderia.Dorsavan.Navigation
 {
 	/// <summary>
-	/// Equality ignores SelectedTime unless SelectedInterval is SelectedDays.
+	/// Equality ignores SelectedTime unless SelectedInterval is Day.
 	/// </summary>
 	[Serializable]
 	public class HistorySnapShot : IEquatable<HistorySnapShot>
@@ -47,7 +47,7 @@ namespace Talderia.Dorsavan.Navigation
 				this.To == other.To &&
 				this.FromTime == other.FromTime &&
 				this.ToTime == other.ToTime &&
-				(this.SelectedInterval != ESelectedInterval.SelectedDays || (this.SelectedInterval == ESelectedInterval.SelectedDays && this.SelectedTime == other.SelectedTime)) &&
+				(this.SelectedInterval != ESelectedInterval.Day || (this.SelectedInterval == ESelectedInterval.Day && this.SelectedTime == other.SelectedTime)) &&
 				this.GraphType == other.GraphType &&
 				this.SelectedDays == other.SelectedDays &&
 				this.SelectedInterval == other.SelectedInterval &&

@@ -63,7 +63,7 @@ namespace Dorsavan.Configuration
 			}
 			set
 			{
-				Talderia.Dorsavan.Configuration.ConfigurationProperty2 prop = FindPropertyByName(name);
+				ConfigurationProperty prop = _properties.Find(p => String.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
 				if (prop != null)
 				{
 					prop.Value = this.CreatePropertyValue(value);

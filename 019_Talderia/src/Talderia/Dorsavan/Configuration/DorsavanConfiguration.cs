@@ -365,7 +365,7 @@ namespace Talderia.Dorsavan.Configuration
 			// The default is a full day, so the range covers 0:00 to 24:00.
 			result.ToTime = this.LoadTimeSpan(APPDATA_GUI_TOTIME, new TimeSpan(24, 0, 0));
 			result.DaysOfWeek = this.LoadEnum(APPDATA_GUI_DAYSOFWEEK, EDayOfWeek.All);
-            result.GraphType = this.LoadEnum(APPDATA_GUI_GRAPHTYPE, EGraphType.Apps);
+            result.GraphType = this.LoadEnum(APPDATA_GUI_GRAPHTYPE, EGraphType.Area);
             result.CompanyName = LoadString(APPDATA_GUI_COMPANYNAME, Talderia.Dorsavan.Resources.Resources.ToolBar_SelectedUser_MyCompany);
 			result.IsDockedSideBar = LoadBool(APPDATA_GUI_ISDOCKEDSIDEBAR, true);
 
