@@ -14,7 +14,7 @@ namespace Talderia.Dorsavan.MyListLibrary
         #region Dependency Property
 
         public static readonly DependencyProperty DescOrderProperty =
-            DependencyProperty.Register("DescOrderProperty", typeof(bool), typeof(GridHeaderColumn), new PropertyMetadata(false));
+            DependencyProperty.Register("DescOrder", typeof(bool), typeof(GridHeaderColumn), new PropertyMetadata(false));
 
         public bool DescOrder
         {
@@ -23,7 +23,7 @@ namespace Talderia.Dorsavan.MyListLibrary
         }
 
         public static readonly DependencyProperty ShowFilterProperty =
-            DependencyProperty.Register("ShowFilterProperty", typeof(bool), typeof(GridHeaderColumn), new PropertyMetadata(false));
+            DependencyProperty.Register("ShowFilter", typeof(bool), typeof(GridHeaderColumn), new PropertyMetadata(false));
 
         public bool ShowFilter
         {

@@ -84,8 +84,9 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
             polyLine.StrokeDashCap = PenLineCap.Round;
             polyLine.StrokeLineJoin = PenLineJoin.Round;
             double axesYmax = height - 2 * MARGIN - AXES_X_LABEL_HEIGHT;
-            // A zero maxValue (all-zero data) makes this step infinite. Unlike DrawPoint, nothing
-            // here guards against it.
+            // All-zero data rounds the axis maximum to 0. Using 1, as DrawPoint does, keeps the
+            // step finite and puts the layer on the x axis.
+            if (maxValue == 0) { maxValue = 1; }
             double axesYstep = axesYmax / maxValue;
             for (int i = 0; i < _data.Count; i++)
             {
