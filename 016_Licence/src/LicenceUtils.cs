@@ -87,12 +87,20 @@ namespace Licence
         }
 
         /// <summary>
-        /// Returns the last computed validity. If regeneration throws, the expiry stamp is left
-        /// unchanged, so the next call tries again.
+        /// Returns the last computed validity. If regeneration throws (no licence stored, a bad
+        /// format), the licence counts as not valid and the expiry stamp is left unchanged, so the
+        /// next call tries again.
         /// </summary>
         public static bool IsLicenceValidCached()
         {           
-            IsLicenceValid_ValidateCache();
+            try
+            {
+                IsLicenceValid_ValidateCache();
+            }
+            catch
+            {
+                _isLicenceValid = false;
+            }
             return _isLicenceValid;
         }
 

@@ -1,6 +1,8 @@
 using Dorsavan.Constants;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
@@ -9,7 +11,10 @@ namespace Dorsavan.ServiceState
 {
     /// <summary>
     /// Signals service state across processes through named kernel events in the Global namespace,
-    /// one "_OK" and one "_RUNNING" event per service.
+    /// one "_OK" and one "_RUNNING" event per service. Under Mono, where named events do not cross
+    /// processes, a state file per service in a shared folder holds the id of the announcing
+    /// process instead; it counts only while that process lives, as the events live only while
+    /// their creator holds them.
     /// </summary>
     public class ServiceState : IServiceState
     {
@@ -17,6 +22,9 @@ namespace Dorsavan.ServiceState
         private const string IS_RUNNING_SUFFIX = "_RUNNING";
         private const string IS_OK_SUFFIX = "_OK";
         public static ILogger Logger;
+
+        private static readonly bool IS_MONO = Type.GetType("Mono.Runtime") != null;
+        private static readonly string STATE_FOLDER = Path.Combine(Path.GetTempPath(), "Dorsavan.ServiceState");
 
         private static readonly object _activeHandlesLock = new object();
         /// <summary>
@@ -51,6 +59,9 @@ namespace Dorsavan.ServiceState
 
         public bool IsRunning(string serviceName)
         {
+            if (IS_MONO)
+                return IsStateFileRunning(serviceName);
+
             var handleNameIsRunning = GLOBAL_PREFIX + serviceName + IS_RUNNING_SUFFIX;
             return IsEventSignaled(handleNameIsRunning);
         }
@@ -62,6 +73,18 @@ namespace Dorsavan.ServiceState
 
         public bool WaitForStart(string serviceName, int secondsTimeout)
         {
+            if (IS_MONO)
+            {
+                var deadline = secondsTimeout == -1 ? DateTime.MaxValue : DateTime.Now.AddSeconds(secondsTimeout);
+                while (!IsStateFileRunning(serviceName))
+                {
+                    if (DateTime.Now >= deadline)
+                        return false;
+                    Thread.Sleep(100);
+                }
+                return true;
+            }
+
             var handleNameIsRunning = GLOBAL_PREFIX + serviceName + IS_RUNNING_SUFFIX;
 
             EventWaitHandle eventIsRunning = null;
@@ -113,6 +136,14 @@ namespace Dorsavan.ServiceState
 
         public void NotifyOfStart(string serviceName)
         {
+            if (IS_MONO)
+            {
+                Directory.CreateDirectory(STATE_FOLDER);
+                File.WriteAllText(GetStateFile(serviceName), Process.GetCurrentProcess().Id.ToString());
+                WriteLog("StateFileSet: " + serviceName);
+                return;
+            }
+
             var handleNameOk = GLOBAL_PREFIX + serviceName + IS_OK_SUFFIX;
             var handleNameIsRunning = GLOBAL_PREFIX + serviceName + IS_RUNNING_SUFFIX;
 
@@ -156,6 +187,13 @@ namespace Dorsavan.ServiceState
 
             try
             {
+                if (IS_MONO)
+                {
+                    File.Delete(GetStateFile(serviceName));
+                    WriteLog("StateFileDeleted: " + serviceName);
+                    return;
+                }
+
                 var eventWaitHandleRights = EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize;
 
                 using (var eventIsRunning = EventWaitHandle.OpenExisting(handleNameIsRunning, eventWaitHandleRights))
@@ -195,6 +233,29 @@ namespace Dorsavan.ServiceState
                 {
                     eventHandle.Close();
                 }
+            }
+        }
+
+        private static string GetStateFile(string serviceName)
+        {
+            return Path.Combine(STATE_FOLDER, serviceName + IS_RUNNING_SUFFIX);
+        }
+
+        /// <summary>
+        /// A missing or unreadable file, or a process id that no longer runs, counts as not running.
+        /// </summary>
+        private static bool IsStateFileRunning(string serviceName)
+        {
+            try
+            {
+                using (var process = Process.GetProcessById(int.Parse(File.ReadAllText(GetStateFile(serviceName)))))
+                {
+                    return !process.HasExited;
+                }
+            }
+            catch
+            {
+                return false;
             }
         }
 

@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 
 using Dorsavan.Configuration.Computer;
 using Dorsavan.Constants;
+using Dorsavan.Licence;
 
 
 namespace Dorsavan.AppEvents {

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Quartz;
 using Quartz.Util;
 using Quartz.Impl;
+using Quartz.Impl.Triggers;
 
 namespace Dorsavan.Scheduler.Triggers.QuartzImpl
 {
@@ -14,7 +16,7 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
         /// <summary>
         /// Executes all jobs for this trigger (which Quartz calls the TriggerExecutor.Execute method.  Handles exceptions locally
         /// </summary>
-        public void Execute(JobExecutionContext context  )
+        public Task Execute(IJobExecutionContext context  )
         {
             try
             {
@@ -38,6 +40,7 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
             {
                Dorsavan.AppLog.AppLogClient.QuickSendException(ex);
             }
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -64,7 +67,7 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
 
         // Quartz parses the cron expression here, so an invalid expression fails at construction
         // rather than at Enable.
-        _quartzTrigger =  new CronTrigger(triggerName, null, cronExpression);
+        _quartzTrigger =  new CronTriggerImpl(triggerName, null, cronExpression);
         _storedJobs = new List<JobAndContext>();
     }
 
@@ -81,20 +84,20 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
             lock (_quartzSchedulerLock)
             {
                 if (_quartzScheduler == null)
-                    _quartzScheduler = _quartzSchedulerFactory.GetScheduler();
+                    _quartzScheduler = _quartzSchedulerFactory.GetScheduler().GetAwaiter().GetResult();
                 // Stops the executor job from being scheduled a second time when Enable is called
                 // again after Disable.
                 if (!_startedOnce)
                 {
                     // haven't already started (or enabled) this job:
-                    JobDetail jobExecutorDetail = new JobDetail(Guid.NewGuid().ToString(), null, typeof(TriggerExecutor));
+                    JobDetailImpl jobExecutorDetail = new JobDetailImpl(Guid.NewGuid().ToString(), null, typeof(TriggerExecutor));
                     // Passes this trigger's job list as the Quartz job data; TriggerExecutor reads
                     // it under the same key.
                     jobExecutorDetail.JobDataMap["JobsToExecute"] = _storedJobs;
-                    _quartzScheduler.ScheduleJob(jobExecutorDetail, _quartzTrigger);
+                    _quartzScheduler.ScheduleJob(jobExecutorDetail, _quartzTrigger).GetAwaiter().GetResult();
                 }
                 // Start also resumes a scheduler put in standby by Disable on any trigger.
-                _quartzScheduler.Start();
+                _quartzScheduler.Start().GetAwaiter().GetResult();
             }
             _startedOnce = true;
             base.Enable();
@@ -108,7 +111,7 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
                 {
                     // Standby pauses the shared scheduler, and so pauses every trigger, not only
                     // this one.
-                    _quartzScheduler.Standby();
+                    _quartzScheduler.Standby().GetAwaiter().GetResult();
                 }
             }
             base.Disable();
@@ -121,7 +124,7 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
             {
                 if (_quartzScheduler != null)
                 {
-                    _quartzScheduler.Shutdown();
+                    _quartzScheduler.Shutdown().GetAwaiter().GetResult();
                     // Cleared so that a later Enable asks the factory for a scheduler again.
                     _quartzScheduler = null;
                 }
@@ -131,7 +134,7 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
         /// <summary>
         /// The implementation of the quartz schedule
         /// </summary>
-        protected Trigger _quartzTrigger;
+        protected Quartz.ITrigger _quartzTrigger;
 
         /// <summary>
         /// The scheduling engine (QUARTZ.NET) singleton factory

@@ -1,0 +1,41 @@
+using System.Threading;
+using Dorsavan.Scheduler;
+using Dorsavan.Scheduler.Triggers;
+using Xunit;
+
+namespace Dorsavan.Tests.Platform
+{
+    public class SchedulerTests
+    {
+        private class CountingJob : ISchedulerJob
+        {
+            public int Count;
+
+            public string JobName { get { return "counting"; } }
+
+            public void Execute(object context)
+            {
+                Interlocked.Increment(ref Count);
+            }
+        }
+
+        [Fact]
+        public void ACronTriggerWithRandomFiresItsJobUntilTheSchedulerIsDisposed()
+        {
+            var job = new CountingJob();
+            IScheduler scheduler = SchedulerFactory.GetScheduler(null);
+            ICronTrigger trigger = TriggerFactory.CreateCronTrigger("testTrigger", "0/random(1,2) * * * * ? *");
+            Assert.DoesNotContain("random", trigger.CronExpression);
+
+            scheduler.ScheduleJob(job, trigger);
+            for (int i = 0; i < 50 && job.Count == 0; i++)
+                Thread.Sleep(100);
+            Assert.True(job.Count > 0);
+
+            scheduler.Dispose();
+            int count = job.Count;
+            Thread.Sleep(2500);
+            Assert.Equal(count, job.Count);
+        }
+    }
+}
