@@ -114,9 +114,22 @@ namespace Dorsavan.AppDbProvider
 
         private static void BuildSchema(NHibernate.Cfg.Configuration config)
         {
-            // Runs when every factory is built: Create drops and recreates the mapped tables
-            // without printing the script, so existing rows do not survive a new DataProvider.
-            new SchemaExport(config).Create(false, false);
+            // Runs when every factory is built: AppDb.sql makes the file and the tables that are
+            // missing, and leaves existing tables and their rows as they are.
+            string script;
+            using (var stream = typeof(DataProvider).Assembly.GetManifestResourceStream("AppDb.sql"))
+            using (var reader = new System.IO.StreamReader(stream))
+            {
+                script = reader.ReadToEnd();
+            }
+            using (var connection = new System.Data.SQLite.SQLiteConnection(config.GetProperty(NHibernate.Cfg.Environment.ConnectionString)))
+            {
+                connection.Open();
+                using (var command = new System.Data.SQLite.SQLiteCommand(script, connection))
+                {
+                    command.ExecuteNonQuery();
+                }
+            }
         }
 
 
