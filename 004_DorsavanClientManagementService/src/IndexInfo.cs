@@ -46,9 +46,9 @@ namespace Dorsavan.ClientManagementService
 
         private static DateTime ParseDateFromPath(string pathPart)
         {
-            // Only a final directory named like yyyy-MM-dd matches; otherwise the groups are empty
-            // and int.Parse throws, which Parse catches.
-            Regex rgx = new Regex("\\\\(?<year>\\d{4})-(?<month>\\d{2})-(?<day>\\d{2})$");
+            // Only a final directory named like yyyy-MM-dd matches (after "\" or, under Mono, "/");
+            // otherwise the groups are empty and int.Parse throws, which Parse catches.
+            Regex rgx = new Regex("[\\\\/](?<year>\\d{4})-(?<month>\\d{2})-(?<day>\\d{2})$");
             Match m = rgx.Match(pathPart);
             int year = int.Parse(m.Groups["year"].Value);
             int month = int.Parse(m.Groups["month"].Value);

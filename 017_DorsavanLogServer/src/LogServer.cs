@@ -3,12 +3,12 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Text.RegularExpressions;
-using LogServerDatabase;
 
 using Dorsavan.AppEvents;
 using Dorsavan.Configuration;
 using Dorsavan.Configuration.Provider;
 using Dorsavan.Constants;
+using Dorsavan.Constants.Wcf;
 using Dorsavan.FileSystem;
 using Dorsavan.Utils;
 using System.Threading;
@@ -312,17 +312,17 @@ namespace Dorsavan.LogServer
             // A second Start closes the previous host before opening a new one.
             DestroyHost();
             
-            Uri baseAddress = new Uri("net.pipe://localhost/LogServerService");
+            // net.pipe on Windows, net.tcp on 127.0.0.1 under Mono (WcfObject decides).
+            Uri baseAddress = WcfObject.GetLocalAddress("LogServerService", WcfObject.LOG_SERVER_PORT);
 
             // WCF can host a ready-made instance only for a single-instance service; the logging
             // helpers reach that instance through SingletonInstance. No base addresses are given
             // because the endpoint address is absolute.
             _host = new ServiceHost(new LogServerService(), new Uri[0] { });
 
-            NetNamedPipeBinding binding = new NetNamedPipeBinding();
             // For buffered transfer WCF requires MaxBufferSize to equal MaxReceivedMessageSize, so
             // all three get the same size.
-            binding.MaxReceivedMessageSize = binding.MaxBufferPoolSize = binding.MaxBufferSize = HOST_MESSAGE_SIZE;
+            var binding = WcfObject.GetLocalBinding(HOST_MESSAGE_SIZE);
             _host.AddServiceEndpoint(typeof(ILogServerService), binding, baseAddress);
 
             // for exceptions

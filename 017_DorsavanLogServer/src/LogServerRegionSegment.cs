@@ -261,11 +261,11 @@ namespace Dorsavan.LogServer
                 WriteLog("Close() tmp index file", _indexPath);
                 WriteLog("Close() tmp log file", _collectionPath);
 
-                // Chains this segment's index to the previous segment through _prevDi before the
-                // log is terminated.
-                ClientManagementService.Integrity.SetIndexIntegrity(_indexPath, _index, _prevDi);
-
                 _fileSystem.AppendTextToFile(_collectionPath, CLOSE_TAG);
+
+                // Chains this segment's index to the previous segment through _prevDi, over the
+                // terminated log, as the integrity check reads it.
+                ClientManagementService.Integrity.SetIndexIntegrity(_indexPath, _index, _prevDi);
 
                 // "P.4.tmpXml" becomes "P.4.xml" and "P.4.index.tmpXml" becomes "P.4.index.xml"; a
                 // suffixed "P.4.tmpXml2" also maps to "P.4.xml".

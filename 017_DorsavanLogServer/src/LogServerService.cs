@@ -102,7 +102,9 @@ namespace Dorsavan.LogServer
                             LogServerDbRegion logServerDbRegion = logServerDb.CreateDbRegion(AppEventType.Process, 1);
                             _regionDictionary.Add(_mainAppInfoRegionId, new LogServerRegion(logServerDbRegion, _fileSystemProvider, _configurationProvider));
                         }
-                        _regionDictionary[_mainAppInfoRegionId].AddEvent(appEvent);
+                        // A copy, so the numbers and integrity set there do not overwrite the
+                        // event kept in its own region's segment.
+                        _regionDictionary[_mainAppInfoRegionId].AddEvent(appEvent.DeepClone());
                     }
                 }
             }

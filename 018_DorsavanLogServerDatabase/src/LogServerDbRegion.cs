@@ -300,12 +300,12 @@ namespace Dorsavan.LogServerDatabase
                 return true;
             }
 
-            // The starting DataIntegrity is the LogServerService value for this region. After each
-            // file it is replaced by that file's own value, so each file is checked against its
-            // predecessor.
-            var lastDbNr = _configurationProvider.AppData.LogServerService[RegionId].LastNr.GetValue();
-            var lastDbClen = _configurationProvider.AppData.LogServerService[RegionId].LastClen.GetValue();
-            var lastDbDi = _configurationProvider.AppData.LogServerService[RegionId].LastDi.GetValue();
+            // The starting DataIntegrity is the deleted point of this region, the predecessor of
+            // the oldest file. After each file it is replaced by that file's own value, so each
+            // file is checked against its predecessor.
+            var lastDbNr = _configurationProvider.AppData.LogServerDatabase[RegionId].DeletedNr.GetValue();
+            var lastDbClen = _configurationProvider.AppData.LogServerDatabase[RegionId].DeletedClen.GetValue();
+            var lastDbDi = _configurationProvider.AppData.LogServerDatabase[RegionId].DeletedDi.GetValue();
 
             foreach (var item in list)
             {

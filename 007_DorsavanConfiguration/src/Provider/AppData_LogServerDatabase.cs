@@ -62,7 +62,7 @@ namespace Dorsavan.Configuration.Provider
 
         public ByteArrayItem DeletedDi
         {
-            get { return _deletedDi ?? (_deletedDi = new ByteArrayItem(_configuration, String.Format("appData.logServerDatabase.{{{0}}}.deletedDi", _regionId), null)); }
+            get { return _deletedDi ?? (_deletedDi = new ByteArrayItem(_configuration, String.Format("appData.logServerDatabase.{{{0}}}.deletedDi", _regionId), new byte[0])); }
         }
     }
 }

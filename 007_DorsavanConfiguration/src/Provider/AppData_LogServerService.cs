@@ -62,7 +62,7 @@ namespace Dorsavan.Configuration.Provider
 
         public ByteArrayItem LastDi
         {
-            get { return _lastDi ?? (_lastDi = new ByteArrayItem(_configuration, String.Format("appData.logServerService.{{{0}}}.lastDi", _regionId), null)); }
+            get { return _lastDi ?? (_lastDi = new ByteArrayItem(_configuration, String.Format("appData.logServerService.{{{0}}}.lastDi", _regionId), new byte[0])); }
         }
     }
 }

@@ -27,15 +27,16 @@ namespace Dorsavan.Constants.Wcf
 
         /// <summary>
         /// The binding of the local endpoints, receiving messages of at most maxMessageSize bytes
-        /// (the WCF default size unless given).
+        /// (the WCF default size unless given), whose strings and arrays may fill the message
+        /// (the default reader quota of 8192 characters refused e.g. long stack traces).
         /// </summary>
         public static Binding GetLocalBinding(int maxMessageSize = 65536)
         {
             if (IsMono)
             {
-                return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize };
+                return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize, ReaderQuotas = { MaxStringContentLength = maxMessageSize, MaxArrayLength = maxMessageSize } };
             }
-            return new NetNamedPipeBinding { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize };
+            return new NetNamedPipeBinding { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize, ReaderQuotas = { MaxStringContentLength = maxMessageSize, MaxArrayLength = maxMessageSize } };
         }
 
         /// <summary>
