@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Dorsavan.AppEvents;
 using Dorsavan.AppLog;
@@ -145,62 +146,63 @@ namespace Dorsavan.Tests.LogServer
         }
 
         /// <summary>
-        /// The real service: the log root is set in the machine settings it reads (and restored
-        /// afterwards), as is the licence setting whose change restarts it.
+        /// The real service: the log root is set in the machine settings it reads, as is the
+        /// licence setting whose change restarts it; those and the regions' state the service
+        /// writes are put back afterwards.
         /// </summary>
         [Fact]
         public void TheServiceStartsStoresClientEventsRestartsOnALicenceChangeAndClosesWhenKilled()
         {
-            const string settings = @"Software\TALDERIA\OptimUser\";
+            const string rootKey = "local.logServerDatabase.rootPath";
+            const string licenceKey = "configuration.licence.restartProbe";
+            var machine = new ConfigurationPoolRegistry();
+            var state = new Regex(@"^appData\.logServerService\.");
+            ConfigurationProperty[] oldState = machine.ExportToPropertyArray(state);
+            string oldRoot = machine.GetSingleValue(rootKey, null);
             string probe = Guid.NewGuid().ToString("N");
             string lockFile = _root + "service.lock";
             Directory.CreateDirectory(_root);
-            using (RegistryKey database = Registry.LocalMachine.CreateSubKey(settings + @"local\logServerDatabase"))
-            using (RegistryKey licence = Registry.LocalMachine.CreateSubKey(settings + @"configuration\licence"))
+            Process service = null;
+            try
             {
-                object oldRoot = database.GetValue("rootPath-0");
-                Process service = null;
-                try
+                machine.SetSingleValue(rootKey, _root + "log" + Path.DirectorySeparatorChar);
+                service = Process.Start(new ProcessStartInfo("mono-service",
+                    string.Format("--no-daemon -l:{0} {1}", lockFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dorsavan.LogServer.exe"))) { UseShellExecute = false });
+                Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 1));
+
+                using (var client = new AppLogClient())
                 {
-                    database.SetValue("rootPath-0", _root + "log" + Path.DirectorySeparatorChar);
-                    database.Flush();
-                    service = Process.Start(new ProcessStartInfo("mono-service",
-                        string.Format("--no-daemon -l:{0} {1}", lockFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dorsavan.LogServer.exe"))) { UseShellExecute = false });
-                    Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 1));
-
-                    using (var client = new AppLogClient())
-                    {
-                        client.SendAppEvent((int)AppEventPriorityEnum.AEP_ServiceStart, null, new Property("Cp.SerName", probe));
-                    }
-                    AppLogClient.QuickSendException(new InvalidOperationException(probe));
-                    Assert.Equal(2, AllEvents().Count(e => e.PropertyCollection.Any(p => p.Value == probe)));
-
-                    licence.SetValue("restartProbe-0", probe);
-                    licence.Flush();
-                    Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 2));
-                    Assert.Equal(1, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
-
-                    Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
-                    Assert.True(service.WaitForExit(20000));
-                    Assert.Equal(2, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
-                    Assert.Empty(Directory.GetFiles(_root, "*tmpXml*", SearchOption.AllDirectories));
+                    client.SendAppEvent((int)AppEventPriorityEnum.AEP_ServiceStart, null, new Property("Cp.SerName", probe));
                 }
-                finally
+                AppLogClient.QuickSendException(new InvalidOperationException(probe));
+                Assert.Equal(2, AllEvents().Count(e => e.PropertyCollection.Any(p => p.Value == probe)));
+
+                machine.SetSingleValue(licenceKey, probe);
+                Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 2));
+                Assert.Equal(1, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
+
+                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
+                Assert.True(service.WaitForExit(20000));
+                Assert.Equal(2, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
+                Assert.Empty(Directory.GetFiles(_root, "*tmpXml*", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                if (service != null && !service.HasExited)
                 {
-                    if (service != null && !service.HasExited)
-                    {
-                        service.Kill();
-                    }
-                    licence.DeleteValue("restartProbe-0", false);
-                    if (oldRoot != null)
-                    {
-                        database.SetValue("rootPath-0", oldRoot);
-                    }
-                    else
-                    {
-                        database.DeleteValue("rootPath-0", false);
-                    }
+                    service.Kill();
                 }
+                machine.DeleteProperty(licenceKey);
+                if (oldRoot != null)
+                {
+                    machine.SetSingleValue(rootKey, oldRoot);
+                }
+                else
+                {
+                    machine.DeleteProperty(rootKey);
+                }
+                machine.ClearSetting(state);
+                machine.ImportFromPropertyArray(oldState);
             }
         }
 
