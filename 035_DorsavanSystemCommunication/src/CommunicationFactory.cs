@@ -72,7 +72,14 @@ namespace Dorsavan.SystemCommunication
             {
                 return;
             }
+            SendEventIntern(operationEvent, timeout);
+        }
 
+        /// <summary>
+        /// The send past the licence check.
+        /// </summary>
+        internal static void SendEventIntern(OperationEvent operationEvent, int timeout)
+        {
             WriteLog("SendEvent() start; event id", operationEvent.Id);
 
             ServiceState.ServiceState serviceState = new ServiceState.ServiceState();
@@ -176,8 +183,8 @@ namespace Dorsavan.SystemCommunication
                 {
                     WriteLog("GetProxy() create factory");
 
-                    var bindingSubscriptionServer = new NetNamedPipeBinding();
-                    var addressSubscriptionServer = new EndpointAddress("net.pipe://localhost/SubscriptionServer");
+                    var bindingSubscriptionServer = WcfObject.GetLocalBinding();
+                    var addressSubscriptionServer = new EndpointAddress(WcfObject.GetLocalAddress("SubscriptionServer", WcfObject.SUBSCRIPTION_SERVER_PORT));
 
                     _factoryDisposable = WcfObject.GetFactory<ISubscriptionServer>
                         (new ChannelFactory<ISubscriptionServer>(bindingSubscriptionServer, addressSubscriptionServer));

@@ -5,6 +5,8 @@ using Dorsavan.Licence;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using Config = Dorsavan.Configuration;
@@ -12,8 +14,9 @@ using Config = Dorsavan.Configuration;
 namespace Dorsavan.SystemCommunication
 {
     /// <summary>
-    /// Process-wide receiver: one hosted pipe endpoint per subscription id, fanning each incoming
-    /// event out to every in-process subscriber.
+    /// Process-wide receiver: one hosted endpoint per subscription id, fanning each incoming event
+    /// out to every in-process subscriber. The server is told the endpoint's address when
+    /// subscribing.
     /// </summary>
     public class EventForwarder : IEventReceiver
     {
@@ -130,7 +133,7 @@ namespace Dorsavan.SystemCommunication
                 this.CreateHost();
                 WriteLog("Subscribe() subscribe; subscriber", _subscriptionId);
 
-                cp.Base.SubscriptionRequest(this._subscriptionId, null);
+                cp.Base.SubscriptionRequest(this._subscriptionId, this._hostDisposable.Base.Description.Endpoints[0].Address.Uri.ToString());
             }
             WriteLog("Subscribe() end; subscriber", _subscriptionId);
         }
@@ -177,15 +180,27 @@ namespace Dorsavan.SystemCommunication
                 {
                     WriteLog("CreateHost() create host; subscriber", _subscriptionId);
 
-                    Uri address = new Uri("net.pipe://localhost/A-" + this._subscriptionId + "/WcfServer-" + this._subscriptionId);
+                    Uri address = WcfObject.GetLocalAddress("A-" + this._subscriptionId + "/WcfServer-" + this._subscriptionId, GetFreePort());
                     // WCF creates EventForwarder_WcfService instances, which route back to this
                     // singleton.
                     _hostDisposable = WcfObject.GetHost(new ServiceHost(typeof(EventForwarder_WcfService)));
-                    _hostDisposable.Base.AddServiceEndpoint(typeof(IEventReceiver), new NetNamedPipeBinding(), address);
+                    _hostDisposable.Base.AddServiceEndpoint(typeof(IEventReceiver), WcfObject.GetLocalBinding(), address);
                     _hostDisposable.Base.Open();
                 }
             }
             WriteLog("CreateHost() end; subscriber", _subscriptionId);
+        }
+
+        /// <summary>
+        /// A loopback port free at this moment; only the net.tcp endpoint under Mono uses it.
+        /// </summary>
+        private static int GetFreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private void DestroyHost()

@@ -32,6 +32,11 @@ namespace Dorsavan.SystemCommunication
         /// </summary>
         private string _subscriptionId;
 
+        /// <summary>
+        /// The address of the subscriber's endpoint, as the subscriber told it.
+        /// </summary>
+        private string _address;
+
         #endregion PRIVATE FIELD
 
         #region PUBLIC PROPERTY
@@ -52,11 +57,13 @@ namespace Dorsavan.SystemCommunication
         /// Constructor that initializes it with the subscriptionId.
         /// </summary>
         /// <param name="subscriptionId">A unique Id <see cref="http://en.wikipedia.org/wiki/Universally_unique_identifier"/> that represents the subsciber.</param>
-        public EventReceiver_WcfProxy(string subscriptionId)
+        /// <param name="address">The address of the subscriber's endpoint.</param>
+        public EventReceiver_WcfProxy(string subscriptionId, string address)
         {
             if (subscriptionId == null) throw new ArgumentNullException("subscriptionId");
 
             _subscriptionId = subscriptionId;
+            _address = address;
         }
 
         #endregion .ctor
@@ -120,7 +127,7 @@ namespace Dorsavan.SystemCommunication
         }
 
         /// <summary>
-        /// Creates an instance for WcfProxy that is using underlying factory via named pipe channel.
+        /// Creates an instance for WcfProxy that is using underlying factory via the local channel.
         /// </summary>
         /// <returns>Returns a WCF client.</returns>
         private WcfObject<IEventReceiver> GetProxy()
@@ -134,8 +141,8 @@ namespace Dorsavan.SystemCommunication
 
                 _factoryDisposable = WcfObject.GetFactory<IEventReceiver>(
                     new System.ServiceModel.ChannelFactory<IEventReceiver>(
-                        new System.ServiceModel.NetNamedPipeBinding(),
-                        new System.ServiceModel.EndpointAddress(string.Concat("net.pipe://localhost/A-", _subscriptionId, "/WcfServer-", _subscriptionId))
+                        WcfObject.GetLocalBinding(),
+                        new System.ServiceModel.EndpointAddress(_address)
                     )
                 );
 

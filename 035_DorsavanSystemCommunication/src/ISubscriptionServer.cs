@@ -9,7 +9,7 @@ namespace Dorsavan.SystemCommunication
         #region responsibility of WCF-client
 
         [OperationContract]
-        void SubscriptionRequest(String subscriptionId, object param /*may be a ConfigInitRequest*/);
+        void SubscriptionRequest(String subscriptionId, object param /*the address of the subscriber's endpoint*/);
 
         #endregion
 

@@ -20,7 +20,7 @@ namespace Dorsavan.SystemCommunication
         internal OperationEvent()
         {
         }
-        public OperationEvent(int eventId, XmlProperty xmlProperty, params Property[] properties)
+        public OperationEvent(int eventId, XmlProperty xmlProperty = null, params Property[] properties)
         {
             this.Id = eventId;
             this.XmlProperty = xmlProperty;

@@ -35,9 +35,9 @@ namespace Dorsavan.SystemCommunication
         private readonly Dictionary<String, EventReceiver_WcfProxy> _subscriberList = new Dictionary<String, EventReceiver_WcfProxy>();
         // _subscriberList is protected by locking access since many threads use it
         private Object _subscriberListLock = new Object();
-        protected virtual EventReceiver_WcfProxy Init(String subscriptionId)
+        protected virtual EventReceiver_WcfProxy Init(String subscriptionId, object param)
         {
-            var proxy = new EventReceiver_WcfProxy(subscriptionId);
+            var proxy = new EventReceiver_WcfProxy(subscriptionId, (String)param);
             return proxy;
         }
 
@@ -153,7 +153,7 @@ namespace Dorsavan.SystemCommunication
         /// Called (by WCF-client) to subscribe as an observer
         /// </summary>
         /// <param name="subscriptionId">key for subscription list</param>
-        /// <param name="param">it's a ConfigInitRequest for ConfigurationSubscriptionServer</param>
+        /// <param name="param">the address of the subscriber's endpoint</param>
         public void SubscriptionRequest(String subscriptionId, object param)
         {
             if (subscriptionId == null)
@@ -169,7 +169,7 @@ namespace Dorsavan.SystemCommunication
                     return;
                 }
 
-                var channel = Init(subscriptionId);
+                var channel = Init(subscriptionId, param);
                 _subscriberList.Add(subscriptionId, channel);
             }
             WriteLog("SubscriptionRequest() end; subscriber", subscriptionId);
