@@ -58,10 +58,10 @@ namespace Talderia.Dorsavan.Main.Report
       sb.Append("<html><head><title>OptimUser</title><link rel='stylesheet' href='style.css' /></head><body>");
       GenerateSummary(sb);
 
-      // In Users mode the overview totals come from the home screen. In other modes they come from
+      // On the home screen the overview totals come from the home screen. Otherwise they come from
       // the pie chart, and only the tabs that are selected add a section, so several sections can
       // appear in one report.
-      if (_parent.MainScreenMode == EScreenMode.Users)
+      if (_parent.MainScreenMode == EScreenMode.Home)
       {
         NumberChartViewModel sumVM = _parent.HomeScreenViewModel.Overview.SumVM;
         GenerateLegend(sb, sumVM.Working, sumVM.Neutral, sumVM.NonWorking, sumVM.Pause);

@@ -162,7 +162,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
             DataLayer.GetApplicationResult res = MainWindow.DataProvider
 						.GetApplication(_howManyRowReload, 0, SearchText, from, to, fromTime, toTime, model.DayOfWeek, filter,
 						                new List<long>(ul), cl, columnIndex,
-						                AppMainViewModel.SortKindAsc ? EOrder.ASC : EOrder.DESC);
+						                AppMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 
 		    // Every row object is replaced below, so the selection starts empty.
 		    AppMainViewModel.SelectedRows = new List<AppDomainPauseVM>();
@@ -221,7 +221,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
             DataLayer.GetApplicationResult res = MainWindow.DataProvider
 						.GetApplication(count, _howManyRowReload, SearchText, args.From, args.To, args.FromTime, args.ToTime, model.DayOfWeek, filter,
 						                new List<long>(ul), cl, columnIndex,
-						                AppMainViewModel.SortKindAsc ? EOrder.ASC : EOrder.DESC);
+						                AppMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 
 			// The offset advances by the requested count, not by the number of rows returned.
 			_howManyRowReload += count;

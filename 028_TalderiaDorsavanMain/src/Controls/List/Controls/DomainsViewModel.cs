@@ -204,7 +204,8 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 			var viewType = ApplyFilter(_popModel);
 			var model = App.DorsavanConfiguration;
 			var nextRows = model.LoadRowCountMore();
-			var datasource = MainWindow.DataProvider.GetWeb(nextRows, _howManyRowReload, SearchText, toolBarModel.From, toolBarModel.To, toolBarModel.FromTime, toolBarModel.ToTime
+			var argument = GetArgumentForDbProvider(toolBarModel);
+			var datasource = MainWindow.DataProvider.GetWeb(nextRows, _howManyRowReload, SearchText, argument.From, argument.To, argument.FromTime, argument.ToTime
 				, toolBarModel.DayOfWeek, viewType, new List<long>(selectedUsers), selectedComputers, sort,
 				(EOrder)(DomainMainViewModel.SortKindAsc ? 0 : 1));
 

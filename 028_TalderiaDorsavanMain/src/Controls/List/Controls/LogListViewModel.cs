@@ -151,7 +151,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 
             if (popModel.ShowWorking)
             {
-                etf |= ETypeFilter.Working;
+                etf |= ETypeFilter.Allow;
             }
 
             if (popModel.ShowNeutral)
@@ -161,7 +161,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 
             if (popModel.ShowNonWorking)
             {
-                etf |= ETypeFilter.NonWorking;
+                etf |= ETypeFilter.Deny;
             }
 
             return etf;
@@ -182,13 +182,13 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
         public abstract void UnselectSelectedRows();
 
         /// <summary>
-        /// With the Select interval and a SelectedTime, the query is narrowed to one hour of one
-        /// day. Example: From at midnight of day D plus SelectedTime 2.14:30 gives From = To = day
+        /// With the Day interval (one chart point per hour) and a SelectedTime, the query is
+        /// narrowed to one hour of one day. Example: From at midnight of day D plus SelectedTime 2.14:30 gives From = To = day
         /// D+2, with 14:00 to 15:00.
         /// </summary>
         protected DbProviderCallArgument GetArgumentForDbProvider(ToolBarWithIntervalsModel model)
         {
-            if (model.SelectedInterval == ESelectedInterval.Select)
+            if (model.SelectedInterval == ESelectedInterval.Day)
             {
                 if (model.SelectedTime != null)
                 {

@@ -139,7 +139,8 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 			var model = App.DorsavanConfiguration; 
 			var nextRows = model.LoadRowCountMore();
 
-			var datasource = MainWindow.DataProvider.GetPause(nextRows, _howManyRowReload, toolBarModel.From, toolBarModel.To, toolBarModel.FromTime, toolBarModel.ToTime
+			var argument = GetArgumentForDbProvider(toolBarModel);
+			var datasource = MainWindow.DataProvider.GetPause(nextRows, _howManyRowReload, argument.From, argument.To, argument.FromTime, argument.ToTime
 				, toolBarModel.DayOfWeek, new List<long>(selectedUsers), selectedComputers, sort,
 				(EOrder)(PauseMainViewModel.SortKindAsc ? 0 : 1));
 
