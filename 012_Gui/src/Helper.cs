@@ -40,13 +40,22 @@ namespace Gui
             string filePath = Path.Combine(Directory.GetCurrentDirectory(), "config.ini");
             // The buffer holds 1000 chars but only 260 are passed as nSize, so longer values come
             // back cut to 259 characters; a missing key yields the "" default.
-            GetPrivateProfileString(
+            try
+            {
+                GetPrivateProfileString(
                         "DRARONIA-SETUP",
                         propertyName,
                         "",
                         lpReturnedString,
                         260,
                         filePath);
+            }
+            catch (TypeLoadException)
+            {
+                // kernel32 is Windows only (Mono throws EntryPointNotFound/DllNotFound): the
+                // stand-in reads the same INI file.
+                Kernel32.PrivateProfile.GetPrivateProfileString("DRARONIA-SETUP", propertyName, "", lpReturnedString, 260, filePath);
+            }
 
             string result = lpReturnedString.ToString();
             // A missing key, a missing config.ini and a value set to empty all end here alike, as

@@ -170,7 +170,9 @@ namespace Dorsavan.Data2Db
 
             private DbWorkstation FindOrCreateWorkstationByCode(Workstation workstation)
             {
-                DbWorkstation workstationEntity = _dataProvider.Workstations.FindByCode(workstation.WorkstationCode);
+                // The workstation description carries its code as text; AppDb keeps it as a Guid.
+                Guid workstationCode = new Guid(workstation.WorkstationCode);
+                DbWorkstation workstationEntity = _dataProvider.Workstations.FindByCode(workstationCode);
 
                 if (workstationEntity == null)
                 {
@@ -178,7 +180,7 @@ namespace Dorsavan.Data2Db
                     // Server datetime (1753-01-01) so that non-null columns are filled.
                     workstationEntity = new DbWorkstation()
                     {
-                        WorkstationCode = workstation.WorkstationCode,
+                        WorkstationCode = workstationCode,
                         Name = workstation.WorkstationName,
                         WSid = workstation.Wsid,
                         DSid = workstation.Dsid,

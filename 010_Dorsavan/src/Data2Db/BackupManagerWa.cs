@@ -52,6 +52,14 @@ namespace Dorsavan.Data2Db
                 return;
             }
 
+            ImportWaDataFiles();
+        }
+
+        /// <summary>
+        /// The import itself, past the licence check.
+        /// </summary>
+        internal void ImportWaDataFiles()
+        {
             string waDataFolder = _configurationProvider.Local.ClientManagementService.WaDataPath.GetValue();
             string backupFolder = _configurationProvider.Local.Data2Db.WaDataBackupPath.GetValue();
 
