@@ -13,13 +13,16 @@ namespace Talderia.Dorsavan.PieGraph
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
+            // A value that is not a number yet (a binding not resolved) counts as 0.
+            double[] numbers = new double[values.Length];
             double total = 0;
-            foreach (object value in values)
+            for (int i = 0; i < values.Length; i++)
             {
-                total += System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                numbers[i] = values[i] is IConvertible ? System.Convert.ToDouble(values[i], CultureInfo.InvariantCulture) : 0;
+                total += numbers[i];
             }
 
-            double part = System.Convert.ToDouble(values[(int)(ERowTypeEx2)parameter], CultureInfo.InvariantCulture);
+            double part = numbers[(int)(ERowTypeEx2)parameter];
             double percent = total > 0 ? Math.Round(part * 100 / total) : 0;
             return percent.ToString("0", culture ?? CultureInfo.CurrentCulture) + " %";
         }
