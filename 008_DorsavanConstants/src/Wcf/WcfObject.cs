@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Transactions;
 
 namespace Dorsavan.Constants.Wcf
 {
@@ -68,11 +70,23 @@ namespace Dorsavan.Constants.Wcf
     /// </summary>
     public class WcfObject<T> : IDisposable
     {
+        private static readonly PropertyInfo MonoCurrentTransaction = WcfObject.IsMono
+            ? typeof(Transaction).GetProperty("CurrentInternal", BindingFlags.Static | BindingFlags.NonPublic)
+            : null;
+
         public T Base { get; private set; }
+
+        /// <summary>
+        /// Mono's WCF leaves an ambient transaction (or a completed scope) on the thread when it
+        /// calls or closes, which later database connections would join; Dispose puts the
+        /// thread's transaction back as it was when the object was wrapped.
+        /// </summary>
+        private readonly object _transaction;
 
         public WcfObject(T baseObject)
         {
             Base = baseObject;
+            _transaction = MonoCurrentTransaction == null ? null : MonoCurrentTransaction.GetValue(null);
         }
 
         public void Dispose()
@@ -96,6 +110,13 @@ namespace Dorsavan.Constants.Wcf
             catch (Exception)
             {
                 communicationObject.Abort();
+            }
+            finally
+            {
+                if (MonoCurrentTransaction != null)
+                {
+                    MonoCurrentTransaction.SetValue(null, _transaction);
+                }
             }
         }
     }
