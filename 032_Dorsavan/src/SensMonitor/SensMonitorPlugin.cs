@@ -42,7 +42,14 @@ namespace Dorsavan.SensMonitor
             {
                 return 0;
             }
+            return InitIntern();
+        }
 
+        /// <summary>
+        /// The init past the licence check.
+        /// </summary>
+        internal int InitIntern()
+        {
             // Stays 0 because no step below changes it.
             int rval = 0;
             WriteLog(ModuleName + " init start");
@@ -141,15 +148,22 @@ namespace Dorsavan.SensMonitor
 
         public void ReceiveEvent(OperationEvent operationEvent)
         {
+            // Checked on every event, not only in Init, so events stop being logged once the
+            // licence is no longer valid.
+            if (!LicenceChecker.IsValid())
+            {
+                return;
+            }
+            ReceiveEventIntern(operationEvent);
+        }
+
+        /// <summary>
+        /// The receive past the licence check.
+        /// </summary>
+        internal void ReceiveEventIntern(OperationEvent operationEvent)
+        {
             try
             {
-                // Checked on every event, not only in Init, so events stop being logged once the
-                // licence is no longer valid.
-                if (!LicenceChecker.IsValid())
-                {
-                    return;
-                }
-
 
                 if (operationEvent == null)
                 {
@@ -320,8 +334,8 @@ namespace Dorsavan.SensMonitor
             AppEvent appEvent = CreateSensEvent(eventId, sessionId, userDomain, userName, userSid);
 
 
-            // Stop the repeat before sending the unlock, so no further locked event follows it.
-            if (appEvent.Id == (int)TimestampId.USER_UNLOCK)
+            // Stop the repeat before sending the unlock or logoff, so no further locked event follows it.
+            if (appEvent.Id == (int)TimestampId.USER_UNLOCK || appEvent.Id == (int)TimestampId.USER_LOGOFF)
             {
                 lockedLogTimer.Stop();
                 lockedEvent = null;

@@ -125,12 +125,11 @@ namespace Dorsavan.SystemCommunicationService
 
             try
             {
-                var netPipe = new Uri("net.pipe://localhost/SubscriptionServer");
-                // No base addresses are given because the endpoint below uses a full net.pipe
-                // address.
+                var address = WcfObject.GetLocalAddress("SubscriptionServer", WcfObject.SUBSCRIPTION_SERVER_PORT);
+                // No base addresses are given because the endpoint below uses a full address.
                 var host = Constants.Wcf.WcfObject.GetHost(new ServiceHost(new SubscriptionServer(), new Uri[] { }));
-                // A named-pipe binding only takes connections from processes on this machine.
-                host.Base.AddServiceEndpoint(typeof(ISubscriptionServer), new NetNamedPipeBinding (), netPipe);
+                // The local binding only takes connections from processes on this machine.
+                host.Base.AddServiceEndpoint(typeof(ISubscriptionServer), WcfObject.GetLocalBinding(), address);
 
                 ServiceDebugBehavior debug = host.Base.Description.Behaviors.Find<ServiceDebugBehavior>();
                 // ServiceDebugBehavior may already be in the description, so it is changed there
