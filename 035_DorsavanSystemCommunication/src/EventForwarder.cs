@@ -40,8 +40,8 @@ namespace Dorsavan.SystemCommunication
         private static object _lockHost = new object();
 
         /// <summary>
-        /// Obtained once from the server and kept across unsubscribe and resubscribe, so the pipe
-        /// address stays stable.
+        /// Obtained once from the server and kept across unsubscribe and resubscribe, so the
+        /// endpoint's path stays stable (under Mono its port is new at each subscribe).
         /// </summary>
         private string _subscriptionId;
 
