@@ -98,9 +98,15 @@ namespace Dorsavan.AppLog
             }
         }
 
+        /// <summary>
+        /// Creates a WA event without a time: the callers send such an event again and again, and
+        /// the log server stamps each one with the time it arrives.
+        /// </summary>
         public static AppEvent CreateWaEvent(int id, XmlProperty xmlProperty, params Property[] properties)
         {
-            return CreateEvent(AppEventType.Wa, id, xmlProperty, properties);
+            AppEvent appEvent = CreateEvent(AppEventType.Wa, id, xmlProperty, properties);
+            appEvent.PropertyCollection.RemoveAll(property => property.Name == PropertyName.Time);
+            return appEvent;
         }
 
         public static void QuickSendException(Exception ex)
