@@ -1,8 +1,6 @@
 using System;
-using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Transactions;
 
 namespace Dorsavan.Constants.Wcf
 {
@@ -36,7 +34,12 @@ namespace Dorsavan.Constants.Wcf
         {
             if (IsMono)
             {
-                return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize, ReaderQuotas = { MaxStringContentLength = maxMessageSize, MaxArrayLength = maxMessageSize } };
+                // Mono's transaction-flow element (transaction flow is off here anyway) leaves an
+                // ambient transaction on every thread that opens, calls or closes the channel, which
+                // later database connections would join; the binding goes without it.
+                var binding = new CustomBinding(new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize, ReaderQuotas = { MaxStringContentLength = maxMessageSize, MaxArrayLength = maxMessageSize } });
+                binding.Elements.Remove<TransactionFlowBindingElement>();
+                return binding;
             }
             return new NetNamedPipeBinding { MaxReceivedMessageSize = maxMessageSize, MaxBufferSize = maxMessageSize, MaxBufferPoolSize = maxMessageSize, ReaderQuotas = { MaxStringContentLength = maxMessageSize, MaxArrayLength = maxMessageSize } };
         }
@@ -70,23 +73,11 @@ namespace Dorsavan.Constants.Wcf
     /// </summary>
     public class WcfObject<T> : IDisposable
     {
-        private static readonly PropertyInfo MonoCurrentTransaction = WcfObject.IsMono
-            ? typeof(Transaction).GetProperty("CurrentInternal", BindingFlags.Static | BindingFlags.NonPublic)
-            : null;
-
         public T Base { get; private set; }
-
-        /// <summary>
-        /// Mono's WCF leaves an ambient transaction (or a completed scope) on the thread when it
-        /// calls or closes, which later database connections would join; Dispose puts the
-        /// thread's transaction back as it was when the object was wrapped.
-        /// </summary>
-        private readonly object _transaction;
 
         public WcfObject(T baseObject)
         {
             Base = baseObject;
-            _transaction = MonoCurrentTransaction == null ? null : MonoCurrentTransaction.GetValue(null);
         }
 
         public void Dispose()
@@ -110,13 +101,6 @@ namespace Dorsavan.Constants.Wcf
             catch (Exception)
             {
                 communicationObject.Abort();
-            }
-            finally
-            {
-                if (MonoCurrentTransaction != null)
-                {
-                    MonoCurrentTransaction.SetValue(null, _transaction);
-                }
             }
         }
     }
