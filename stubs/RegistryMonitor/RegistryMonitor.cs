@@ -28,6 +28,12 @@ namespace RegistryUtils
         private Thread _thread;
         private volatile bool _stopping;
 
+        /// <summary>
+        /// The monitors of one process poll one at a time, handlers included: in Mono's registry a
+        /// key read while another monitor closes a handle of it fails, which ended that monitor.
+        /// </summary>
+        private static readonly object PollLock = new object();
+
         public event EventHandler RegChanged;
         public event ErrorEventHandler Error;
 
@@ -107,12 +113,15 @@ namespace RegistryUtils
                 Thread.Sleep(POLL_INTERVAL_MS);
                 try
                 {
-                    string now = Snapshot();
-                    if (now != last)
+                    lock (PollLock)
                     {
-                        RegChanged?.Invoke(this, EventArgs.Empty);
+                        string now = Snapshot();
+                        if (now != last)
+                        {
+                            RegChanged?.Invoke(this, EventArgs.Empty);
+                        }
+                        last = now;
                     }
-                    last = now;
                 }
                 catch (Exception ex)
                 {

@@ -52,7 +52,7 @@ namespace Dorsavan.Tests.Configuration
             }
             var fresh = new ConfigurationProvider();
             Assert.Equal(string.Empty, fresh.Local.Common.Email.GetValue());
-            Assert.Empty(fresh.Local.CoreService.Clients.GetValue());
+            Assert.Equal(fresh.Local.CoreService.Clients.DefaultValue, fresh.Local.CoreService.Clients.GetValue());
             Assert.True(fresh.Local.Common.FirstRun.GetValue());
         }
 

@@ -1,7 +1,7 @@
 namespace Dorsavan.Configuration.Provider
 {
     /// <summary>
-    /// Client list for the core service; empty by default.
+    /// Client list for the core service ("AssemblyName;Version;Full.Class.Name"); by default the plug-ins it hosts.
     /// </summary>
     public class Local_CoreService
     {
@@ -11,7 +11,7 @@ namespace Dorsavan.Configuration.Provider
             {
                 if (_clients == null)
                 {
-                    _clients = new StringListItem(_configuration, "local.coreService.clients#", new string[0]);
+                    _clients = new StringListItem(_configuration, "local.coreService.clients#", new[] { "Dorsavan.Data2Db;1.0.0.0;Dorsavan.Data2Db.Data2DbPlugin", "Dorsavan.GarbageManager;1.0.0.0;Dorsavan.GarbageManager.GarbageManagerPlugin", "Dorsavan.Operator;1.0.0.0;Dorsavan.Operator.OperatorPlugin", "Dorsavan.SettingManager;1.0.0.0;Dorsavan.SettingManager.SettingManagerPlugin", "Dorsavan.UpdateManager;1.0.0.0;Dorsavan.UpdateManager.UpdateManagerPlugin", "Dorsavan.UsageStatisticsManager;1.0.0.0;Dorsavan.UsageStatisticsManager.UsageStatisticsManagerPlugin" });
                 }
                 return _clients;
             }

@@ -1,7 +1,7 @@
 namespace Dorsavan.Configuration.Provider
 {
     /// <summary>
-    /// Client list for the system service; empty by default.
+    /// Client list for the system service ("AssemblyName;Version;Full.Class.Name"); by default the plug-ins it hosts.
     /// </summary>
     public class Local_SystemService
     {
@@ -11,7 +11,7 @@ namespace Dorsavan.Configuration.Provider
             {
                 if (_clients == null)
                 {
-                    _clients = new StringListItem(_configuration, "local.systemService.clients#", new string[0]);
+                    _clients = new StringListItem(_configuration, "local.systemService.clients#", new[] { "Dorsavan.SystemCommunicationService;1.0.0.0;Dorsavan.SystemCommunicationService.SystemCommunicationServicePlugin", "Dorsavan.SensMonitor;1.0.0.0;Dorsavan.SensMonitor.SensMonitorPlugin" });
                 }
                 return _clients;
             }

@@ -1,7 +1,7 @@
 namespace Dorsavan.Configuration.Provider
 {
     /// <summary>
-    /// Client list for the user service; empty by default.
+    /// Client list for the user service ("AssemblyName;Version;Full.Class.Name"); by default the plug-ins it hosts.
     /// </summary>
     public class Local_UserService
     {
@@ -11,7 +11,7 @@ namespace Dorsavan.Configuration.Provider
             {
                 if (_clients == null)
                 {
-                    _clients = new StringListItem(_configuration, "local.userService.clients#", new string[0]);
+                    _clients = new StringListItem(_configuration, "local.userService.clients#", new[] { "Dorsavan.PauseMonitor;1.0.0.0;Dorsavan.PauseMonitor.PauseMonitorPlugin" });
                 }
                 return _clients;
             }

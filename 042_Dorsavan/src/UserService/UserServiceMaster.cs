@@ -21,6 +21,12 @@ namespace Dorsavan.UserService
     private static Process _parentProcess;
     private static EventWaitHandle _dieSignal;
     private static Mutex _processSingletonObject;
+    /// <summary>
+    /// Under Mono named mutexes and events do not cross processes: there the singleton and a die
+    /// signal set by another process are announced through ServiceState instead.
+    /// </summary>
+    private static readonly bool IS_MONO = Type.GetType("Mono.Runtime") != null;
+    private static string _dieSignalName;
 
     private static void Main(string[] args)
     {
@@ -32,6 +38,14 @@ namespace Dorsavan.UserService
         WriteLog("UserServiceMaster.Main() invalid licence");
         return;
       }
+      Run(args);
+    }
+
+    /// <summary>
+    /// The run past the licence check.
+    /// </summary>
+    internal static void Run(string[] args)
+    {
       // Checked after the licence, so an unlicensed start never claims the singleton name.
       if (!IsFirst())
       {
@@ -50,7 +64,7 @@ namespace Dorsavan.UserService
       // OnParentDie.
       do
       {}
-      while (_dieSignal == null || !_dieSignal.WaitOne(TIMEOUT));
+      while (_dieSignal == null || !_dieSignal.WaitOne(TIMEOUT) && !(IS_MONO && new ServiceState.ServiceState().IsRunning(_dieSignalName)));
 
       WriteLog("UserServiceMaster.Main() plugins stop");
       _pluginServer.Stop();
@@ -63,9 +77,13 @@ namespace Dorsavan.UserService
     private static bool IsFirst()
     {
       bool result = false;
+      if (IS_MONO && new ServiceState.ServiceState().IsRunning(PROCESS_SINGLETON_NAME))
+        return false;
       // The mutex is kept in a static field so it stays owned for the whole run; createdNew is
       // false when another process already holds this name.
       _processSingletonObject = new Mutex(false, PROCESS_SINGLETON_NAME, out result);
+      if (IS_MONO && result)
+        new ServiceState.ServiceState().NotifyOfStart(PROCESS_SINGLETON_NAME);
       return result;
     }
     private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs args)
@@ -90,6 +108,7 @@ namespace Dorsavan.UserService
         }
       }
       WriteLog("UserServiceMaster.Init() die signal name", dieSignalName);
+      _dieSignalName = dieSignalName;
       bool createdNew = false;
       // Manual reset, so once set the signal stays set and the wait loop cannot miss it.
       _dieSignal = new EventWaitHandle(false, EventResetMode.ManualReset, dieSignalName, out createdNew);
@@ -146,6 +165,8 @@ namespace Dorsavan.UserService
         _parentProcess.Dispose();
       if (_processSingletonObject != null)
         _processSingletonObject.Close();
+      if (IS_MONO)
+        new ServiceState.ServiceState().NotifyOfStop(PROCESS_SINGLETON_NAME);
       return true;
     }
     private static void OnParentDie(object obj, EventArgs args)
