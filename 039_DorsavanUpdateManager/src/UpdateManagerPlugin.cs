@@ -205,7 +205,7 @@ namespace Dorsavan.UpdateManager
                 delete = true;
 
                 ProcessStartInfo si = new ProcessStartInfo();
-                si.FileName = String.Format(@"{0}\msiexec.exe", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                si.FileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "msiexec.exe");
                 si.Arguments = String.Format(@"/i ""{0}"" /quiet /norestart /l*vx ""{1}"" FROM_VERSION={2} TO_VERSION={3}", msi, Path.Combine(Path.GetTempPath(), "ou_upg.log"), inst.FromVersion, inst.ToVersion);
                 si.CreateNoWindow = false;
                 si.UseShellExecute = false;

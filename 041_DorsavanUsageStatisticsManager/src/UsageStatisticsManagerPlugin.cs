@@ -7,6 +7,7 @@ namespace Dorsavan.UsageStatisticsManager
     using Dorsavan.Scheduler.Triggers;
     using Talderia.Dorsavan.DataLayer;
     using Dorsavan.AppLog;
+    using Dorsavan.UsageStatisticsManager.UsageStatistics;
 
     /// <summary>
     /// Sends usage statistics once at startup and then on the SendCron schedule until the die
@@ -96,11 +97,11 @@ namespace Dorsavan.UsageStatisticsManager
             RuleResult statistics = provider.GetStatistics();
 
             UsageStatisticsData data = new UsageStatisticsData();
-            var installDate = Licence.LicenceUtils.GetProductInstallDateFromRegistry();
+            var installDate = global::Licence.LicenceUtils.GetProductInstallDateFromRegistry();
             // The registry value is parsed with the invariant culture, so the result does not
             // depend on the service account's locale. A missing or malformed value throws here.
             data.InstallDate = DateTime.Parse(installDate, System.Globalization.CultureInfo.InvariantCulture);
-            data.LicenceState = Licence.LicenceUtils.GetLicenceInfo().LicenceState;
+            data.LicenceState = ToLicenceStateAdvanced(global::Licence.LicenceUtils.GetLicenceInfo().LicenceState);
 
             data.RunGuiCounter = _configuration.AppData.Gui.Statistics.RunCounter.GetValue();
             TimeSpan time = _configuration.AppData.Gui.Statistics.RunTimeTotal.GetValue();
@@ -120,9 +121,27 @@ namespace Dorsavan.UsageStatisticsManager
             // Only the user-set domain rule carries a neutral count.
             data.DomainUserRule.NeutralCount = statistics.DomainSetByUserNeutralCount;
 
-            data.InstallId = Licence.LicenceUtils.GetInstallId();
+            data.InstallId = global::Licence.LicenceUtils.GetInstallId();
             this.WriteLog("UsageStatisticsManagerPlugin.GetData() end");
             return data;
+        }
+
+        /// <summary>
+        /// The service's licence states have other numbers than Licence.LicenceState: each is
+        /// mapped by its meaning.
+        /// </summary>
+        private static ELicenceStateAdvanced ToLicenceStateAdvanced(global::Licence.LicenceState state)
+        {
+            switch (state)
+            {
+                case global::Licence.LicenceState.TRIAL: return ELicenceStateAdvanced.Trial;
+                case global::Licence.LicenceState.EXPIRED_TRIAL: return ELicenceStateAdvanced.ExpiredTrial;
+                case global::Licence.LicenceState.SALES: return ELicenceStateAdvanced.Sales;
+                case global::Licence.LicenceState.EXPIRED_SALES: return ELicenceStateAdvanced.ExpiredSales;
+                case global::Licence.LicenceState.FULL: return ELicenceStateAdvanced.Full;
+                case global::Licence.LicenceState.EXPIRED_FULL: return ELicenceStateAdvanced.ExpiredFull;
+                default: return ELicenceStateAdvanced.Expired30;
+            }
         }
 
         internal class Job : ISchedulerJob

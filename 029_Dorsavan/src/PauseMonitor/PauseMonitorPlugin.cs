@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Dorsavan.AppEvents;
 using Dorsavan.Constants;
 using Dorsavan.Licence;
 using Dorsavan.ServicePluginManager;
@@ -83,7 +84,8 @@ namespace Dorsavan.PauseMonitor
 
                     idlePauseStart = timeNow;
                     nextPausePoint = timeNow.AddMilliseconds(300000);
-                    wasPausePoint = true;
+                    // A pause that input ended at this point is already logged as ended.
+                    wasPausePoint = !idleInterupted;
                 }
                 
                 //Úplně přerušení idle
