@@ -12,6 +12,7 @@ using Talderia.Dorsavan.Interfaces;
 using Talderia.Dorsavan.LineChartLibrary.Graph;
 using Talderia.Dorsavan.Main.Controls;
 using Talderia.Dorsavan.Main.Controls.List.Controls;
+using Talderia.Dorsavan.Main.Licence.Panels;
 using Talderia.Dorsavan.Main.Report;
 using Talderia.Dorsavan.Navigation;
 using Talderia.Dorsavan.PieGraph;
@@ -35,6 +36,8 @@ namespace Talderia.Dorsavan.Main
         public static MainViewModel Instance { get; private set; }
 
         public DateTimeProvider DateTimeProvider { get; private set; }
+        public MenuViewModel MenuViewModel { get; private set; }
+        public LicencePanelViewModel LicencePanelViewModel { get; private set; }
         public SelectedTabManager SelectedTabManager { get; private set; }
         public ToolBarWithIntervalsViewModel ToolBarWithIntervalsViewModel { get; private set; }
         public SelectUserOrComputerViewModel SelectUserOrComputerViewModel { get; private set; }
@@ -88,6 +91,8 @@ namespace Talderia.Dorsavan.Main
             _isDockedPanel = configModel.IsDockedSideBar;
             DateTimeProvider = dateTimeProvider;
 
+            MenuViewModel = new MenuViewModel(this);
+            LicencePanelViewModel = new LicencePanelViewModel();
             SelectedTabManager = new SelectedTabManager();
             ToolBarWithIntervalsViewModel = new ToolBarWithIntervalsViewModel(this);
             GraphControlViewModel = new GraphControlViewModel(this, () => null);

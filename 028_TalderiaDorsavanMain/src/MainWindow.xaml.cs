@@ -1,5 +1,6 @@
 using System.Windows;
 using Talderia.Dorsavan.DataLayer;
+using Talderia.Dorsavan.Main.Licence;
 
 namespace Talderia.Dorsavan.Main
 {
@@ -13,6 +14,11 @@ namespace Talderia.Dorsavan.Main
         /// The WaDb database, set by App before the window is made.
         /// </summary>
         public static IDataProvider DataProvider { get; set; }
+
+        /// <summary>
+        /// The licence and its reminders, set by App before the window is made.
+        /// </summary>
+        public static LicenceManager LicenceManager { get; set; }
 
         public MainWindow(MainViewModel viewModel)
         {

@@ -269,6 +269,8 @@ namespace Talderia.Dorsavan.Main.Controls
 		{			
 			Licence1SelectActionWindow window = new Licence1SelectActionWindow();
 			window.Owner = Application.Current.MainWindow;
+			// Without its view model the dialog has no way to close.
+			window.SetVm(new Licence1ViewModel { Computers = MainWindow.DataProvider.GetComputers() });
 			window.ShowDialog();
 		}
 

@@ -13,6 +13,7 @@ namespace Talderia.Dorsavan.Main.Licence
   /// </summary>
   public class ActivateFreeViewModel : ViewModelBase
   {
+    FreeLicenceRenewalModel _model;
     string _email;
     public string Email
     {
@@ -37,6 +38,7 @@ namespace Talderia.Dorsavan.Main.Licence
 
     public ActivateFreeViewModel(FreeLicenceRenewalModel model)
     {
+      _model = model;
       Email = model.Email;
 
       PurchaseCommand = new RelayCommand(PurchaseAction);
@@ -67,7 +69,8 @@ namespace Talderia.Dorsavan.Main.Licence
       }
 
       // Progress is requested before the dialog closes; the renewal itself is driven by whoever
-      // handles these callbacks.
+      // handles these callbacks, with the address entered here.
+      _model.Email = Email;
       if (RequestShowProgress != null)
         RequestShowProgress();
       Close();

@@ -300,6 +300,9 @@ namespace Talderia.Dorsavan.Main.Licence.Panels
             RaisePropertyChanged(() => IsLicenceExpiredTrialControl);
             RaisePropertyChanged(() => IsLicenceSalesControl);
             RaisePropertyChanged(() => IsLicenceTrialControl);
+            RaisePropertyChanged(() => IsLicenceFreeControl);
+            RaisePropertyChanged(() => IsLicenceExpiredFree30Control);
+            RaisePropertyChanged(() => IsLicenceExpiredFreeControl);
 
             // Only the whole-day part is taken.
             LicenceValidityDays = LicenceInfo.LicenceValidityDays.Days;

@@ -1,0 +1,31 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Interop;
+
+namespace Talderia.Dorsavan.Main
+{
+    /// <summary>
+    /// Windows calls (user32) for the viewer's windows.
+    /// </summary>
+    public static class Native
+    {
+        private const int GWL_STYLE = -16;
+        private const int WS_SYSMENU = 0x80000;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
+
+        [DllImport("user32.dll")]
+        private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
+
+        /// <summary>
+        /// Takes the close button (the system menu) off the window's title bar.
+        /// </summary>
+        public static void HideCloseButton(Window window)
+        {
+            IntPtr hwnd = new WindowInteropHelper(window).Handle;
+            SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~WS_SYSMENU);
+        }
+    }
+}
