@@ -227,7 +227,7 @@ namespace Dorsavan.ClientManagementService
         /// <param name="objParams"></param>
         public void WriteLog(params object[] objParams)
         {
-            LogUtils.WriteLog(this.GetType().Name, objParams);
+            Dorsavan.Constants.LogUtils.WriteLog(this.GetType().Name, objParams);
         }
 
         #region IEventReceiver メンバ

@@ -125,10 +125,11 @@ namespace Dorsavan.ClientManagementService
             try
             {
                 DateTime time = ParseDateTime("String1", @params);
-                // String2 and String3 are read without a null check on the match; an absent
-                // property throws and is reported as Stat "1".
-                string password = @params.PropertyCollection.Find(x => x.Name == "String2").Value;
-                string checkCode = @params.PropertyCollection.Find(x => x.Name == "String3").Value;
+                // String2 (the check code) and String3 (the new password, encrypted) are read
+                // without a null check on the match; an absent property throws and is reported as
+                // Stat "1".
+                string checkCode = @params.PropertyCollection.Find(x => x.Name == "String2").Value;
+                string password = @params.PropertyCollection.Find(x => x.Name == "String3").Value;
 
                 int op = ParseInt("Int1", @params);
                 if (op != 1)
@@ -205,11 +206,11 @@ namespace Dorsavan.ClientManagementService
             {
                 #region read params
 
-                // Int1 to Int3 are parsed only to reject requests where they are missing or not
-                // integers; their values are not used here.
-                ParseInt("Int1", @params);
+                // Int1 (offset) and Int3 (total size) place the part in the file; Int2 is parsed
+                // only to reject requests where it is missing or not an integer.
+                int offset = ParseInt("Int1", @params);
                 ParseInt("Int2", @params);
-                ParseInt("Int3", @params);
+                int totalSize = ParseInt("Int3", @params);
                 string md5 = ParseString("Inte", @params);
 
                 #endregion
@@ -220,7 +221,7 @@ namespace Dorsavan.ClientManagementService
                 // request as received.
                 byte[] body = @params.ToBytes();
 
-                _serviceCore.StoreWaDataInternal(workstation, waDataPart, body, md5);
+                _serviceCore.StoreWaDataInternal(workstation, waDataPart, body, md5, offset, totalSize);
 
                 SetParameter(@params, "Stat", "0");
             }
@@ -255,9 +256,9 @@ namespace Dorsavan.ClientManagementService
             {
                 #region read params
 
-                ParseInt("Int1", @params);
+                int offset = ParseInt("Int1", @params);
                 ParseInt("Int2", @params);
-                ParseInt("Int3", @params);
+                int totalSize = ParseInt("Int3", @params);
                 string md5 = ParseString("Inte", @params);
 
                 #endregion
@@ -266,7 +267,7 @@ namespace Dorsavan.ClientManagementService
 
                 byte[] body = @params.ToBytes();
 
-                _serviceCore.StoreAppDataInternal(workstation, zipFile, body, md5);
+                _serviceCore.StoreAppDataInternal(workstation, zipFile, body, md5, offset, totalSize);
 
                 SetParameter(@params, "Stat", "0");
             }

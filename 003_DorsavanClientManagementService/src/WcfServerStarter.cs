@@ -1,9 +1,7 @@
 using System;
 using Dorsavan.FileSystem;
-using Dorsavan.CommunicationUtils;
 using System.ServiceModel;
 using Dorsavan.Constants;
-using Dorsavan.Security;
 using Dorsavan.Configuration;
 using Dorsavan.Configuration.Provider;
 
@@ -71,18 +69,29 @@ namespace Dorsavan.ClientManagementService
 
                 NetTcpBinding tcpBinding = new NetTcpBinding();
                 tcpBinding.TransactionFlow = false;
-                // Transport security with Windows credentials: callers must authenticate with a
-                // Windows account, and traffic is encrypted and signed.
+                // No transport security, as the workstations (005) call it; their calls carry the
+                // integrity value of the shared secret instead.
                 tcpBinding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.EncryptAndSign;
                 tcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.Windows;
-                tcpBinding.Security.Mode = SecurityMode.Transport;
+                tcpBinding.Security.Mode = SecurityMode.None;
                 // A session that receives no message for 20 seconds is dropped.
                 tcpBinding.ReceiveTimeout = new TimeSpan(0, 0, 20);
+
+                // Mono's transaction-flow element leaves an ambient transaction on the threads
+                // that use the channel, which later database connections would join (see
+                // WcfObject.GetLocalBinding); there the binding goes without it.
+                System.ServiceModel.Channels.Binding binding = tcpBinding;
+                if (Dorsavan.Constants.Wcf.WcfObject.IsMono)
+                {
+                    var customBinding = new System.ServiceModel.Channels.CustomBinding(tcpBinding);
+                    customBinding.Elements.Remove<System.ServiceModel.Channels.TransactionFlowBindingElement>();
+                    binding = customBinding;
+                }
 
                 // This single instance serves every call. WCF accepts an instance here only if the
                 // service type is single-instance.
                 ServiceHost myServiceHost = new ServiceHost(server);
-                myServiceHost.AddServiceEndpoint(typeof(IWcfServer), tcpBinding, uri);
+                myServiceHost.AddServiceEndpoint(typeof(IWcfServer), binding, uri);
                 myServiceHost.Open();
                 return myServiceHost;
             }

@@ -26,6 +26,18 @@ namespace Dorsavan.ClientManagementService
             }
 
             _connectionString = connectionString;
+
+            // CommunicationSecurityDb.sql makes the file and its table when they are missing.
+            using (var stream = typeof(WorkstationCommunicationSecurityProvider).Assembly.GetManifestResourceStream("CommunicationSecurityDb.sql"))
+            using (var reader = new System.IO.StreamReader(stream))
+            using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
+            {
+                conn.Open();
+                using (SQLiteCommand cmd = new SQLiteCommand(reader.ReadToEnd(), conn))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
 
         /// <summary>
@@ -42,14 +54,16 @@ namespace Dorsavan.ClientManagementService
                 {
                     string sql = "select Code, Verification from Workstation where Code = @code;";
 
-                    SQLiteCommand cmd = new SQLiteCommand();
+                    using SQLiteCommand cmd = new SQLiteCommand();
                     cmd.Connection = conn;
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandText = sql;
 
                     cmd.Parameters.AddRange(new SQLiteParameter[] { new SQLiteParameter("@code", workstationCode.ToString()) });
                     
-                    var reader = cmd.ExecuteReader();
+                    // Both are disposed before the connection closes; an open reader keeps the
+                    // database locked against a later write.
+                    using var reader = cmd.ExecuteReader();
 
                     if(reader.Read())
                     {

@@ -15,6 +15,18 @@ namespace Dorsavan.Configuration
         public ConfigurationProperty[] PropertyArray { get; set; }
         public string Description { get; set; }
         public DateTime DateTime { get; set; }
-        public Regex ClearRegex { get; set; }
+        public Regex ClearRegex
+        {
+            get { return _clearRegex == null ? null : new Regex(_clearRegex, _clearRegexOptions); }
+            set
+            {
+                _clearRegex = value == null ? null : value.ToString();
+                _clearRegexOptions = value == null ? RegexOptions.None : value.Options;
+            }
+        }
+
+        // The regex is kept as its pattern and options: WCF under Mono cannot serialize a Regex.
+        private string _clearRegex;
+        private RegexOptions _clearRegexOptions;
     }
 }

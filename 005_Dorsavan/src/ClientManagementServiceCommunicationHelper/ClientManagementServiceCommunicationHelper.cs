@@ -18,7 +18,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
   {
     private const int DATA_SIZE = 4096;
     static object _synchro = new object();
-    protected ConfigurationProvider _configurationProvider;
+    protected IConfigurationProvider _configurationProvider;
     protected List<string> _endPointAddresses;
 
     public ClientManagementServiceCommunicationHelper()
@@ -26,7 +26,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
     {
     }
 
-    public ClientManagementServiceCommunicationHelper(ConfigurationProvider configurationProvider)
+    public ClientManagementServiceCommunicationHelper(IConfigurationProvider configurationProvider)
     {
       _configurationProvider = configurationProvider;
       var endPointAddresses = this._configurationProvider.Configuration.ClientManagementService.EndPoint.GetValue();
@@ -85,7 +85,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
           encryptedResult = Security.RSA.EncryptStringToStringB64(passwordb64Bytes, serverCertificate);
           param.AddProperty(new Property("String1", encryptedResult));
           param.AddProperty(new Property("Int1", "1"));
-          var workstation = new Workstation();
+          var workstation = new Workstation(_configurationProvider);
           using (var comChanel = CreateCommunicationChanel())
           {
             var serverService = comChanel.CreateChannel();
@@ -115,7 +115,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
     public int ChangeCommunicationSecurity(DateTime dateTime)
     {
       int result = 0;
-      string datetimeString = dateTime.ToString();
+      string datetimeString = dateTime.ToString(System.Globalization.CultureInfo.InvariantCulture);
       string oldPassword = GetPasswordFromRegistry();
       if (oldPassword == String.Empty)
       {
@@ -129,7 +129,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
       param.AddProperty(new Property("String2", datetimeHashStr));
       param.AddProperty(new Property("String3", newPasswordEnc));
       param.AddProperty(new Property("Int1", "1"));
-      var workstation = new Workstation();
+      var workstation = new Workstation(_configurationProvider);
       using (var comChanel = CreateCommunicationChanel())
       {
         var serverService = comChanel.CreateChannel();
@@ -141,7 +141,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
         }
         else
         {
-          SavePasswordToRegistry(newPasswordEnc);
+          SavePasswordToRegistry(newPasswordStr);
         }
       }
       return result;
@@ -199,7 +199,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
       using (var comChanel = CreateCommunicationChanel())
       {
         var serverService = comChanel.CreateChannel();
-        Workstation workstation = new Workstation();
+        Workstation workstation = new Workstation(_configurationProvider);
         Parameter param = new Parameter();
 
         param.AddProperty(new Property("Int1", offset.ToString()));
@@ -242,7 +242,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
 
           var dataPart = new byte[count];
           Array.Copy(zipFilePart, totalPosition, dataPart, 0, count);
-          result = StoreWaData_internal(totalPosition, count, totalSize, dataPart);
+          result = StoreAppData_internal(totalPosition, count, totalSize, dataPart);
           if (result != 0) { return result; }
         }
       }
@@ -256,7 +256,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
       using (var comChanel = CreateCommunicationChanel())
       {
         var serverService = comChanel.CreateChannel();
-        Workstation workstation = new Workstation();
+        Workstation workstation = new Workstation(_configurationProvider);
         Parameter param = new Parameter();
 
         param.AddProperty(new Property("Int1", offset.ToString()));
@@ -265,7 +265,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
 
         var integrity = CommunicationIntegrity.GetIntegrity(GetPasswordFromRegistry(), zipFilePart, workstation, param);
         param.AddProperty(new Property("Inte", integrity));
-        serverService.StoreWaData(workstation, ref param, zipFilePart);
+        serverService.StoreAppData(workstation, ref param, zipFilePart);
         Property status = param.PropertyCollection.Find(x => x.Name == "Stat");
         if (status == null || status.Value != "0")
         {
@@ -284,7 +284,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
       int fileSize;
       int res = 0;
       int position = 0;
-      Workstation workstation = new Workstation();
+      Workstation workstation = new Workstation(_configurationProvider);
       Parameter param = new Parameter();
       param.AddProperty(new Property("String1", guid));
       param.AddProperty(new Property("Int1", position.ToString()));
@@ -381,7 +381,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
         var serverService = comChanel.CreateChannel();
 
         WriteLog("ClientManagementServiceCommunicationHelper.GetSetting() init params");
-        Workstation workstation = new Workstation();
+        Workstation workstation = new Workstation(_configurationProvider);
         Parameter param = new Parameter();
         param.AddProperty(new Property("CateIdVers", categoryId));
 
@@ -451,13 +451,23 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
       binding.Security.Mode = SecurityMode.None;
       binding.ReceiveTimeout = new TimeSpan(0, 0, 20);
 
+      // Mono's transaction-flow element leaves an ambient transaction on the threads that use the
+      // channel, which later database connections would join; there the binding goes without it.
+      Binding channelBinding = binding;
+      if (Dorsavan.Constants.Wcf.WcfObject.IsMono)
+      {
+        var customBinding = new CustomBinding(binding);
+        customBinding.Elements.Remove<TransactionFlowBindingElement>();
+        channelBinding = customBinding;
+      }
+
       Exception lastException = null;
 
       foreach (var endpointAdress in _endPointAddresses)
       {
         try
         {
-          var myChannelFactory = new ChannelFactory<IWcfServer>(binding, new EndpointAddress(endpointAdress));
+          var myChannelFactory = new ChannelFactory<IWcfServer>(channelBinding, new EndpointAddress(endpointAdress));
           IWcfServer wcfPlugin = myChannelFactory.CreateChannel();
           ((IChannel)wcfPlugin).Open();
           return myChannelFactory;

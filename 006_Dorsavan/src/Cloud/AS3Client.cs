@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Amazon;
+using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
 
@@ -24,12 +25,18 @@ namespace Dorsavan.Cloud
 
         public string BucketName { get; set; }
 
+        /// <summary>
+        /// The S3 service address (configuration.cloud.AS3ServiceUrl, e.g. http://127.0.0.1:26541/,
+        /// addressed path-style); empty for Amazon S3 in DEFAULT_REGION.
+        /// </summary>
+        public string ServiceUrl { get; set; }
+
         private string _aKeyId;
         private string _aaSecretKeyId;
 
         public AS3Client BackupAS3Client { get; set; }
 
-        public event EventHandler<PutObjectProgressArgs> PutObjectProgressEvent;
+        public event EventHandler<StreamTransferProgressArgs> PutObjectProgressEvent;
         public event EventHandler<WriteObjectProgressArgs> WriteObjectProgressEvent;
 
         public AS3Client(string aKeyId, string aaSecretKeyId)
@@ -40,7 +47,11 @@ namespace Dorsavan.Cloud
 
         private AmazonS3Client CreateS3Client()
         {
-            return new AmazonS3Client(_aKeyId, _aaSecretKeyId, DEFAULT_REGION);
+            if (string.IsNullOrEmpty(ServiceUrl))
+            {
+                return new AmazonS3Client(_aKeyId, _aaSecretKeyId, DEFAULT_REGION);
+            }
+            return new AmazonS3Client(_aKeyId, _aaSecretKeyId, new AmazonS3Config { ServiceURL = ServiceUrl, ForcePathStyle = true });
         }
 
         public ListObjectsResponse ListObjects(string amazonDir)
@@ -129,7 +140,7 @@ namespace Dorsavan.Cloud
                     };
                     if (PutObjectProgressEvent != null)
                     {
-                        request.PutObjectProgressEvent += PutObjectProgressEvent;
+                        request.StreamTransferProgress += PutObjectProgressEvent;
                     }
                     response = client.PutObject(request);
                 }
@@ -162,7 +173,7 @@ namespace Dorsavan.Cloud
                     WriteLog("UploadStream() request.Key", request.Key);
                     if (PutObjectProgressEvent != null)
                     {
-                        request.PutObjectProgressEvent += PutObjectProgressEvent;
+                        request.StreamTransferProgress += PutObjectProgressEvent;
                     }
                     response = client.PutObject(request);
                 }

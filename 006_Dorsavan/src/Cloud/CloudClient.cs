@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Amazon.Runtime;
 using Amazon.S3.Model;
 using Dorsavan.AppEvents;
 using Dorsavan.AppLog;
@@ -29,8 +30,8 @@ namespace Dorsavan.Cloud
         {
             _configuration = configuration;
             _as3Configuration = new AS3Configuration(configuration);
-            string as3Key = Utils.Unprotect(_configuration.Configuration.Cloud.AS3Key.GetValue());
-            string as3SecretKey = Utils.Unprotect(_configuration.Configuration.Cloud.AS3SecretKey.GetValue());
+            string as3Key = Configuration.Utils.Unprotect(_configuration.Configuration.Cloud.AS3Key.GetValue());
+            string as3SecretKey = Configuration.Utils.Unprotect(_configuration.Configuration.Cloud.AS3SecretKey.GetValue());
             _as3Client = CreateAS3Client(as3Key, as3SecretKey, _as3Configuration.GetBucket(AS3Configuration.Bucket.Logs));
             _as3SettingsClient = CreateAS3Client(as3Key, as3SecretKey, _as3Configuration.GetBucket(AS3Configuration.Bucket.Settings));
             _as3SettingsClient.BackupAS3Client = _as3Client;
@@ -40,12 +41,13 @@ namespace Dorsavan.Cloud
         {
             var client = new AS3Client(key, secretKey);
             client.BucketName = bucket;
+            client.ServiceUrl = _configuration.Configuration.Cloud.AS3ServiceUrl.GetValue();
             client.PutObjectProgressEvent += _as3Client_PutObjectProgressEvent;
             client.WriteObjectProgressEvent += _as3Client_WriteObjectProgressEvent;
             return client;
         }
 
-        void _as3Client_PutObjectProgressEvent(object sender, PutObjectProgressArgs e)
+        void _as3Client_PutObjectProgressEvent(object sender, StreamTransferProgressArgs e)
         {
             if (PutObjectProgressEvent != null)
             {
@@ -131,7 +133,7 @@ namespace Dorsavan.Cloud
             while (!allFetched)
             {
 
-                using (ListVersionsResponse response = _as3Client.ListVersions(path, marker, versionMarker))
+                ListVersionsResponse response = _as3Client.ListVersions(path, marker, versionMarker);
                 {
                     allFetched = !response.IsTruncated;
                     marker = response.NextKeyMarker;
@@ -179,10 +181,8 @@ namespace Dorsavan.Cloud
 
         public void PutWaData(string filePath, DateTime time)
         {
-            using (_as3Client.UploadFile(GetWaDataPath(time.ToUniversalTime().ToString(DATETIMEFORMAT, CultureInfo.InvariantCulture)),
-                Guid.NewGuid().ToString(), filePath))
-            {
-            }
+            _as3Client.UploadFile(GetWaDataPath(time.ToUniversalTime().ToString(DATETIMEFORMAT, CultureInfo.InvariantCulture)),
+                Guid.NewGuid().ToString(), filePath);
         }
 
         public void PutWaData(Stream stream)
@@ -192,10 +192,8 @@ namespace Dorsavan.Cloud
 
         public void PutWaData(Stream stream, DateTime time)
         {
-            using (_as3Client.UploadStream(GetWaDataPath(time.ToUniversalTime().ToString(DATETIMEFORMAT, CultureInfo.InvariantCulture)),
-                Guid.NewGuid().ToString(), stream))
-            {
-            }
+            _as3Client.UploadStream(GetWaDataPath(time.ToUniversalTime().ToString(DATETIMEFORMAT, CultureInfo.InvariantCulture)),
+                Guid.NewGuid().ToString(), stream);
         }
         
         public string GetWaData(DataId remoteId, string fileDir)
@@ -230,7 +228,7 @@ namespace Dorsavan.Cloud
             string marker = null;
             while (!allFetched)
             {
-                using (var response = _as3SettingsClient.ListObjects(GetSettingsPath(null), marker))
+                var response = _as3SettingsClient.ListObjects(GetSettingsPath(null), marker);
                 {
                     allFetched = !response.IsTruncated;
                     marker = response.NextMarker;
@@ -248,15 +246,17 @@ namespace Dorsavan.Cloud
 
         public DataId GetNextSetting(DataId remoteId)
         {
-            using (var response = _as3SettingsClient.ListVersions(GetSettingsPath(null), remoteId.Key, remoteId.Version))
+            // The versions of the key, newest first; the next one is the first after the given
+            // version (after the newest when no version is given).
+            var response = _as3SettingsClient.ListVersions(remoteId.Key);
             {
                 if (response.Versions.Count <= 0)
                 {
                     return null;
                 }
-                foreach (var version in response.Versions.Skip(1))
+                foreach (var version in response.Versions.SkipWhile(v => remoteId.Version != null && v.VersionId != remoteId.Version).Skip(1))
                 {
-                    if (!version.IsDeleteMarker)
+                    if (!version.IsDeleteMarker && version.Key == remoteId.Key)
                     {
                         return new DataId
                         {
@@ -279,14 +279,10 @@ namespace Dorsavan.Cloud
         public void PutSetting(string filePath, string remoteName)
         {
             string path = GetSettingsPath(null);
-            using (_as3SettingsClient.UploadFile(path, remoteName, filePath))
-            {
-            }
+            _as3SettingsClient.UploadFile(path, remoteName, filePath);
             if (_as3SettingsClient.BackupAS3Client != null)
             {
-                using (_as3SettingsClient.BackupAS3Client.UploadFile(path, remoteName, filePath))
-                {
-                }
+                _as3SettingsClient.BackupAS3Client.UploadFile(path, remoteName, filePath);
             }
             var oldPath = _configuration.Local.Cloud.OldSettingPath.GetValue();
             if (path != oldPath)
@@ -295,15 +291,11 @@ namespace Dorsavan.Cloud
                 {
                     if (!string.IsNullOrEmpty(oldPath))
                     {
-                        using (_as3SettingsClient.UploadFile(oldPath, remoteName, filePath))
-                        {
-                        }
+                        _as3SettingsClient.UploadFile(oldPath, remoteName, filePath);
                     }
                     if (!string.IsNullOrEmpty(oldPath) && _as3SettingsClient.BackupAS3Client != null)
                     {
-                        using (_as3SettingsClient.BackupAS3Client.UploadFile(oldPath, remoteName, filePath))
-                        {
-                        }
+                        _as3SettingsClient.BackupAS3Client.UploadFile(oldPath, remoteName, filePath);
                     }
                     _configuration.Local.Cloud.OldSettingPath.SetValue(path);
                 }
@@ -321,16 +313,12 @@ namespace Dorsavan.Cloud
             byte[] bytes = new byte[stream.Length];
             int bytesRead = stream.Read(bytes, 0, (int)stream.Length);
             stream.Seek(0, System.IO.SeekOrigin.Begin);
-            using (_as3SettingsClient.UploadStream(path, remoteName, stream))
-            {
-            }
+            _as3SettingsClient.UploadStream(path, remoteName, stream);
             if (_as3SettingsClient.BackupAS3Client != null)
             {
                 using (var ms = new MemoryStream(bytes))
                 {
-                    using (_as3SettingsClient.BackupAS3Client.UploadStream(path, remoteName, ms))
-                    {
-                    }
+                    _as3SettingsClient.BackupAS3Client.UploadStream(path, remoteName, ms);
                 }
             }
             var oldPath = _configuration.Local.Cloud.OldSettingPath.GetValue();
@@ -342,18 +330,14 @@ namespace Dorsavan.Cloud
                     {
                         using (var ms = new MemoryStream(bytes))
                         {
-                            using (_as3SettingsClient.UploadStream(oldPath, remoteName, ms))
-                            {
-                            }
+                            _as3SettingsClient.UploadStream(oldPath, remoteName, ms);
                         }
                     }
                     if (!string.IsNullOrEmpty(oldPath) && _as3SettingsClient.BackupAS3Client != null)
                     {
                         using (var ms = new MemoryStream(bytes))
                         {
-                            using (_as3SettingsClient.BackupAS3Client.UploadStream(oldPath, remoteName, ms))
-                            {
-                            }
+                            _as3SettingsClient.BackupAS3Client.UploadStream(oldPath, remoteName, ms);
                         }
                     }
                     _configuration.Local.Cloud.OldSettingPath.SetValue(path);

@@ -28,7 +28,8 @@ namespace Dorsavan.Cloud
         {
             var bucketSpecificClient = new AS3Client(key, secretKey)
             {
-                BucketName = bucket
+                BucketName = bucket,
+                ServiceUrl = _configuration.Configuration.Cloud.AS3ServiceUrl.GetValue()
             };
             return bucketSpecificClient;
         }

@@ -64,6 +64,23 @@ namespace Dorsavan.Configuration.Provider
         }
         StringItem _AS3SettingsBucket;
 
+        /// <summary>
+        /// The S3 service address, e.g. http://127.0.0.1:26541/ for a stand-in; empty means Amazon
+        /// S3 in its fixed region. Not protected.
+        /// </summary>
+        public StringItem AS3ServiceUrl
+        {
+            get
+            {
+                if (_AS3ServiceUrl == null)
+                {
+                    _AS3ServiceUrl = new StringItem(_configuration, "configuration.cloud.AS3ServiceUrl", string.Empty);
+                }
+                return _AS3ServiceUrl;
+            }
+        }
+        StringItem _AS3ServiceUrl;
+
     private IConfigurationProvider _configuration;
 
     public Configuration_Cloud(IConfigurationProvider configuration)

@@ -13,7 +13,6 @@ using Dorsavan.Configuration;
 using Dorsavan.Configuration.Provider;
 using Dorsavan.Configuration.Security;
 using Dorsavan.Scheduler;
-using Dorsavan.Scheduler.Exceptions;
 using Dorsavan.Scheduler.Triggers;
 using Dorsavan.ServicePluginManager;
 using Dorsavan.SystemCommunication;
@@ -61,7 +60,7 @@ namespace Dorsavan.SettingManager
             String cronExpression = _configuration.Configuration.SettingManager.TriggerCron.GetValue();
             // Disposing the scheduler after the die signal ends the scheduled downloads together
             // with the plugin.
-            using (IScheduler scheduler = SchedulerFactory.GetScheduler())
+            using (IScheduler scheduler = SchedulerFactory.GetScheduler(null))
             {
                 DownloadConfigurationJob jobDownload = new DownloadConfigurationJob(this);
                 // The cron expression is read once per Run, so a changed trigger takes effect only
@@ -231,7 +230,7 @@ namespace Dorsavan.SettingManager
         private List<ConfigurationPropertySet> GetSettingFromCms()
         {
             ConfigurationPropertySet[] outputCps;
-            ClientManagementServiceCommunicationHelper.ClientManagementServiceCommunicationHelper cmsHelper = new ClientManagementServiceCommunicationHelper.ClientManagementServiceCommunicationHelper();
+            ClientManagementServiceCommunicationHelper.ClientManagementServiceCommunicationHelper cmsHelper = new ClientManagementServiceCommunicationHelper.ClientManagementServiceCommunicationHelper(_configuration);
 
             // An illegal-password response is tolerated as well as OK; any other code aborts the
             // download with an exception.
@@ -332,9 +331,9 @@ namespace Dorsavan.SettingManager
                             ex1
                             , new Property("AS3Key", item.Key)
                             , new Property("AS3Version",  item.Version == null ? "(null)" : item.Version));
-                        // Always asks for the version after the original item, so the loop ends
-                        // only on success or when the client returns null.
-                        item = (processVersions ? _cloudClient.GetNextSetting(itemWithVersions) : null);
+                        // Asks for the version after the one that failed, so the loop ends on
+                        // success or when no older version is left.
+                        item = (processVersions ? _cloudClient.GetNextSetting(item) : null);
                     }
                 } while (!success && item != null);
                 if (success)
