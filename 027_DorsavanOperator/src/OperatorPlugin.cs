@@ -207,7 +207,7 @@ namespace Dorsavan.Operator
                 }
             }
 
-            return CUSTOM_ERRORS.ERROR_SUCCESS;
+            return ErrorId.Success;
         }
 
 
@@ -217,7 +217,7 @@ namespace Dorsavan.Operator
             this._registerInstallationJob.Stop();
             this._downloadCategoriesJob.Stop();
 
-            return CUSTOM_ERRORS.ERROR_SUCCESS;
+            return ErrorId.Success;
         }
 
         #endregion
@@ -299,7 +299,7 @@ namespace Dorsavan.Operator
             }
 
             Installation.InstallInfo.IsInstallationInfoSent = false;
-            Licence.LicenceUtils.SendInstallationInformation(this._configuration.Local.Setup.InstallStatus.GetValue());
+            global::Licence.LicenceUtils.SendInstallationInformation(this._configuration.Local.Setup.InstallStatus.GetValue());
             // The result is whatever the static flag holds after the send call, because it was
             // reset to false just before.
             return Installation.InstallInfo.IsInstallationInfoSent;
@@ -307,11 +307,6 @@ namespace Dorsavan.Operator
 
         private bool RegisterInstallationInfo()
         {
-            if (this._configuration.Local.Setup.InstallInfoSent.GetValue())
-            {
-                Installation.InstallInfo.IsRegistered = true;
-            }
-
             if (Installation.InstallInfo.IsRegistered)
             {
                 return true;
@@ -320,7 +315,7 @@ namespace Dorsavan.Operator
             Installation.InstallInfo.IsRegistered = false;
             // The result is read from IsRegistered after the call, because it was reset to false
             // just before.
-            Licence.LicenceUtils.Register(this._configuration.Local.Common.Email.GetValue());
+            global::Licence.LicenceUtils.Register(this._configuration.Local.Common.Email.GetValue());
             return Installation.InstallInfo.IsRegistered;
         }
 
