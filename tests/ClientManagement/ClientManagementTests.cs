@@ -237,30 +237,38 @@ namespace Dorsavan.Tests.ClientManagement
             Assert.Equal(100, Dorsavan.AppEvents.Utils.DeserializeAppEventsFromFile(stored).Events.Count);
         }
 
+        /// <summary>
+        /// A fake S3 server on a free port, and both computers set to take the settings from it.
+        /// </summary>
+        private FakeS3Server StartCloud()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var s3 = new FakeS3Server(port);
+            s3.Start();
+            foreach (ConfigurationProvider computer in new[] { _master, _client })
+            {
+                computer.Configuration.Common.ClientCommunicationType.SetValue("cloud");
+                computer.Configuration.Cloud.AS3ServiceUrl.SetValue("http://127.0.0.1:" + port + "/");
+                computer.Configuration.Cloud.AS3Key.SetValue(Protect("key id"));
+                computer.Configuration.Cloud.AS3SecretKey.SetValue(Protect("secret key"));
+                computer.Configuration.Cloud.AS3Bucket.SetValue(Protect("logs"));
+                computer.Configuration.Cloud.AS3SettingsBucket.SetValue(Protect("settings"));
+            }
+            using (SensitiveByteArray hash = new PasswordManager(_master).GetPasswordHash())
+            {
+                new PasswordManager(_client).SavePasswordHash(hash);
+            }
+            return s3;
+        }
+
         [Fact]
         public void CloudSenderUploadsAtStartAndOnEvent3101AndAClientFallsBackToTheVersionBeforeAnUnreadableOne()
         {
-            int port;
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            using (var s3 = new FakeS3Server(port))
+            using (StartCloud())
             {
-                s3.Start();
-                foreach (ConfigurationProvider computer in new[] { _master, _client })
-                {
-                    computer.Configuration.Common.ClientCommunicationType.SetValue("cloud");
-                    computer.Configuration.Cloud.AS3ServiceUrl.SetValue("http://127.0.0.1:" + port + "/");
-                    computer.Configuration.Cloud.AS3Key.SetValue(Protect("key id"));
-                    computer.Configuration.Cloud.AS3SecretKey.SetValue(Protect("secret key"));
-                    computer.Configuration.Cloud.AS3Bucket.SetValue(Protect("logs"));
-                    computer.Configuration.Cloud.AS3SettingsBucket.SetValue(Protect("settings"));
-                }
-                using (SensitiveByteArray hash = new PasswordManager(_master).GetPasswordHash())
-                {
-                    new PasswordManager(_client).SavePasswordHash(hash);
-                }
                 var sender = new CloudSender(_fs, _master);
                 var settingManager = new SettingManagerPlugin(_client);
 
@@ -276,6 +284,19 @@ namespace Dorsavan.Tests.ClientManagement
                 new CloudClient(_master).PutSetting(new MemoryStream(new byte[] { 1, 2, 3 }), "monitor.xml.zip");
                 settingManager.TriggerGetSetting();
                 Assert.Equal(new[] { "master-2" }, _client.Configuration.ClientManagementService.EndPoint.GetValue());
+            }
+        }
+
+        [Fact]
+        public void AClientWhoseSettingsHaveNoReadableVersionGivesUpAfterTheOldest()
+        {
+            using (StartCloud())
+            {
+                var cloud = new CloudClient(_master);
+                cloud.PutSetting(new MemoryStream(new byte[] { 1 }), "monitor.xml.zip");
+                cloud.PutSetting(new MemoryStream(new byte[] { 2 }), "monitor.xml.zip");
+
+                Assert.True(System.Threading.Tasks.Task.Run(() => new SettingManagerPlugin(_client).TriggerGetSetting()).Wait(60000));
             }
         }
 
