@@ -86,7 +86,7 @@ namespace Dorsavan.Tests.Configuration
             int elapsed = 0;
             using (var changed = new ManualResetEvent(false))
             using (var job = new ConfigurationDelayedJob(1500))
-            using (IConfigurationChangedNotifier notifier = provider.ConfigurationPool.GetChangedNotifier(new Regex(@"^configuration\.licence")))
+            using (IConfigurationChangedNotifier notifier = provider.ConfigurationPool.GetChangedNotifier(new Regex(@"^configuration\.cloud")))
             {
                 notifier.ChangeEvent += (sender, args) => { lock (keys) keys.AddRange(args.Keys); changed.Set(); };
                 notifier.ChangeEvent += job.ConfigurationHandler;
@@ -94,15 +94,15 @@ namespace Dorsavan.Tests.Configuration
 
                 var other = CreateProvider(basePath);
                 other.Local.Common.Email.SetValue("not watched");
-                other.Configuration.Licence.LicenceNumber.SetValue("first");
+                other.Configuration.Cloud.AS3Bucket.SetValue("first");
                 Assert.True(changed.WaitOne(5000));
                 Thread.Sleep(700);
-                other.Configuration.Licence.LicenceNumber.SetValue("second");
+                other.Configuration.Cloud.AS3Bucket.SetValue("second");
                 Thread.Sleep(4000);
             }
             lock (keys)
             {
-                Assert.Contains("configuration.licence.licenceNumber", keys);
+                Assert.Contains("configuration.cloud.AS3Bucket", keys);
                 Assert.DoesNotContain("local.common.email", keys);
             }
             Assert.Equal(1, elapsed);
