@@ -158,78 +158,52 @@ namespace Dorsavan.Tests.LogServer
             string probe = Guid.NewGuid().ToString("N");
             string lockFile = _root + "service.lock";
             Directory.CreateDirectory(_root);
-            using (TakeMachineLock())
+            Assert.False(new Dorsavan.ServiceState.ServiceState().IsRunning(ServiceName.DORSAVAN_LOG_SERVER), "Another LogServer runs on this computer.");
+            var machine = new ConfigurationPoolRegistry();
+            var state = new Regex(@"^appData\.logServerService\.");
+            ConfigurationProperty[] oldState = machine.ExportToPropertyArray(state);
+            string oldRoot = machine.GetSingleValue(rootKey, null);
+            Process service = null;
+            try
             {
-                Assert.False(new Dorsavan.ServiceState.ServiceState().IsRunning(ServiceName.DORSAVAN_LOG_SERVER), "Another LogServer runs on this computer.");
-                var machine = new ConfigurationPoolRegistry();
-                var state = new Regex(@"^appData\.logServerService\.");
-                ConfigurationProperty[] oldState = machine.ExportToPropertyArray(state);
-                string oldRoot = machine.GetSingleValue(rootKey, null);
-                Process service = null;
-                try
+                machine.SetSingleValue(rootKey, _root + "log" + Path.DirectorySeparatorChar);
+                service = Process.Start(new ProcessStartInfo("mono-service",
+                    string.Format("--no-daemon -l:{0} {1}", lockFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dorsavan.LogServer.exe"))) { UseShellExecute = false });
+                Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 1));
+
+                using (var client = new AppLogClient())
                 {
-                    machine.SetSingleValue(rootKey, _root + "log" + Path.DirectorySeparatorChar);
-                    service = Process.Start(new ProcessStartInfo("mono-service",
-                        string.Format("--no-daemon -l:{0} {1}", lockFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dorsavan.LogServer.exe"))) { UseShellExecute = false });
-                    Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 1));
-
-                    using (var client = new AppLogClient())
-                    {
-                        client.SendAppEvent((int)AppEventPriorityEnum.AEP_ServiceStart, null, new Property("Cp.SerName", probe));
-                    }
-                    AppLogClient.QuickSendException(new InvalidOperationException(probe));
-                    Assert.Equal(2, AllEvents().Count(e => e.PropertyCollection.Any(p => p.Value == probe)));
-
-                    machine.SetSingleValue(licenceKey, probe);
-                    Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 2));
-                    Assert.Equal(1, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
-
-                    Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
-                    Assert.True(service.WaitForExit(20000));
-                    Assert.Equal(2, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
-                    Assert.Empty(Directory.GetFiles(_root, "*tmpXml*", SearchOption.AllDirectories));
+                    client.SendAppEvent((int)AppEventPriorityEnum.AEP_ServiceStart, null, new Property("Cp.SerName", probe));
                 }
-                finally
-                {
-                    if (service != null && !service.HasExited)
-                    {
-                        service.Kill();
-                    }
-                    machine.DeleteProperty(licenceKey);
-                    if (oldRoot != null)
-                    {
-                        machine.SetSingleValue(rootKey, oldRoot);
-                    }
-                    else
-                    {
-                        machine.DeleteProperty(rootKey);
-                    }
-                    machine.ClearSetting(state);
-                    machine.ImportFromPropertyArray(oldState);
-                }
+                AppLogClient.QuickSendException(new InvalidOperationException(probe));
+                Assert.Equal(2, AllEvents().Count(e => e.PropertyCollection.Any(p => p.Value == probe)));
+
+                machine.SetSingleValue(licenceKey, probe);
+                Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 2));
+                Assert.Equal(1, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
+
+                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
+                Assert.True(service.WaitForExit(20000));
+                Assert.Equal(2, Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceEnd));
+                Assert.Empty(Directory.GetFiles(_root, "*tmpXml*", SearchOption.AllDirectories));
             }
-        }
-
-        /// <summary>
-        /// One service test at a time on this computer: they share the port and machine settings.
-        /// </summary>
-        private static FileStream TakeMachineLock()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "Dorsavan.LogServerTests.lock");
-            for (int i = 0; ; i++)
+            finally
             {
-                try
+                if (service != null && !service.HasExited)
                 {
-                    return new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None, 1, FileOptions.DeleteOnClose);
+                    service.Kill();
                 }
-                catch (IOException) when (i < 1200)
+                machine.DeleteProperty(licenceKey);
+                if (oldRoot != null)
                 {
-                    if (File.GetLastWriteTime(path) < DateTime.Now.AddMinutes(-2))
-                    {
-                        File.Delete(path);
-                    }
-                    Thread.Sleep(100);
+                    machine.SetSingleValue(rootKey, oldRoot);
                 }
+                else
+                {
+                    machine.DeleteProperty(rootKey);
+                }
+                machine.ClearSetting(state);
+                machine.ImportFromPropertyArray(oldState);
             }
         }
 

@@ -35,27 +35,11 @@ namespace Dorsavan.Tests.Plugins
             }
         }
 
-        /// <summary>
-        /// The log server's port is fixed: a test run at the same time on this computer waits.
-        /// </summary>
-        private readonly FileStream _machineLock = new FileStream(Path.Combine(Path.GetTempPath(), "Dorsavan.Tests.LocalEndpoints.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
         private readonly LogServerDouble _logServer = new LogServerDouble();
         private readonly ServiceHost _host;
 
         public PauseMonitorTests()
         {
-            while (true)
-            {
-                try
-                {
-                    _machineLock.Lock(0, 1);
-                    break;
-                }
-                catch (IOException)
-                {
-                    Thread.Sleep(200);
-                }
-            }
             _host = new ServiceHost(_logServer, new Uri[0]);
             _host.AddServiceEndpoint(typeof(ILogServerService), WcfObject.GetLocalBinding(AppLogClient.MESSAGE_SIZE), WcfObject.GetLocalAddress("LogServerService", WcfObject.LOG_SERVER_PORT));
             _host.Open();
@@ -66,7 +50,6 @@ namespace Dorsavan.Tests.Plugins
         {
             new ServiceState.ServiceState().NotifyOfStop(ServiceName.DORSAVAN_LOG_SERVER);
             _host.Close();
-            _machineLock.Dispose();
         }
 
         [Fact]

@@ -24,34 +24,8 @@ namespace Dorsavan.Tests.SystemEvents
     /// The bus between the processes. There is no licence here, so the sends and the fan-out refuse;
     /// the delivery tests begin past those checks (SendEventIntern, RunParallel, ReceiveEventIntern).
     /// </summary>
-    public class SystemEventsTests : IDisposable
+    public class SystemEventsTests
     {
-        /// <summary>
-        /// A test run at the same time on this computer (the ports are fixed) waits for this one.
-        /// </summary>
-        private readonly FileStream _machineLock = new FileStream(Path.Combine(Path.GetTempPath(), "Dorsavan.Tests.LocalEndpoints.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-
-        public SystemEventsTests()
-        {
-            while (true)
-            {
-                try
-                {
-                    _machineLock.Lock(0, 1);
-                    return;
-                }
-                catch (IOException)
-                {
-                    Thread.Sleep(200);
-                }
-            }
-        }
-
-        public void Dispose()
-        {
-            _machineLock.Dispose();
-        }
-
         private const string RUNNING = "DORSAVAN_RUNNING";
         private const string SUBSCRIPTION_SERVER = "DORSAVAN_SUBSCRIPTION_SERVER";
         private static readonly TimeSpan WAIT = TimeSpan.FromSeconds(10);
