@@ -23,7 +23,6 @@ namespace Dorsavan.ServiceState
         private const string IS_OK_SUFFIX = "_OK";
         public static ILogger Logger;
 
-        private static readonly bool IS_MONO = Type.GetType("Mono.Runtime") != null;
         private static readonly string STATE_FOLDER = Path.Combine(Path.GetTempPath(), "Dorsavan.ServiceState");
 
         private static readonly object _activeHandlesLock = new object();
@@ -59,7 +58,7 @@ namespace Dorsavan.ServiceState
 
         public bool IsRunning(string serviceName)
         {
-            if (IS_MONO)
+            if (Constants.Wcf.WcfObject.IsMono)
                 return IsStateFileRunning(serviceName);
 
             var handleNameIsRunning = GLOBAL_PREFIX + serviceName + IS_RUNNING_SUFFIX;
@@ -73,7 +72,7 @@ namespace Dorsavan.ServiceState
 
         public bool WaitForStart(string serviceName, int secondsTimeout)
         {
-            if (IS_MONO)
+            if (Constants.Wcf.WcfObject.IsMono)
             {
                 var deadline = secondsTimeout == -1 ? DateTime.MaxValue : DateTime.Now.AddSeconds(secondsTimeout);
                 while (!IsStateFileRunning(serviceName))
@@ -136,7 +135,7 @@ namespace Dorsavan.ServiceState
 
         public void NotifyOfStart(string serviceName)
         {
-            if (IS_MONO)
+            if (Constants.Wcf.WcfObject.IsMono)
             {
                 Directory.CreateDirectory(STATE_FOLDER);
                 File.WriteAllText(GetStateFile(serviceName), Process.GetCurrentProcess().Id.ToString());
@@ -187,7 +186,7 @@ namespace Dorsavan.ServiceState
 
             try
             {
-                if (IS_MONO)
+                if (Constants.Wcf.WcfObject.IsMono)
                 {
                     File.Delete(GetStateFile(serviceName));
                     WriteLog("StateFileDeleted: " + serviceName);

@@ -25,7 +25,6 @@ namespace Dorsavan.UserService
     /// Under Mono named mutexes and events do not cross processes: there the singleton and a die
     /// signal set by another process are announced through ServiceState instead.
     /// </summary>
-    private static readonly bool IS_MONO = Type.GetType("Mono.Runtime") != null;
     private static string _dieSignalName;
 
     private static void Main(string[] args)
@@ -64,7 +63,7 @@ namespace Dorsavan.UserService
       // OnParentDie.
       do
       {}
-      while (_dieSignal == null || !_dieSignal.WaitOne(TIMEOUT) && !(IS_MONO && new ServiceState.ServiceState().IsRunning(_dieSignalName)));
+      while (_dieSignal == null || !_dieSignal.WaitOne(TIMEOUT) && !(Constants.Wcf.WcfObject.IsMono && new ServiceState.ServiceState().IsRunning(_dieSignalName)));
 
       WriteLog("UserServiceMaster.Main() plugins stop");
       _pluginServer.Stop();
@@ -77,12 +76,12 @@ namespace Dorsavan.UserService
     private static bool IsFirst()
     {
       bool result = false;
-      if (IS_MONO && new ServiceState.ServiceState().IsRunning(PROCESS_SINGLETON_NAME))
+      if (Constants.Wcf.WcfObject.IsMono && new ServiceState.ServiceState().IsRunning(PROCESS_SINGLETON_NAME))
         return false;
       // The mutex is kept in a static field so it stays owned for the whole run; createdNew is
       // false when another process already holds this name.
       _processSingletonObject = new Mutex(false, PROCESS_SINGLETON_NAME, out result);
-      if (IS_MONO && result)
+      if (Constants.Wcf.WcfObject.IsMono && result)
         new ServiceState.ServiceState().NotifyOfStart(PROCESS_SINGLETON_NAME);
       return result;
     }
@@ -165,7 +164,7 @@ namespace Dorsavan.UserService
         _parentProcess.Dispose();
       if (_processSingletonObject != null)
         _processSingletonObject.Close();
-      if (IS_MONO)
+      if (Constants.Wcf.WcfObject.IsMono)
         new ServiceState.ServiceState().NotifyOfStop(PROCESS_SINGLETON_NAME);
       return true;
     }
