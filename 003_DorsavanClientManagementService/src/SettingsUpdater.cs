@@ -82,7 +82,8 @@ namespace Dorsavan.ClientManagementService
             //全ての設定=>エクスポート
             var settings = new List<ConfigurationProperty>(_configuration.ConfigurationPool.ExportToPropertyArray(new Regex(SETTING_REGEX_WITH_ENDPOINTS)));
             // SingleOrDefault throws if more than one endpoint property is exported.
-            var endPointSetting = settings.SingleOrDefault(item => item.Name.StartsWith("configuration.clientManagementService.endPoint#"));
+            // Registry names come back in any case (Mono's in lower case).
+            var endPointSetting = settings.SingleOrDefault(item => item.Name.StartsWith("configuration.clientManagementService.endPoint#", StringComparison.OrdinalIgnoreCase));
             // An endpoint with an empty first value is left out of the file entirely.
             if (endPointSetting != null && string.IsNullOrEmpty(endPointSetting.Value[0]))
             {

@@ -150,8 +150,11 @@ namespace Dorsavan.Configuration {
 
 		protected class ChangedNotifier : ConfigurationPoolChangedNotifierBase {
 			private List<IConfigurationChangedNotifier> _notifiers = new List<IConfigurationChangedNotifier>();
+			/// <summary>
+			/// The sources' keys are filtered again here, as the registry's are: whatever their case.
+			/// </summary>
 			public ChangedNotifier(IEnumerable<IConfigurationPool> pools, Regex filter)
-				: base(filter)
+				: base(ConfigurationPoolRegistry.IgnoreCase(filter))
 			{
 				foreach (IConfigurationPool pool in pools) {
 					IConfigurationChangedNotifier notifier = pool.GetChangedNotifier(filter);

@@ -29,7 +29,10 @@ namespace Dorsavan.Configuration
             public ChangedNotifier(ConfigurationPoolRegistry registryPool, Regex filter)
                 : base(IgnoreCase(filter))
             {
-                _registryKey = registryPool.GetKey(true);
+                lock (RegistryLock)
+                {
+                    _registryKey = registryPool.GetKey(true);
+                }
                 _monitor = new RegistryUtils.RegistryMonitor(_registryKey);
                 _monitor.RegChanged += new EventHandler(_monitor_RegChanged);
                 _monitor.Error += new System.IO.ErrorEventHandler(_monitor_Error);
@@ -132,7 +135,10 @@ namespace Dorsavan.Configuration
                     }
                     if (_registryKey != null)
                     {
-                        _registryKey.Dispose();
+                        lock (RegistryLock)
+                        {
+                            _registryKey.Dispose();
+                        }
                         _registryKey = null;
                     }
                 }
@@ -143,6 +149,15 @@ namespace Dorsavan.Configuration
         public const string REGISTRY_NUM_DELIM = @"-";
 
         public const string DEFAULT_REGISTRY_PATH = @"Software\TALDERIA\OptimUser";
+
+        /// <summary>
+        /// Under Mono the handles of one key share their state, so threads that open, read, write
+        /// and close keys at once break each other: every registry access of the settings takes
+        /// this one lock. It is the RegistryKey type object, which the RegistryMonitor stand-in
+        /// also takes while it polls.
+        /// </summary>
+        internal static readonly object RegistryLock = typeof(RegistryKey);
+
         public static readonly RegistryKey DEFAULT_REGISTRY_HIVE = Registry.LocalMachine;
 
         private RegistryKey _hive;
@@ -324,6 +339,7 @@ namespace Dorsavan.Configuration
 
         private List<string> GetValue(string propertyPath)
         {
+            lock (RegistryLock)
             using (var rootKey = GetKey(false))
             {
                 if (rootKey == null)
@@ -377,6 +393,7 @@ namespace Dorsavan.Configuration
         {
             WriteLog("LoadPropertiesFromRegistry() start");
             var properties = new Dictionary<string, ConfigurationProperty>();
+            lock (RegistryLock)
             using (RegistryKey root = GetKey(false))
             {
                 LoadPropertiesFromRegistry(root, path, properties);
@@ -477,6 +494,7 @@ namespace Dorsavan.Configuration
             }
 
             var registry = CreateRegistryPath(propertyName);
+            lock (RegistryLock)
             using (var hive = GetKey(true))
             {
                 // CreateSubKey creates any missing intermediate keys, so setting a value can
@@ -491,6 +509,7 @@ namespace Dorsavan.Configuration
         public override void DeleteProperty(string propertyName)
         {
             var registry = CreateRegistryPath(propertyName);
+            lock (RegistryLock)
             using (var hive = GetKey(true))
             {
                 using (var setting = hive.OpenSubKey(registry.Path, true))
@@ -557,7 +576,7 @@ namespace Dorsavan.Configuration
         /// Registry names are case-insensitive, and Mono's registry gives key names back in lower
         /// case, so filters match names whatever their case.
         /// </summary>
-        private static Regex IgnoreCase(Regex filter)
+        internal static Regex IgnoreCase(Regex filter)
         {
             return new Regex(filter.ToString(), filter.Options | RegexOptions.IgnoreCase);
         }

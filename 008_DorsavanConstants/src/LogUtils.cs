@@ -29,6 +29,15 @@ namespace Dorsavan.Constants
         }
 
         /// <summary>
+        /// The form whose flag asks for the line to be written whatever the trace's setting; this
+        /// trace has no setting, so every line is written.
+        /// </summary>
+        public static void WriteLog(string source, bool force, params object[] args)
+        {
+            WriteLog(source, args);
+        }
+
+        /// <summary>
         /// Logs with the time format of the log files, e.g. "2024-01-05 13:07:09.042".
         /// </summary>
         public static string ToLogFormat(this DateTime value)

@@ -29,10 +29,12 @@ namespace RegistryUtils
         private volatile bool _stopping;
 
         /// <summary>
-        /// The monitors of one process poll one at a time, handlers included: in Mono's registry a
-        /// key read while another monitor closes a handle of it fails, which ended that monitor.
+        /// The monitors of one process poll one at a time, and not while the settings pool (007
+        /// ConfigurationPoolRegistry) reads or writes: in Mono's registry a key read while another
+        /// thread closes a handle of it fails, which ended that monitor. The pool takes the same
+        /// object, the RegistryKey type. Handlers run outside it (they read the registry themselves).
         /// </summary>
-        private static readonly object PollLock = new object();
+        private static readonly object PollLock = typeof(RegistryKey);
 
         public event EventHandler RegChanged;
         public event ErrorEventHandler Error;
@@ -73,7 +75,11 @@ namespace RegistryUtils
                 return;
             }
             _stopping = false;
-            string first = Snapshot();
+            string first;
+            lock (PollLock)
+            {
+                first = Snapshot();
+            }
             _thread = new Thread(() => Poll(first)) { IsBackground = true, Name = "RegistryMonitor" };
             _thread.Start();
         }
@@ -113,15 +119,16 @@ namespace RegistryUtils
                 Thread.Sleep(POLL_INTERVAL_MS);
                 try
                 {
+                    string now;
                     lock (PollLock)
                     {
-                        string now = Snapshot();
-                        if (now != last)
-                        {
-                            RegChanged?.Invoke(this, EventArgs.Empty);
-                        }
-                        last = now;
+                        now = Snapshot();
                     }
+                    if (now != last)
+                    {
+                        RegChanged?.Invoke(this, EventArgs.Empty);
+                    }
+                    last = now;
                 }
                 catch (Exception ex)
                 {

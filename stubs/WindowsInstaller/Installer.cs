@@ -97,7 +97,9 @@ namespace WindowsInstaller
             }
             string version = properties.ContainsKey("ProductVersion") ? properties["ProductVersion"] : "";
 
-            Product installed = GetProducts().FirstOrDefault(p => properties.ContainsKey("UpgradeCode") && p.GetInfo("UpgradeCode") == properties["UpgradeCode"]);
+            // UpgradeCodes are GUIDs: their text is compared whatever its case.
+            Product installed = GetProducts().FirstOrDefault(p => properties.ContainsKey("UpgradeCode")
+                && string.Equals(p.GetInfo("UpgradeCode"), properties["UpgradeCode"], StringComparison.OrdinalIgnoreCase));
             string record = installed == null ? Path.Combine(ProductsFolder, Path.GetFileName(packagePath) + ".installed") : installed.GetInfo("LocalPackage");
             string package = record.Substring(0, record.Length - ".installed".Length);
             string action = "Install";

@@ -167,7 +167,7 @@ namespace Dorsavan.Tests.ClientManagement
             _master.Local.LogServerDatabase.RootPath.SetValue(Folder("log"));
             CopySettings(_master, _dir + "registry");
             string lockFile = _dir + "service.lock";
-            var start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " " + Bin + "Dorsavan.ClientManagementService.exe") { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono-service", "--no-daemon -d:" + Bin + " -l:" + lockFile + " Dorsavan.ClientManagementService.exe") { UseShellExecute = false };
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = _dir + "registry";
             start.EnvironmentVariables["TMPDIR"] = Folder("tmp");
             using (Process service = Process.Start(start))
@@ -300,6 +300,26 @@ namespace Dorsavan.Tests.ClientManagement
             }
         }
 
+        /// <summary>
+        /// The whole settings file; null while it is being written.
+        /// </summary>
+        private static string ReadSettingsFile(string file)
+        {
+            try
+            {
+                string text = File.ReadAllText(file);
+                return text.Contains("</XmlSetting>") ? text : null;
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The endpoint's section has capitals, which Mono's registry gives back in lower case; an
+        /// empty endpoint is left out of the file.
+        /// </summary>
         [Fact]
         public void SettingsUpdaterRewritesTheClientSettingsFileWhenAWatchedSettingChanges()
         {
@@ -307,18 +327,28 @@ namespace Dorsavan.Tests.ClientManagement
             using (var updater = new SettingsUpdater(_master))
             {
                 updater.Start();
-                _master.Local.Common.GroupCode.SetValue("changed group");
-                Assert.True(WaitFor(() =>
-                {
-                    try
-                    {
-                        return File.ReadAllText(file).Contains("changed group");
-                    }
-                    catch (IOException)
-                    {
-                        return false;
-                    }
-                }));
+                _master.Configuration.ClientManagementService.EndPoint.SetValue(new[] { "master-1" });
+                Assert.True(WaitFor(() => (ReadSettingsFile(file) ?? "").Contains("master-1")));
+
+                string text = null;
+                _master.Configuration.ClientManagementService.EndPoint.SetValue(new[] { "" });
+                Assert.True(WaitFor(() => (text = ReadSettingsFile(file)) != null && !text.Contains("master-1")));
+                Assert.DoesNotContain("endPoint#", text);
+            }
+        }
+
+        [Fact]
+        public void WithTheDefaultsTheClientSettingsFileIsWrittenInTheProgramsFolder()
+        {
+            string file = Bin + "setting\\monitor.xml";
+            try
+            {
+                new SettingsUpdater(Provider("defaults")).Update();
+                Assert.True(File.Exists(file));
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }

@@ -30,13 +30,14 @@ namespace Dorsavan.Tests.Configuration
         [Fact]
         public void SettingsWrittenByOneProviderAreReadByANewOneAndDeletedOnesReadTheirDefault()
         {
-            var writer = new ConfigurationProvider();
+            string basePath = NewBasePath();
+            var writer = CreateProvider(basePath);
             writer.Local.Common.Email.SetValue("mail@example.org");
             writer.Local.CoreService.Clients.SetValue(new[] { "name-0", "name-1", "name-2" });
             writer.Local.Common.FirstRun.SetValue(false);
             try
             {
-                var reader = new ConfigurationProvider();
+                var reader = CreateProvider(basePath);
                 Assert.Equal("mail@example.org", reader.Local.Common.Email.GetValue());
                 Assert.Equal(new[] { "name-0", "name-1", "name-2" }, reader.Local.CoreService.Clients.GetValue());
                 Assert.False(reader.Local.Common.FirstRun.GetValue());
@@ -54,6 +55,7 @@ namespace Dorsavan.Tests.Configuration
             Assert.Equal(string.Empty, fresh.Local.Common.Email.GetValue());
             Assert.Equal(fresh.Local.CoreService.Clients.DefaultValue, fresh.Local.CoreService.Clients.GetValue());
             Assert.True(fresh.Local.Common.FirstRun.GetValue());
+            Registry.CurrentUser.DeleteSubKeyTree(basePath);
         }
 
         [Fact]
@@ -136,6 +138,42 @@ namespace Dorsavan.Tests.Configuration
             Registry.CurrentUser.DeleteSubKeyTree(basePath);
         }
 
+        /// <summary>
+        /// Threads of one process read and write settings of one key at once while a change
+        /// notifier polls it.
+        /// </summary>
+        [Fact]
+        public void SettingsWrittenAndReadByManyThreadsAtOnceKeepTheirValues()
+        {
+            string basePath = NewBasePath();
+            var pool = CreateProvider(basePath).ConfigurationPool;
+            var failures = new List<string>();
+            using (pool.GetChangedNotifier(new Regex(@"^configuration\.threads\.")))
+            {
+                var threads = Enumerable.Range(0, 8).Select(t => new Thread(() =>
+                {
+                    for (int i = 0; i < 50; i++)
+                    {
+                        try
+                        {
+                            pool.SetSingleValue("configuration.threads.value" + t, i.ToString());
+                            string read = pool.GetSingleValue("configuration.threads.value" + t, null);
+                            if (read != i.ToString())
+                                lock (failures) failures.Add("read " + read + " for " + i);
+                        }
+                        catch (Exception ex)
+                        {
+                            lock (failures) failures.Add(ex.Message);
+                        }
+                    }
+                })).ToList();
+                threads.ForEach(thread => thread.Start());
+                threads.ForEach(thread => thread.Join());
+            }
+            Assert.Empty(failures);
+            Registry.CurrentUser.DeleteSubKeyTree(basePath);
+        }
+
         [Fact]
         public void PasswordManagerAcceptsOnlyTheSavedPassword()
         {
@@ -150,6 +188,7 @@ namespace Dorsavan.Tests.Configuration
             Assert.True(other.IsPasswordSet());
             Assert.True(other.IsPasswordValid(ToSecure("secret")));
             Assert.False(other.IsPasswordValid(ToSecure("Secret")));
+            Assert.False(other.IsPasswordValid(ToSecure("secXXX")));
             Assert.DoesNotContain("secret", CreateProvider(basePath).Local.Common.Unibase.GetValue());
             Registry.CurrentUser.DeleteSubKeyTree(basePath);
         }

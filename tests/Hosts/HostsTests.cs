@@ -146,9 +146,12 @@ namespace Dorsavan.Tests.Hosts
                 Assert.True(Ends(csharp, 60000));
         }
 
+        /// <summary>
+        /// As the README starts a service: in its own folder.
+        /// </summary>
         public Process StartService(string exe, bool traceToOutput = false)
         {
-            return Start("mono-service", "--no-daemon -l:" + Dir + exe + ".lock " + Bin + exe, traceToOutput);
+            return Start("mono-service", "--no-daemon -d:" + Bin + " -l:" + Dir + exe + ".lock " + exe, traceToOutput);
         }
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace Dorsavan.Tests.LogServer
             {
                 machine.SetSingleValue(rootKey, _root + "log" + Path.DirectorySeparatorChar);
                 service = Process.Start(new ProcessStartInfo("mono-service",
-                    string.Format("--no-daemon -l:{0} {1}", lockFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dorsavan.LogServer.exe"))) { UseShellExecute = false });
+                    string.Format("--no-daemon -d:{0} -l:{1} Dorsavan.LogServer.exe", AppDomain.CurrentDomain.BaseDirectory, lockFile)) { UseShellExecute = false });
                 Assert.True(WaitFor(() => Count(AppEventType.Log, (int)AppEventStatusCode.Log.ServiceStart) == 1));
 
                 using (var client = new AppLogClient())

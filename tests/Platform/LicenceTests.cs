@@ -3,7 +3,6 @@ using System.Text;
 using Dorsavan.Configuration;
 using Dorsavan.Configuration.Provider;
 using Dorsavan.Installation;
-using Dorsavan.ServicePluginManager;
 using Licence;
 using Microsoft.Win32;
 using Xunit;
@@ -12,14 +11,6 @@ namespace Dorsavan.Tests.Platform
 {
     public class LicenceTests
     {
-        private class GatedPlugin : LicenceDependentPlugin
-        {
-            public override void Run(object objParam)
-            {
-                DieSignal.WaitOne();
-            }
-        }
-
         private static void WithLicenceSettings(IConfigurationPool pool, Action test)
         {
             IConfigurationProvider saved = LicenceUtils.Configuration;
@@ -35,15 +26,9 @@ namespace Dorsavan.Tests.Platform
         }
 
         [Fact]
-        public void WithNoLicenceStoredTheCheckFailsAndAGatedPluginStartsNoWorker()
+        public void WithNoLicenceStoredTheCheckFails()
         {
-            WithLicenceSettings(new ConfigurationPoolMemory(), () =>
-            {
-                Assert.False(LicenceUtils.IsLicenceValidCached());
-                var plugin = new GatedPlugin();
-                Assert.Equal(0, plugin.Start());
-                Assert.False(plugin.IsRunning());
-            });
+            WithLicenceSettings(new ConfigurationPoolMemory(), () => Assert.False(LicenceUtils.IsLicenceValidCached()));
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Dorsavan.Scheduler;
 using Dorsavan.Scheduler.Triggers;
@@ -24,8 +26,14 @@ namespace Dorsavan.Tests.Platform
         {
             var job = new CountingJob();
             IScheduler scheduler = SchedulerFactory.GetScheduler(null);
+            var trace = new StringWriter();
+            var listener = new TextWriterTraceListener(trace);
+            Trace.Listeners.Add(listener);
             ICronTrigger trigger = TriggerFactory.CreateCronTrigger("testTrigger", "0/random(1,2) * * * * ? *");
+            Trace.Listeners.Remove(listener);
             Assert.DoesNotContain("random", trigger.CronExpression);
+            Assert.Contains("CronExtension: cron expression 0/random(1,2) * * * * ? *", trace.ToString());
+            Assert.Contains("CronExtension: translated expression " + trigger.CronExpression, trace.ToString());
 
             scheduler.ScheduleJob(job, trigger);
             for (int i = 0; i < 50 && job.Count == 0; i++)

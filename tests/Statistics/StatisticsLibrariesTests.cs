@@ -26,9 +26,8 @@ namespace Dorsavan.Tests.Statistics
         [Fact]
         public void ViewerSettingsSavedTwiceKeepTheSecondValues()
         {
-            string[] keys = { "appData.gui.fromTime", "appData.gui.toTime", "appData.gui.daysOfWeek", "appData.gui.graphType",
-                "appData.gui.companyName", "appData.gui.isDockedSideBar" };
-            try
+            using (new MachineSettings("appData.gui.fromTime", "appData.gui.toTime", "appData.gui.daysOfWeek", "appData.gui.graphType",
+                "appData.gui.companyName", "appData.gui.isDockedSideBar"))
             {
                 DorsavanConfiguration configuration = new DorsavanConfiguration();
                 configuration.Load();
@@ -42,16 +41,6 @@ namespace Dorsavan.Tests.Statistics
                 Assert.Equal(EGraphType.Bar, read.GraphType);
                 Assert.Equal("B", read.CompanyName);
                 Assert.True(read.IsDockedSideBar);
-            }
-            finally
-            {
-                using (ConfigurationPoolRegistry pool = new ConfigurationPoolRegistry())
-                {
-                    foreach (string key in keys)
-                    {
-                        pool.DeleteProperty(key);
-                    }
-                }
             }
         }
     }

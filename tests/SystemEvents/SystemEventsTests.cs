@@ -111,15 +111,10 @@ namespace Dorsavan.Tests.SystemEvents
         private static string WithLogRoot(Action<string> action)
         {
             string root = Path.Combine(Path.GetTempPath(), "dorsavan-sysevents-" + Guid.NewGuid().ToString("N"));
-            var configuration = new ConfigurationProvider();
-            configuration.Local.LogServerDatabase.RootPath.SetValue(root);
-            try
+            using (new MachineSettings("local.logServerDatabase.rootPath"))
             {
+                new ConfigurationProvider().Local.LogServerDatabase.RootPath.SetValue(root);
                 action(root);
-            }
-            finally
-            {
-                configuration.ConfigurationPool.DeleteProperty("local.logServerDatabase.rootPath");
             }
             return root;
         }

@@ -17,8 +17,7 @@ namespace Dorsavan.Tests.Viewer
         [Fact]
         public void AGuiRunIsCountedAndItsTimeAdded()
         {
-            string[] keys = { StatisticManager.RUN_COUNTER, StatisticManager.RUN_TIME_TOTAL };
-            try
+            using (new MachineSettings(StatisticManager.RUN_COUNTER, StatisticManager.RUN_TIME_TOTAL))
             {
                 BasicConfig config = new BasicConfig();
                 config[StatisticManager.RUN_COUNTER] = "4";
@@ -34,16 +33,6 @@ namespace Dorsavan.Tests.Viewer
                 Assert.Equal(5, provider.AppData.Gui.Statistics.RunCounter.GetValue());
                 TimeSpan total = provider.AppData.Gui.Statistics.RunTimeTotal.GetValue();
                 Assert.InRange(total, new TimeSpan(1, 2, 3, 4), new TimeSpan(1, 2, 3, 6));
-            }
-            finally
-            {
-                using (ConfigurationPoolRegistry pool = new ConfigurationPoolRegistry())
-                {
-                    foreach (string key in keys)
-                    {
-                        pool.DeleteProperty(key);
-                    }
-                }
             }
         }
     }

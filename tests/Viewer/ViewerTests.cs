@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using Talderia.Dorsavan.Data;
+using Talderia.Dorsavan.Interfaces;
+using Talderia.Dorsavan.Main;
 using Talderia.Dorsavan.Navigation;
 using Talderia.Dorsavan.Reports;
 using Xunit;
@@ -96,6 +101,42 @@ namespace Dorsavan.Tests.Viewer
             {
                 Directory.Delete(folder, true);
             }
+        }
+    
+        /// <summary>
+        /// A list tab as the list's view model sees it: the reloads that a sort asks for.
+        /// </summary>
+        private class ListTab : IAppsViewModel
+        {
+            public int Reloads;
+            public int RowCount { get { return 50; } }
+            public string SearchText { get { return ""; } }
+            public void UpdateListWithoutGraphs() { Reloads++; }
+            public PopModel GetPopModel() { return new PopModel(); }
+            public void More() { }
+            public List<ITopUserItem> LoadToolTip(long id) { return null; }
+        }
+
+        /// <summary>
+        /// A column header button passes its index as text (CommandParameter="1").
+        /// </summary>
+        [Fact]
+        public void AColumnHeaderSortsItsColumnDescendingAndAgainAscending()
+        {
+            // The application tab's list as AppsViewModel makes it, here over a tab that counts the
+            // reloads (no type of this assembly derives from the WPF program's: WCF's client
+            // configuration reads every type of the loaded assemblies).
+            var tab = new ListTab();
+            var list = (ListMainViewModel)FormatterServices.GetUninitializedObject(typeof(AppMainViewModel));
+            typeof(ListMainViewModel).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(IAppsViewModel), typeof(int) }, null)
+                .Invoke(list, new object[] { tab, 2 });
+
+            list.SortCommand.Execute("1");
+            Assert.Equal(1, list.ColumnSortedIndex);
+            Assert.False(list.SortKindAsc);
+            list.SortCommand.Execute("1");
+            Assert.True(list.SortKindAsc);
+            Assert.Equal(2, tab.Reloads);
         }
     }
 }

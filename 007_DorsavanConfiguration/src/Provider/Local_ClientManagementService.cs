@@ -60,12 +60,8 @@ namespace Dorsavan.Configuration.Provider
                 {
                     string basePath;
 
-                    // The process handle is disposed once the folder is read; MainModule can throw
-                    // if the module can't be reached.
-                    using (var process = System.Diagnostics.Process.GetCurrentProcess())
-                    {
-                        basePath = System.IO.Path.GetDirectoryName(process.MainModule.FileName);
-                    }
+                    // The program's folder (under Mono the process's main module is the runtime).
+                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _waDataPath = new StringItem(_configuration, "local.clientManagementService.waDataPath", System.IO.Path.Combine(basePath, "WaData\\"));
                 }
@@ -84,10 +80,7 @@ namespace Dorsavan.Configuration.Provider
                     // folder.
                     string basePath;
 
-                    using (var process = System.Diagnostics.Process.GetCurrentProcess())
-                    {
-                        basePath = System.IO.Path.GetDirectoryName(process.MainModule.FileName);
-                    }
+                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _appDataPath = new StringItem(_configuration, "local.clientManagementService.appDataPath", System.IO.Path.Combine(basePath, "AppData\\"));
                 }
@@ -104,10 +97,7 @@ namespace Dorsavan.Configuration.Provider
                 {
                     // Default "MsiStorage\" under the executable's folder.
                     string basePath;
-                    using (var process = System.Diagnostics.Process.GetCurrentProcess())
-                    {
-                        basePath = System.IO.Path.GetDirectoryName(process.MainModule.FileName);
-                    }
+                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _msiStoragePath = new StringItem(_configuration, "local.clientManagementService.msiStoragePath", System.IO.Path.Combine(basePath, "MsiStorage\\"));
                 }
@@ -125,10 +115,7 @@ namespace Dorsavan.Configuration.Provider
                     // One-entry default list: "setting\monitor.xml" under the executable's folder,
                     // e.g. "C:\App\setting\monitor.xml".
                     string basePath;
-                    using (var process = System.Diagnostics.Process.GetCurrentProcess())
-                    {
-                        basePath = System.IO.Path.GetDirectoryName(process.MainModule.FileName);
-                    }
+                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _clientSettingFileName = new StringListItem(_configuration, "local.clientManagementService.clientSettingFileName#", new[] { System.IO.Path.Combine(basePath,
                             "setting\\monitor.xml") });

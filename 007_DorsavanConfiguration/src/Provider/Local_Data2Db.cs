@@ -77,19 +77,11 @@ namespace Dorsavan.Configuration.Provider
     }
 
     /// <summary>
-    /// Executable's folder. The process and its main module are both disposed; MainModule can throw
-    /// if the module can't be reached.
+    /// The program's folder (under Mono the process's main module is the runtime).
     /// </summary>
     private static string GetProcessFolder()
     {
-        using (var process = System.Diagnostics.Process.GetCurrentProcess())
-        {
-            using (var mainModule = process.MainModule)
-            {
-                string exePath = mainModule.FileName;
-                return System.IO.Path.GetDirectoryName(exePath);
-            }
-        }
+        return System.AppDomain.CurrentDomain.BaseDirectory;
     }
 }
 }

@@ -11,9 +11,9 @@ namespace Dorsavan.Configuration.Security {
         /// This method returns the length of a secure string data buffer.
         /// </summary>
         private static int GetByteCount(this SecureString str) {
-            // Byte count is characters times the platform char size, e.g. 8 characters at 2 bytes
-            // give 16 bytes.
-            return Marshal.SystemDefaultCharSize * (str.Length);
+            // Byte count is characters times the UTF-16 char size of the buffer GetByteArray
+            // copies, e.g. 8 characters at 2 bytes give 16 bytes.
+            return sizeof(char) * (str.Length);
         }
 
 

@@ -53,10 +53,10 @@ namespace Talderia.Dorsavan.Main
         public GridHeaderColumnViewModel FirstColumnViewModel { get; private set; }
 
         /// <summary>
-        /// A click on a column header (its index): the same column turns the direction round,
-        /// another column sorts descending.
+        /// A click on a column header (its index, as the text the button passes): the same column
+        /// turns the direction round, another column sorts descending.
         /// </summary>
-        public RelayCommand<int> SortCommand { get; private set; }
+        public RelayCommand<string> SortCommand { get; private set; }
 
         protected ListMainViewModel(IAppsViewModel owner, int durationColumn)
         {
@@ -65,7 +65,7 @@ namespace Talderia.Dorsavan.Main
             SelectedRows = new List<AppDomainPauseVM>();
             _columnSortedIndex = durationColumn;
             FirstColumnViewModel = new GridHeaderColumnViewModel(this);
-            SortCommand = new RelayCommand<int>(SortAction);
+            SortCommand = new RelayCommand<string>(column => SortAction(int.Parse(column, System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         public IAppsViewModel Owner
