@@ -51,7 +51,7 @@ namespace Dorsavan.Tests.Configuration
                 writer.ConfigurationPool.DeleteProperty("local.coreService.clients#");
                 writer.ConfigurationPool.DeleteProperty("local.common.firstRun");
             }
-            var fresh = new ConfigurationProvider();
+            var fresh = CreateProvider(basePath);
             Assert.Equal(string.Empty, fresh.Local.Common.Email.GetValue());
             Assert.Equal(fresh.Local.CoreService.Clients.DefaultValue, fresh.Local.CoreService.Clients.GetValue());
             Assert.True(fresh.Local.Common.FirstRun.GetValue());

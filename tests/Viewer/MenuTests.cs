@@ -60,31 +60,6 @@ namespace Dorsavan.Tests.Viewer
             File.Delete(_file);
         }
 
-        /// <summary>
-        /// Runs test and then puts the machine settings of keys back as they were.
-        /// </summary>
-        private static void WithSettings(string[] keys, Action test)
-        {
-            var saved = keys.ToDictionary(k => k, k => new BasicConfig()[k]);
-            try
-            {
-                test();
-            }
-            finally
-            {
-                using (var pool = new ConfigurationPoolRegistry())
-                {
-                    foreach (var key in saved)
-                    {
-                        if (key.Value.Length == 0)
-                            pool.DeleteProperty(key.Key);
-                        else
-                            pool.SetSingleValue(key.Key, key.Value);
-                    }
-                }
-            }
-        }
-
         [Fact]
         public void WithNoLicenceStoredTheStateIsUndefinedAndNoCountLimitsTheComputers()
         {
@@ -103,7 +78,7 @@ namespace Dorsavan.Tests.Viewer
         [Fact]
         public void TheReminderPopsUpOnceADayByTheNotifyTimeOfTheState()
         {
-            WithSettings(new[] { "appData.gui.notify.lastExpiredTrial" }, () =>
+            using (new MachineSettings("appData.gui.notify.lastExpiredTrial"))
             {
                 using (var pool = new ConfigurationPoolRegistry())
                     pool.DeleteProperty("appData.gui.notify.lastExpiredTrial");
@@ -127,7 +102,7 @@ namespace Dorsavan.Tests.Viewer
 
                 Assert.Equal(2, shown.Count);
                 Assert.All(shown, state => Assert.Equal(ELicenceStateAdvanced.ExpiredTrial, state));
-            });
+            }
         }
 
         /// <summary>
