@@ -162,8 +162,8 @@ namespace Dorsavan.Tests.LogServer
             var machine = new ConfigurationPoolRegistry();
             var state = new Regex(@"^appData\.logServerService\.");
             ConfigurationProperty[] oldState = machine.ExportToPropertyArray(state);
-            string oldRoot = machine.GetSingleValue(rootKey, null);
             Process service = null;
+            using (new MachineSettings(rootKey, licenceKey))
             try
             {
                 machine.SetSingleValue(rootKey, _root + "log" + Path.DirectorySeparatorChar);
@@ -192,15 +192,6 @@ namespace Dorsavan.Tests.LogServer
                 if (service != null && !service.HasExited)
                 {
                     service.Kill();
-                }
-                machine.DeleteProperty(licenceKey);
-                if (oldRoot != null)
-                {
-                    machine.SetSingleValue(rootKey, oldRoot);
-                }
-                else
-                {
-                    machine.DeleteProperty(rootKey);
                 }
                 machine.ClearSetting(state);
                 machine.ImportFromPropertyArray(oldState);

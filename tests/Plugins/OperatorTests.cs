@@ -16,7 +16,6 @@ using Dorsavan.WaDbProvider;
 using FakeS3;
 using Licence.LicensingReference;
 using LicensingServer;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Dorsavan.Tests.Plugins
@@ -178,18 +177,12 @@ namespace Dorsavan.Tests.Plugins
         [Fact]
         public void TheRefusedInstallInformationAndRegistrationAreTriedAgainInAnHour()
         {
-            const string setup = @"Software\TALDERIA\OptimUser\local\setup";
-            string[] names = { "isInstallationInformationSent-0", "isRegistered-0" };
-            object[] saved;
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(setup))
-            {
-                saved = names.Select(name => key.GetValue(name)).ToArray();
-            }
             var licensing = new CountingLicensing();
             string address = "http://127.0.0.1:" + PluginDomain.FreePort() + "/Licensing";
             var host = new ServiceHost(licensing);
             host.AddServiceEndpoint(typeof(ILicensing), new BasicHttpBinding(), address);
             host.Open();
+            using (new MachineSettings("local.setup.isInstallationInformationSent", "local.setup.isRegistered"))
             try
             {
                 using (var domain = new PluginDomain("<system.serviceModel><client><endpoint address='" + address + "' binding='basicHttpBinding' contract='LicensingReference.ILicensing' /></client></system.serviceModel>"))
@@ -208,14 +201,6 @@ namespace Dorsavan.Tests.Plugins
             finally
             {
                 host.Close();
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(setup))
-                {
-                    for (int i = 0; i < names.Length; i++)
-                    {
-                        if (saved[i] == null) key.DeleteValue(names[i], false);
-                        else key.SetValue(names[i], saved[i]);
-                    }
-                }
             }
         }
     }

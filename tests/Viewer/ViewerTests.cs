@@ -102,7 +102,7 @@ namespace Dorsavan.Tests.Viewer
                 Directory.Delete(folder, true);
             }
         }
-    
+
         /// <summary>
         /// A list tab as the list's view model sees it: the reloads that a sort asks for.
         /// </summary>

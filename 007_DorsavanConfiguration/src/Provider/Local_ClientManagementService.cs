@@ -58,10 +58,8 @@ namespace Dorsavan.Configuration.Provider
             {
                 if (_waDataPath == null)
                 {
-                    string basePath;
-
                     // The program's folder (under Mono the process's main module is the runtime).
-                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
+                    string basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _waDataPath = new StringItem(_configuration, "local.clientManagementService.waDataPath", System.IO.Path.Combine(basePath, "WaData\\"));
                 }
@@ -78,9 +76,7 @@ namespace Dorsavan.Configuration.Provider
                 {
                     // Same lookup as WaDataPath; the default is "AppData\" under the executable's
                     // folder.
-                    string basePath;
-
-                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
+                    string basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _appDataPath = new StringItem(_configuration, "local.clientManagementService.appDataPath", System.IO.Path.Combine(basePath, "AppData\\"));
                 }
@@ -96,8 +92,7 @@ namespace Dorsavan.Configuration.Provider
                 if (_msiStoragePath == null)
                 {
                     // Default "MsiStorage\" under the executable's folder.
-                    string basePath;
-                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
+                    string basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _msiStoragePath = new StringItem(_configuration, "local.clientManagementService.msiStoragePath", System.IO.Path.Combine(basePath, "MsiStorage\\"));
                 }
@@ -114,8 +109,7 @@ namespace Dorsavan.Configuration.Provider
                 {
                     // One-entry default list: "setting\monitor.xml" under the executable's folder,
                     // e.g. "C:\App\setting\monitor.xml".
-                    string basePath;
-                    basePath = System.AppDomain.CurrentDomain.BaseDirectory;
+                    string basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     _clientSettingFileName = new StringListItem(_configuration, "local.clientManagementService.clientSettingFileName#", new[] { System.IO.Path.Combine(basePath,
                             "setting\\monitor.xml") });
