@@ -134,10 +134,10 @@ namespace Dorsavan.ClientManagementService {
         /// <returns></returns>
         private static byte[] EncryptCore(byte[] text, X509Certificate2 certificate) {
             //RSA取得
-            using (var rsa = (RSACryptoServiceProvider)certificate.PublicKey.Key) {
-                //公開鍵を使って暗号化する
-                return rsa.Encrypt(text, true);
-            }
+            // The certificate keeps this key for its later calls, so it is not disposed here.
+            var rsa = (RSACryptoServiceProvider)certificate.PublicKey.Key;
+            //公開鍵を使って暗号化する
+            return rsa.Encrypt(text, true);
         }
 
         /// <summary>
@@ -148,10 +148,10 @@ namespace Dorsavan.ClientManagementService {
         /// <returns></returns>
         private static byte[] DecryptCore(byte[] cipherText, X509Certificate2 certificate) {
             //RSA取得
-            using (var rsa = (RSACryptoServiceProvider)certificate.PrivateKey) {
-                //プライベートキーを使って復号化する
-                return rsa.Decrypt(cipherText, true);
-            }
+            // The certificate keeps this key for its later calls, so it is not disposed here.
+            var rsa = (RSACryptoServiceProvider)certificate.PrivateKey;
+            //プライベートキーを使って復号化する
+            return rsa.Decrypt(cipherText, true);
         }
     }
 }

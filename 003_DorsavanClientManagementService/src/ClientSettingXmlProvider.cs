@@ -74,7 +74,6 @@ namespace Dorsavan.ClientManagementService {
                     value.DateTime = DateTime.Parse(setting.DateTime, CultureInfo.InvariantCulture);
                     value.ClearRegex = new Regex(setting.ClearRegex);
                     value.Description = setting.Description;
-                    dic[key] = value;
 
                     WriteLog("xml properties (count ", setting.Properties.Count, ")");
                     var properties = new Dictionary<string, ConfigurationProperty>(setting.Properties.Count);
@@ -95,7 +94,9 @@ namespace Dorsavan.ClientManagementService {
                         }
                     }
 
-                    dic[key].PropertyArray = properties.Values.ToArray();
+                    // Stored only once complete, so a file that fails gives no entry.
+                    value.PropertyArray = properties.Values.ToArray();
+                    dic[key] = value;
 
                     WriteLog("final properties count", properties.Count);
 

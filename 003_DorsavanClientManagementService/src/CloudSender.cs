@@ -46,7 +46,7 @@ namespace Dorsavan.ClientManagementService
             _fileSystem = fileSystemProvider;
             _configuration = configurationProvider;
             // The timer fires once per start. Only a failed SendSettings restarts it, so retries
-            // repeat hourly until one upload succeeds.
+            // repeat hourly until a pass uploads with no file failing.
             _sendSettingTimer.AutoReset = false;
             _sendSettingTimer.Elapsed += new ElapsedEventHandler(_sendSettingTimer_Elapsed);
         }
@@ -129,9 +129,10 @@ namespace Dorsavan.ClientManagementService
             // One data password encrypts every file in this pass and is disposed after the loop.
             using (var datapassword = pmanenger.GetDataPassword())
             {
-                // One file that uploads is enough to record the time and skip the retry. If every
-                // file is missing or fails, the timer is restarted.
+                // The time is recorded only when a file uploaded and none failed. If any file
+                // fails, or every file is missing, the timer is restarted.
                 bool isSucceed = false;
+                bool isFailed = false;
                 foreach (string filePath in filePaths)
                 {
                     try
@@ -192,6 +193,7 @@ namespace Dorsavan.ClientManagementService
                     {
                         // A failure is logged and reported, then the loop goes on to the next
                         // file.
+                        isFailed = true;
                         this.WriteLog("Exception", ex);
                         //ECLのためにここで集合トラップを投げる
                         AppLogClient.QuickSendException(ex,
@@ -199,7 +201,7 @@ namespace Dorsavan.ClientManagementService
                         new Property("SerializedFile", string.Format("{0}.zip", Path.GetFileName(filePath))));
                     }
                 }
-                if (isSucceed)
+                if (isSucceed && !isFailed)
                 {
                     // The format must stay identical to the one parsed in IsSettingSent, including
                     // milliseconds.

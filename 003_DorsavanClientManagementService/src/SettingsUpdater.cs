@@ -59,7 +59,8 @@ namespace Dorsavan.ClientManagementService
                 _notifier.Dispose();
                 _notifier = null;
             }
-            _delayer.Stop();
+            // Null after Dispose, so a second Dispose stops nothing.
+            _delayer?.Stop();
         }
 
         void _delayer_Elapsed(object sender, ElapsedEventArgs args)

@@ -376,11 +376,11 @@ namespace Dorsavan.ClientManagementService
 
                 configurationPropertySet = result.ConfigurationPropertySet;
 
-                // Region entries are added with SetParameter in single-value mode, so each one
-                // overwrites the previous and only the last region survives in the reply.
+                // Region entries are added with SetParameter in multiple-value mode, so the reply
+                // holds one entry per region.
                 foreach (CategoryIdVersionRegion item in result.CategoryIdVersionRegion)
                 {
-                    SetParameter(@params, "CateIdVersRegi", item.ToString());
+                    SetParameter(@params, "CateIdVersRegi", item.ToString(), true);
                 }
 
                 SetParameter(@params, "Inte", result.Integrity);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Dorsavan.AppEvents;
 using Dorsavan.Constants;
@@ -67,6 +68,35 @@ namespace Dorsavan.Tests.AppEvents
             Assert.Equal("second", appEvent.GetPropertyValue("Cp.SerName"));
             Assert.Equal("y", appEvent.GetPropertyValue("Other"));
             Assert.Equal("2", appEvent.GetPropertyValue("New"));
+        }
+
+        private static byte[] ParameterBytes(string culture, params Property[] properties)
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo(culture);
+                var parameter = new Parameter();
+                properties.ToList().ForEach(parameter.AddProperty);
+                return parameter.ToBytes();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
+        }
+
+        /// <summary>
+        /// The bytes the communication integrity is computed over: the same on a Czech and an
+        /// English computer, and different for values that differ only in letters outside ASCII.
+        /// </summary>
+        [Fact]
+        public void ParameterBytesAreTheSameInEveryCultureAndTellAccentedValuesApart()
+        {
+            Assert.Equal(ParameterBytes("en-US", new Property("hodnota", "1"), new Property("chyba", "2")),
+                ParameterBytes("cs-CZ", new Property("hodnota", "1"), new Property("chyba", "2")));
+            Assert.NotEqual(ParameterBytes("cs-CZ", new Property("String1", "Dvořák")),
+                ParameterBytes("cs-CZ", new Property("String1", "Dvočák")));
         }
     }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Dorsavan.AppEvents;
@@ -22,6 +24,7 @@ using FakeS3;
 using Microsoft.Win32;
 using Xunit;
 using CmsHelper = Dorsavan.ClientManagementServiceCommunicationHelper.ClientManagementServiceCommunicationHelper;
+using CmsSecurity = Dorsavan.ClientManagementServiceCommunicationHelper.Security;
 
 namespace Dorsavan.Tests.ClientManagement
 {
@@ -238,6 +241,79 @@ namespace Dorsavan.Tests.ClientManagement
         }
 
         /// <summary>
+        /// A helper given the master's address works with this computer's settings, as the one
+        /// built from them does.
+        /// </summary>
+        [Fact]
+        public void AHelperGivenTheMastersAddressSetsUpItsSecretAndSendsData()
+        {
+            using (new MachineSettings("appData.clientManagementService.password", "local.clientManagementService.communicationSecurityClientCert", "local.workstation.workstationCode"))
+            using (StartMaster())
+            {
+                var machine = new ConfigurationProvider();
+                machine.AppData.ClientManagementService.Password.SetValue(string.Empty);
+                machine.Local.ClientManagementService.CommunicationSecurityClientCert.SetValue(CLIENT_CERT);
+                machine.Local.Workstation.WorkstationCode.SetValue(Guid.NewGuid().ToString());
+
+                var helper = new CmsHelper("net.tcp://127.0.0.1:" + SERVICE_PORT + "/wcfService");
+                Assert.Equal(0, helper.NewComunicationSecurity());
+                Assert.Equal(0, helper.StoreWaData(AppEvents(3), true));
+            }
+            Assert.Single(Directory.GetFiles(_master.Local.ClientManagementService.WaDataPath.GetValue()));
+        }
+
+        [Fact]
+        public void TheSameSecretEncryptedTwiceWithOnePasswordGivesTwoCipherTextsThatBothOpen()
+        {
+            string first = CmsSecurity.AES.EncryptStringToStringB64<RijndaelManaged>("new secret", "old secret", "salt of the test");
+            string second = CmsSecurity.AES.EncryptStringToStringB64<RijndaelManaged>("new secret", "old secret", "salt of the test");
+
+            Assert.NotEqual(first, second);
+            Assert.Equal("new secret", CmsSecurity.AES.DecryptStringB64ToString<RijndaelManaged>(first, "old secret", "salt of the test"));
+            Assert.Equal("new secret", CmsSecurity.AES.DecryptStringB64ToString<RijndaelManaged>(second, "old secret", "salt of the test"));
+        }
+
+        [Fact]
+        public void OneCertificateEncryptsAndDecryptsMoreThanOnce()
+        {
+            var certificate = new X509Certificate2(Convert.FromBase64String(MASTER_CERT));
+            string first = CertificateUtils.Encrypt("first", certificate);
+            string second = CertificateUtils.Encrypt("second", certificate);
+
+            Assert.Equal("first", CertificateUtils.Decrypt(first, certificate));
+            Assert.Equal("second", CertificateUtils.Decrypt(second, certificate));
+        }
+
+        /// <summary>
+        /// Two client settings files: the master's file and a copy of it.
+        /// </summary>
+        private string[] TwoSettingsFiles()
+        {
+            string[] files = { Folder("setting") + "monitor.xml", Folder("setting") + "second.xml" };
+            _master.Local.ClientManagementService.ClientSettingFileName.SetValue(files);
+            new SettingsUpdater(_master).Update();
+            File.Copy(files[0], files[1]);
+            return files;
+        }
+
+        [Fact]
+        public void TheMasterAnswersASettingsRequestWithTheRegionOfEachSettingsFile()
+        {
+            TwoSettingsFiles();
+            var server = new WcfServer(_fs, _master, new WorkstationCommunicationSecurityProvider(_master.Local.ClientManagementService.CommunicationSecurityDb.GetValue()));
+            var param = new Parameter();
+            param.AddProperty(new Property("CateIdVers", "1;"));
+            param.AddProperty(new Property("Inte", string.Empty));
+            ConfigurationPropertySet[] sets;
+
+            server.GetSetting(new Workstation(_client), ref param, out sets);
+
+            Assert.Equal("0", param.PropertyCollection.Get("Stat").Value);
+            Assert.Equal(2, sets.Length);
+            Assert.Equal(2, param.PropertyCollection.Count(property => property.Name == "CateIdVersRegi"));
+        }
+
+        /// <summary>
         /// A fake S3 server on a free port, and both computers set to take the settings from it.
         /// </summary>
         private FakeS3Server StartCloud()
@@ -297,6 +373,19 @@ namespace Dorsavan.Tests.ClientManagement
                 cloud.PutSetting(new MemoryStream(new byte[] { 2 }), "monitor.xml.zip");
 
                 Assert.True(System.Threading.Tasks.Task.Run(() => new SettingManagerPlugin(_client).TriggerGetSetting()).Wait(60000));
+            }
+        }
+
+        [Fact]
+        public void CloudSenderSendsAgainWhileOneSettingsFileFailedToUpload()
+        {
+            using (StartCloud())
+            using (var sender = new CloudSender(_fs, _master))
+            {
+                File.WriteAllText(TwoSettingsFiles()[1], "<XmlSetting>");
+
+                sender.SendSettings();
+                Assert.False(sender.IsSettingSent());
             }
         }
 

@@ -621,10 +621,10 @@ namespace Dorsavan.AppEvents {
 
                     // Serialize the Parameter.
                     foreach (var property in properties) {
-                        // Name and Value are joined with no separator, and the bytes are ASCII, so
-                        // characters outside ASCII become '?'. Writing the byte array adds no
-                        // length prefix.
-                        var outStream = Encoding.ASCII.GetBytes(property.Name + property.Value);
+                        // Name and Value are joined with no separator, and the bytes are UTF-8, the
+                        // same as ASCII for ASCII text. Writing the byte array adds no length
+                        // prefix.
+                        var outStream = Encoding.UTF8.GetBytes(property.Name + property.Value);
 
                         writer.Write(outStream);
                     }
@@ -675,11 +675,11 @@ namespace Dorsavan.AppEvents {
 
     public class MyComparer : IComparer<Property> {
         public int Compare(Property x, Property y) {
-            // CompareTo is culture-sensitive, so the sort order, and with it the ToBytes output,
-            // can vary with the current culture.
-            var result = x.Name.CompareTo(y.Name);
+            // Ordinal, so the sort order, and with it the ToBytes output, is the same in every
+            // culture.
+            var result = string.CompareOrdinal(x.Name, y.Name);
             if (result == 0) {
-                result = x.Value.CompareTo(y.Value);
+                result = string.CompareOrdinal(x.Value, y.Value);
             }
             return result;
         }

@@ -56,12 +56,14 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
 
     public ClientManagementServiceCommunicationHelper(string pathToServer)
     {
+      _configurationProvider = new ConfigurationProvider();
       _endPointAddresses = new List<string>(1);
       _endPointAddresses.Add(pathToServer);
     }
 
     public ClientManagementServiceCommunicationHelper(IEnumerable<string> pathsToServer)
     {
+      _configurationProvider = new ConfigurationProvider();
       _endPointAddresses = new List<string>(pathsToServer);
     }
 
