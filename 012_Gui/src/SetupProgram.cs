@@ -223,8 +223,16 @@ namespace Gui
             SharpSetup.Base.SetupHelper.Initialize(args);
 
             // Only the exact value "master" marks the master package. This must follow Initialize
-            // and come before ProcessShortcuts, which reads the flag.
-            DataStore.Instance.IsMasterPackage = (MainMsiFile.GetPropertyValue("RANK") == "master");
+            // and come before ProcessShortcuts, which reads the flag. An unreadable MSI gives
+            // false, as it gives an empty version above.
+            try
+            {
+                DataStore.Instance.IsMasterPackage = (MainMsiFile.GetPropertyValue("RANK") == "master");
+            }
+            catch (Exception exception)
+            {
+                DataStore.Instance.IsMasterPackage = false;
+            }
 
             ProcessShortcuts();
 

@@ -178,10 +178,13 @@ namespace Gui
 
             using (Stream imageFileStream = executingAssembly.GetManifestResourceStream("Gui.ResourceFiles." + fileName))
             {
-                // The stream is disposed on return; a GDI+ Bitmap may need its source stream open
-                // for its lifetime, so later use of the image can fail.
-                Bitmap result = new Bitmap(imageFileStream);
-                return result;
+                // The stream is disposed on return, while a GDI+ Bitmap may need its source stream
+                // open for its lifetime; a copy of the loaded image does not need it.
+                using (Bitmap loaded = new Bitmap(imageFileStream))
+                {
+                    Bitmap result = new Bitmap(loaded);
+                    return result;
+                }
             }
         }
     }

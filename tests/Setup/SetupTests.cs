@@ -116,6 +116,27 @@ namespace Dorsavan.Tests.Setup
             File.WriteAllLines(Path.Combine(_media, "config.ini"), new[] { "[DRARONIA-SETUP]", "InstallationScenario=Uninstallation" });
             File.WriteAllLines(Installed, new[] { "ProductName=OptimUser", "ProductVersion=2.0.0.0" });
 
+            Assert.Equal(0, RunSilently());
+            Assert.False(File.Exists(Installed));
+        }
+
+        [Fact]
+        public void ASilentRunWithoutTheInstallerPackageEndsWithoutACrash()
+        {
+            foreach (string package in Directory.GetFiles(_media, "*.msi"))
+            {
+                File.Delete(package);
+            }
+            File.WriteAllLines(Path.Combine(_media, "config.ini"), new[] { "[DRARONIA-SETUP]", "InstallationScenario=Uninstallation" });
+
+            Assert.Equal(0, RunSilently());
+        }
+
+        /// <summary>
+        /// Runs Gui.exe silently in the media folder and returns its exit code.
+        /// </summary>
+        private int RunSilently()
+        {
             ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Gui.exe") + "\" en-US SSSP.MODE=SILENT");
             startInfo.UseShellExecute = false;
             startInfo.WorkingDirectory = _media;
@@ -127,8 +148,8 @@ namespace Dorsavan.Tests.Setup
                     gui.Kill();
                 }
                 Assert.True(exited);
+                return gui.ExitCode;
             }
-            Assert.False(File.Exists(Installed));
         }
     }
 }
