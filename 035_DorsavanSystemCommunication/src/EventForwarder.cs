@@ -130,10 +130,19 @@ namespace Dorsavan.SystemCommunication
                     this._subscriptionId = cp.Base.GenerateSubscriptionId(Process.GetCurrentProcess().ProcessName);
                 }
 
-                this.CreateHost();
-                WriteLog("Subscribe() subscribe; subscriber", _subscriptionId);
+                try
+                {
+                    this.CreateHost();
+                    WriteLog("Subscribe() subscribe; subscriber", _subscriptionId);
 
-                cp.Base.SubscriptionRequest(this._subscriptionId, this._hostDisposable.Base.Description.Endpoints[0].Address.Uri.ToString());
+                    cp.Base.SubscriptionRequest(this._subscriptionId, this._hostDisposable.Base.Description.Endpoints[0].Address.Uri.ToString());
+                }
+                catch
+                {
+                    // Without the host, the next AddSubscription subscribes again.
+                    this.DisposeHost();
+                    throw;
+                }
             }
             WriteLog("Subscribe() end; subscriber", _subscriptionId);
         }
@@ -214,9 +223,14 @@ namespace Dorsavan.SystemCommunication
 
             WriteLog("DestroyHost() close; subscriber", _subscriptionId);
             // Graceful close limited to WCF_CLOSE_TIMEOUT seconds before disposal.
-            this._hostDisposable.Base.Close(new TimeSpan(0, 0, WCF_CLOSE_TIMEOUT));
-
-            this.DisposeHost();
+            try
+            {
+                this._hostDisposable.Base.Close(new TimeSpan(0, 0, WCF_CLOSE_TIMEOUT));
+            }
+            finally
+            {
+                this.DisposeHost();
+            }
             WriteLog("DestroyHost() end; subscriber", _subscriptionId);
         }
 
@@ -350,52 +364,52 @@ namespace Dorsavan.SystemCommunication
             lock (_lock)
             {
                 subscribers = new HashSet<IEventReceiver>(this._subscribers);
+            }
 
-                if (subscribers.Count <= 0)
+            if (subscribers.Count <= 0)
+            {
+                return;
+            }
+            WriteLog("RunParralel() subscribers count", subscribers.Count);
+
+            // Count starts at the number of queued items; each delegate decrements it once,
+            // and the one reaching zero signals IsAllDone. Example: 3 subscribers → 3, 2, 1, 0
+            // → Set.
+            counter = new RunParallelCounter
+            {
+                Count = subscribers.Count
+            };
+
+            using (counter.IsAllDone = new ManualResetEvent(false))
+            {
+                foreach (IEventReceiver subscriber in subscribers)
                 {
-                    return;
+                    try
+                    {
+                        RunParallelParam<T> rpp = new RunParallelParam<T>
+                        {
+                            Counter = counter,
+                            Func = func,
+                            Receiver = subscriber,
+                            Object = obj
+                        };
+
+                        // If queuing fails for a subscriber, its decrement never happens, so
+                        // Count cannot reach zero and the wait below keeps logging.
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(RunParallelDelegate<T>), rpp);
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog(ex);
+                        AppLog.AppLogClient.QuickSendException(ex, new Property("Receiver", subscriber.GetType().ToString()));
+                    }
                 }
-                WriteLog("RunParralel() subscribers count", subscribers.Count);
 
-                // Count starts at the number of queued items; each delegate decrements it once,
-                // and the one reaching zero signals IsAllDone. Example: 3 subscribers → 3, 2, 1, 0
-                // → Set.
-                counter = new RunParallelCounter
+                // The event must stay undisposed until every delegate has called Set; leaving
+                // the using block only after it is signalled keeps that order.
+                while (!counter.IsAllDone.WaitOne(NOTDONE_MESSAGE_TIMEOUT))
                 {
-                    Count = subscribers.Count
-                };
-
-                using (counter.IsAllDone = new ManualResetEvent(false))
-                {
-                    foreach (IEventReceiver subscriber in subscribers)
-                    {
-                        try
-                        {
-                            RunParallelParam<T> rpp = new RunParallelParam<T>
-                            {
-                                Counter = counter,
-                                Func = func,
-                                Receiver = subscriber,
-                                Object = obj
-                            };
-
-                            // If queuing fails for a subscriber, its decrement never happens, so
-                            // Count cannot reach zero and the wait below keeps logging.
-                            ThreadPool.QueueUserWorkItem(new WaitCallback(RunParallelDelegate<T>), rpp);
-                        }
-                        catch (Exception ex)
-                        {
-                            WriteLog(ex);
-                            AppLog.AppLogClient.QuickSendException(ex, new Property("Receiver", subscriber.GetType().ToString()));
-                        }
-                    }
-
-                    // The event must stay undisposed until every delegate has called Set; leaving
-                    // the using block only after it is signalled keeps that order.
-                    while (!counter.IsAllDone.WaitOne(NOTDONE_MESSAGE_TIMEOUT))
-                    {
-                        WriteLog("RunParallel() tasks takes too long");
-                    }
+                    WriteLog("RunParallel() tasks takes too long");
                 }
             }
             WriteLog("RunParralel() end");

@@ -28,6 +28,11 @@ namespace Dorsavan.SystemCommunication
         private WcfFactory<IEventReceiver> _factoryDisposable = null;
 
         /// <summary>
+        /// Guards _factoryDisposable: deliveries run concurrently and removal disposes it.
+        /// </summary>
+        private readonly object _factoryLock = new object();
+
+        /// <summary>
         /// A unique Id <see cref="http://en.wikipedia.org/wiki/Universally_unique_identifier"/> that represents the subsciber.
         /// </summary>
         private string _subscriptionId;
@@ -134,28 +139,32 @@ namespace Dorsavan.SystemCommunication
         {
             WriteLog("GetProxy() start; subscriber", _subscriptionId);
 
-            #region Initialize on first call
-            if (_factoryDisposable == null)
+            WcfObject<IEventReceiver> proxy;
+            lock (_factoryLock)
             {
-                WriteLog("GetProxy() create factory; subscriber", _subscriptionId);
+                #region Initialize on first call
+                if (_factoryDisposable == null)
+                {
+                    WriteLog("GetProxy() create factory; subscriber", _subscriptionId);
 
-                _factoryDisposable = WcfObject.GetFactory<IEventReceiver>(
-                    new System.ServiceModel.ChannelFactory<IEventReceiver>(
-                        WcfObject.GetLocalBinding(),
-                        new System.ServiceModel.EndpointAddress(_address)
-                    )
-                );
+                    _factoryDisposable = WcfObject.GetFactory<IEventReceiver>(
+                        new System.ServiceModel.ChannelFactory<IEventReceiver>(
+                            WcfObject.GetLocalBinding(),
+                            new System.ServiceModel.EndpointAddress(_address)
+                        )
+                    );
 
-                // These handlers only log. They are attached once, together with the factory's
-                // creation.
-                _factoryDisposable.Base.Closing += new EventHandler(_channelFactory_Closing);
-                _factoryDisposable.Base.Closed += new EventHandler(_channelFactory_Closed);
+                    // These handlers only log. They are attached once, together with the factory's
+                    // creation.
+                    _factoryDisposable.Base.Closing += new EventHandler(_channelFactory_Closing);
+                    _factoryDisposable.Base.Closed += new EventHandler(_channelFactory_Closed);
 
-                WriteLog("GetProxy() factory created; subscriber", _subscriptionId);
+                    WriteLog("GetProxy() factory created; subscriber", _subscriptionId);
+                }
+                #endregion
+
+                proxy = _factoryDisposable.CreateChannel();
             }
-            #endregion
-
-            var proxy = _factoryDisposable.CreateChannel();
 
             WriteLog("GetProxy() end; subscriber", _subscriptionId);
 
@@ -220,12 +229,18 @@ namespace Dorsavan.SystemCommunication
         {
             #region Cleanup for WcfFactory
             // Dispose the factory.
-            if (disposing && _factoryDisposable != null)
+            if (disposing)
             {
-                _factoryDisposable.Dispose();
-                // Clearing the field means a later GetProxy call on this instance would build a
-                // new factory.
-                _factoryDisposable = null;
+                lock (_factoryLock)
+                {
+                    if (_factoryDisposable != null)
+                    {
+                        _factoryDisposable.Dispose();
+                        // Clearing the field means a later GetProxy call on this instance would
+                        // build a new factory.
+                        _factoryDisposable = null;
+                    }
+                }
             }
             #endregion
         }

@@ -30,7 +30,7 @@ namespace Dorsavan.ServiceState
         /// Handles created here are kept referenced so the named events outlive the call; a named
         /// event is destroyed once its last handle closes.
         /// </summary>
-        private static List<EventWaitHandle> _activeHandles;
+        private static Dictionary<string, EventWaitHandle> _activeHandles;
         private static Dictionary<string, DateTime> _serviceStartTimeDictionary;
         private static readonly object _serviceStartTimeDictionaryLock = new object();
 
@@ -44,7 +44,7 @@ namespace Dorsavan.ServiceState
             {
                 if (_activeHandles == null)
                 {
-                    _activeHandles = new List<EventWaitHandle>();
+                    _activeHandles = new Dictionary<string, EventWaitHandle>();
                 }
             }
             lock (_serviceStartTimeDictionaryLock)
@@ -110,7 +110,7 @@ namespace Dorsavan.ServiceState
                         // five attempts before giving up.
                         currentSecond--;
                     }
-                } while (currentSecond != 0);
+                } while (secondsTimeout == -1 ? eventIsRunning == null : currentSecond > 0);
 
                 if (eventIsRunning == null)
                     return false;
@@ -152,7 +152,8 @@ namespace Dorsavan.ServiceState
             var eventOk = CreateEventWaitHandle(handleNameOk, out createdNew);
 
             lock (_activeHandlesLock)
-                if (!_activeHandles.Contains(eventOk)) _activeHandles.Add(eventOk);
+                if (!_activeHandles.ContainsKey(handleNameOk)) _activeHandles.Add(handleNameOk, eventOk);
+                else { eventOk.Close(); eventOk = _activeHandles[handleNameOk]; }
 
             eventOk.Set();
             WriteLog("EventSet: " + handleNameOk);
@@ -160,7 +161,8 @@ namespace Dorsavan.ServiceState
             var eventIsRunning = CreateEventWaitHandle(handleNameIsRunning, out createdNew);
 
             lock (_activeHandlesLock)
-                if (!_activeHandles.Contains(eventIsRunning)) _activeHandles.Add(eventIsRunning);
+                if (!_activeHandles.ContainsKey(handleNameIsRunning)) _activeHandles.Add(handleNameIsRunning, eventIsRunning);
+                else { eventIsRunning.Close(); eventIsRunning = _activeHandles[handleNameIsRunning]; }
 
             // The start time is recorded before the running event is set, so it is already stored
             // when waiters wake.

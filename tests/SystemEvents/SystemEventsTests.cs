@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
@@ -39,6 +41,25 @@ namespace Dorsavan.Tests.SystemEvents
             void IEventReceiver.ReceiveEvent(OperationEvent operationEvent)
             {
                 RunParallel<OperationEvent>((proxy, opEvent) => proxy.ReceiveEvent(opEvent), operationEvent);
+            }
+        }
+
+        /// <summary>
+        /// A server that fails the first subscription request it gets.
+        /// </summary>
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+        private class RefusingOnceServer : PastLicenceCheckServer, ISubscriptionServer
+        {
+            private bool _refused;
+
+            void ISubscriptionServer.SubscriptionRequest(string subscriptionId, object param)
+            {
+                if (!_refused)
+                {
+                    _refused = true;
+                    throw new InvalidOperationException("Not now.");
+                }
+                SubscriptionRequest(subscriptionId, param);
             }
         }
 
@@ -159,6 +180,52 @@ namespace Dorsavan.Tests.SystemEvents
         }
 
         [Fact]
+        public void ASubscriberMayRemoveItsSubscriptionWhileAnEventIsDeliveredToIt()
+        {
+            ServiceHost host = HostSubscriptionServer(new PastLicenceCheckServer());
+            new ServiceState.ServiceState().NotifyOfStart(RUNNING);
+            var receiver = new Receiver();
+            var removed = new ManualResetEvent(false);
+            receiver.Then = e =>
+            {
+                CommunicationFactory.GetForwarder().RemoveSubscription(receiver);
+                removed.Set();
+            };
+            try
+            {
+                CommunicationFactory.GetForwarder().AddSubscription(receiver);
+                CommunicationFactory.SendEventIntern(new OperationEvent(3101), 5);
+                Assert.True(removed.WaitOne(WAIT));
+            }
+            finally
+            {
+                CommunicationFactory.GetForwarder().RemoveSubscription(receiver);
+                Close(host, RUNNING, SUBSCRIPTION_SERVER);
+            }
+        }
+
+        [Fact]
+        public void ASubscriberWhoseSubscriptionTheServerRefusedIsSubscribedWhenAddedAgain()
+        {
+            ServiceHost host = HostSubscriptionServer(new RefusingOnceServer());
+            new ServiceState.ServiceState().NotifyOfStart(RUNNING);
+            var receiver = new Receiver();
+            try
+            {
+                Assert.ThrowsAny<CommunicationException>(() => CommunicationFactory.GetForwarder().AddSubscription(receiver));
+
+                CommunicationFactory.GetForwarder().AddSubscription(receiver);
+                CommunicationFactory.SendEventIntern(new OperationEvent(3101), 5);
+                Assert.True(receiver.Received.WaitOne(WAIT));
+            }
+            finally
+            {
+                CommunicationFactory.GetForwarder().RemoveSubscription(receiver);
+                Close(host, RUNNING, SUBSCRIPTION_SERVER);
+            }
+        }
+
+        [Fact]
         public void SendWhileTheSystemDoesNotRunIsWrittenToTheLostFile()
         {
             string root = WithLogRoot(r => CommunicationFactory.SendEventIntern(new OperationEvent(3101, null, new Property("Cp.UserName", "jan")), 1));
@@ -264,6 +331,31 @@ namespace Dorsavan.Tests.SystemEvents
             }
             Assert.True(receiver.Cancelled.WaitOne(WAIT));
             Assert.False(new ServiceState.ServiceState().IsRunning(SUBSCRIPTION_SERVER));
+        }
+
+        [Fact]
+        public void TheSubscriptionServerPluginWhoseEndpointCannotOpenStillAnnouncesItsStop()
+        {
+            Type pluginType = Type.GetType("Dorsavan.SystemCommunicationService.SystemCommunicationServicePlugin, Dorsavan.SystemCommunicationService", true);
+            var plugin = (ServicePluginManager.PluginCore)Activator.CreateInstance(pluginType, true);
+            var taken = new TcpListener(IPAddress.Loopback, WcfObject.SUBSCRIPTION_SERVER_PORT);
+            taken.Start();
+            string root = WithLogRoot(r =>
+            {
+                try
+                {
+                    plugin.Init();
+                    plugin.Start();
+                    plugin.Stop();
+                }
+                finally
+                {
+                    taken.Stop();
+                }
+            });
+            Assert.False(new ServiceState.ServiceState().IsRunning(SUBSCRIPTION_SERVER));
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
         }
     }
 }

@@ -60,6 +60,9 @@ namespace Dorsavan.SystemCommunicationService
             WriteLog("Init() start");
 
                 _hostDisposable = CreateHost();
+            // Without a host the service has no endpoint, so Init does not report success.
+            if (_hostDisposable == null)
+                initResult = 1;
 
             // Zur Benachrichtigung was gerade im Hintergrund los ist ;-)
             var serviceState = new ServiceState.ServiceState();
@@ -102,7 +105,10 @@ namespace Dorsavan.SystemCommunicationService
         /// </summary>
         private void Uninit()
         {
-            ((SubscriptionServer)_hostDisposable.Base.SingletonInstance).CancelSubscription ();
+            // Without a host (its creation failed) there is nothing to cancel or close, but the
+            // stop notice is still sent.
+            if (_hostDisposable != null)
+                ((SubscriptionServer)_hostDisposable.Base.SingletonInstance).CancelSubscription ();
 
             WriteLog("DoWorkInternal() close host");
             var serviceState = new ServiceState.ServiceState();
@@ -111,8 +117,11 @@ namespace Dorsavan.SystemCommunicationService
             serviceState.NotifyOfStop("DORSAVAN_SUBSCRIPTION_SERVER");
             // The close waits at most WCF_CLOSE_TIMEOUT seconds, here 1, so shutdown is not held
             // up by slow clients.
-            _hostDisposable.Base.Close ( new TimeSpan ( 0 , 0 , WCF_CLOSE_TIMEOUT ) );
-            _hostDisposable.Dispose();
+            if (_hostDisposable != null)
+            {
+                _hostDisposable.Base.Close ( new TimeSpan ( 0 , 0 , WCF_CLOSE_TIMEOUT ) );
+                _hostDisposable.Dispose();
+            }
         }
 
         /// <summary>
@@ -123,11 +132,12 @@ namespace Dorsavan.SystemCommunicationService
         {
             WriteLog("CreateHost() start");
 
+            WcfObject<ServiceHost> host = null;
             try
             {
                 var address = WcfObject.GetLocalAddress("SubscriptionServer", WcfObject.SUBSCRIPTION_SERVER_PORT);
                 // No base addresses are given because the endpoint below uses a full address.
-                var host = Constants.Wcf.WcfObject.GetHost(new ServiceHost(new SubscriptionServer(), new Uri[] { }));
+                host = Constants.Wcf.WcfObject.GetHost(new ServiceHost(new SubscriptionServer(), new Uri[] { }));
                 // The local binding only takes connections from processes on this machine.
                 host.Base.AddServiceEndpoint(typeof(ISubscriptionServer), WcfObject.GetLocalBinding(), address);
 
@@ -155,8 +165,10 @@ namespace Dorsavan.SystemCommunicationService
             {
                 WriteLog(ex);
                 AppLogClient.QuickSendException(ex);
-                // On any failure the error is logged and sent, and null is returned instead of a
-                // host.
+                // On any failure the error is logged and sent, a host already made is released,
+                // and null is returned instead of a host.
+                if (host != null)
+                    host.Dispose();
                 return null;
             }
         }

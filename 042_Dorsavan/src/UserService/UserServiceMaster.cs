@@ -121,9 +121,10 @@ namespace Dorsavan.UserService
         {
           WriteLog("UserServiceMaster.Init() parent pid", parentPid);
           _parentProcess = Process.GetProcessById(parentPid);
-          // Exited is raised only after EnableRaisingEvents is true.
-          _parentProcess.EnableRaisingEvents = true;
+          // Exited is raised only after EnableRaisingEvents is true; the handler is attached
+          // first, so an exit at that moment is not raised to no handler.
           _parentProcess.Exited += OnParentDie;
+          _parentProcess.EnableRaisingEvents = true;
         }
         catch (ArgumentException e)
         {
