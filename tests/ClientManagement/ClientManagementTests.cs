@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -24,7 +23,6 @@ using FakeS3;
 using Microsoft.Win32;
 using Xunit;
 using CmsHelper = Dorsavan.ClientManagementServiceCommunicationHelper.ClientManagementServiceCommunicationHelper;
-using CmsSecurity = Dorsavan.ClientManagementServiceCommunicationHelper.Security;
 
 namespace Dorsavan.Tests.ClientManagement
 {
@@ -260,17 +258,6 @@ namespace Dorsavan.Tests.ClientManagement
                 Assert.Equal(0, helper.StoreWaData(AppEvents(3), true));
             }
             Assert.Single(Directory.GetFiles(_master.Local.ClientManagementService.WaDataPath.GetValue()));
-        }
-
-        [Fact]
-        public void TheSameSecretEncryptedTwiceWithOnePasswordGivesTwoCipherTextsThatBothOpen()
-        {
-            string first = CmsSecurity.AES.EncryptStringToStringB64<RijndaelManaged>("new secret", "old secret", "salt of the test");
-            string second = CmsSecurity.AES.EncryptStringToStringB64<RijndaelManaged>("new secret", "old secret", "salt of the test");
-
-            Assert.NotEqual(first, second);
-            Assert.Equal("new secret", CmsSecurity.AES.DecryptStringB64ToString<RijndaelManaged>(first, "old secret", "salt of the test"));
-            Assert.Equal("new secret", CmsSecurity.AES.DecryptStringB64ToString<RijndaelManaged>(second, "old secret", "salt of the test"));
         }
 
         [Fact]

@@ -99,13 +99,11 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
         using (SymmetricAlgorithm algorithm = new T())
         {
           var keyBytes = derivedBytes.GetBytes(algorithm.KeySize >> 3);
-          // A new random IV for each value, written ahead of the cipher text.
-          var ivBytes = algorithm.IV;
+          var ivBytes = derivedBytes.GetBytes(algorithm.BlockSize >> 3);
 
           using (var encryptor = algorithm.CreateEncryptor(keyBytes, ivBytes))
           using (var memStream = new MemoryStream())
           {
-            memStream.Write(ivBytes, 0, ivBytes.Length);
             using (var cStream = new CryptoStream(memStream, encryptor, CryptoStreamMode.Write))
             using (var swEncryptor = new StreamWriter(cStream, Encoding.UTF8))
             {
@@ -124,12 +122,10 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
         using (SymmetricAlgorithm algorithm = new T())
         {
           var keyBytes = derivedBytes.GetBytes(algorithm.KeySize >> 3);
-          var data = Convert.FromBase64String(text);
-          var ivBytes = new byte[algorithm.BlockSize >> 3];
-          Array.Copy(data, ivBytes, ivBytes.Length);
+          var ivBytes = derivedBytes.GetBytes(algorithm.BlockSize >> 3);
 
           using (var decryptor = algorithm.CreateDecryptor(keyBytes, ivBytes))
-          using (var memStream = new MemoryStream(data, ivBytes.Length, data.Length - ivBytes.Length))
+          using (var memStream = new MemoryStream(Convert.FromBase64String(text)))
           using (var cStream = new CryptoStream(memStream, decryptor, CryptoStreamMode.Read))
           using (var srDecryptor = new StreamReader(cStream, Encoding.UTF8))
           {
