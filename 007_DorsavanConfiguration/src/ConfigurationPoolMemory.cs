@@ -60,7 +60,8 @@ namespace Dorsavan.Configuration {
 
 		private void OnChange(string[] keys)
 		{
-			foreach (ChangedNotifier notifier in _notifiers) {
+			// Copied first, as in Dispose, because a handler may dispose its notifier or add one.
+			foreach (ChangedNotifier notifier in _notifiers.ToList()) {
 				notifier.OnChange(keys);
 			}
 		}

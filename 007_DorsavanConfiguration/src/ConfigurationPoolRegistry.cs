@@ -42,7 +42,16 @@ namespace Dorsavan.Configuration
                 _monitor.RegChangeNotifyFilter = RegistryUtils.RegChangeNotifyFilter.Key | RegistryUtils.RegChangeNotifyFilter.Value;
 
                 _registryPool = registryPool;
-                _properties = GetActualProperties();
+                try
+                {
+                    _properties = GetActualProperties();
+                }
+                catch
+                {
+                    // The key and the monitor opened above are released before the failure goes on.
+                    Dispose(true);
+                    throw;
+                }
                 _monitor.Start();
             }
 
@@ -348,7 +357,7 @@ namespace Dorsavan.Configuration
                 }
 
                 var registry = CreateRegistryPath(propertyPath);
-                using (var settingKey = rootKey.OpenSubKey(registry.Path))
+                using (var settingKey = registry.Path == null ? rootKey : rootKey.OpenSubKey(registry.Path))
                 {
                     return ReadRegistryValueData(settingKey, registry.Item);
                 }
@@ -363,7 +372,8 @@ namespace Dorsavan.Configuration
         private Dictionary<string, ConfigurationProperty> CreatePropertiesFromRegistryValueNames(RegistryKey key, string[] registryValueNames, string registryPath)
         {
             var properties = new Dictionary<string, ConfigurationProperty>(registryValueNames.Length);
-            var configurationParentPath = RegistryToConfigurationPath(registryPath);
+            // A key path has no "-N" suffix to drop: only "\" turns into ".".
+            var configurationParentPath = registryPath != null ? registryPath.Replace(REGISTRY_DELIM, ".") : null;
             foreach (var registryValueName in registryValueNames)
             {
                 var delimPos = registryValueName.LastIndexOf(REGISTRY_NUM_DELIM);
@@ -499,7 +509,7 @@ namespace Dorsavan.Configuration
             {
                 // CreateSubKey creates any missing intermediate keys, so setting a value can
                 // create its parent path.
-                using (var setting = hive.CreateSubKey(registry.Path, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                using (var setting = registry.Path == null ? hive : hive.CreateSubKey(registry.Path, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
                     CreateRegistryValueData(setting, registry.Item, value);
                 }
@@ -512,7 +522,7 @@ namespace Dorsavan.Configuration
             lock (RegistryLock)
             using (var hive = GetKey(true))
             {
-                using (var setting = hive.OpenSubKey(registry.Path, true))
+                using (var setting = registry.Path == null ? hive : hive.OpenSubKey(registry.Path, true))
                 {
                     DeleteRegistryValueData(setting, registry.Item);
                 }
@@ -582,7 +592,8 @@ namespace Dorsavan.Configuration
         }
 
         /// <summary>
-        /// Cache of pattern to extracted path. It has no bound and no lock.
+        /// Cache of pattern to extracted path. It has no bound; it is read and written under its
+        /// own lock, as the monitor's thread and callers' threads export at once.
         /// </summary>
         static Dictionary<string, string> _regexPaths = new Dictionary<string, string>();
 
@@ -599,11 +610,14 @@ namespace Dorsavan.Configuration
 
         private static string ExtractPath(string pattern)
         {
-            if (!_regexPaths.ContainsKey(pattern))
+            lock (_regexPaths)
             {
-                _regexPaths[pattern] = ExtractPathIntern(pattern);
+                if (!_regexPaths.ContainsKey(pattern))
+                {
+                    _regexPaths[pattern] = ExtractPathIntern(pattern);
+                }
+                return _regexPaths[pattern];
             }
-            return _regexPaths[pattern];
         }
 
         /// <summary>

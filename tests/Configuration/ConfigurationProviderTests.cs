@@ -7,6 +7,7 @@ using System.Threading;
 using Dorsavan.Configuration;
 using Dorsavan.Configuration.Provider;
 using Dorsavan.Configuration.Security;
+using Dorsavan.Scheduler.Triggers;
 using Microsoft.Win32;
 using Xunit;
 
@@ -172,6 +173,60 @@ namespace Dorsavan.Tests.Configuration
             }
             Assert.Empty(failures);
             Registry.CurrentUser.DeleteSubKeyTree(basePath);
+        }
+
+        [Fact]
+        public void SettingsWithoutAGroupAndGroupsWithAHyphenAreWrittenReadExportedAndDeleted()
+        {
+            string basePath = NewBasePath();
+            var pool = CreateProvider(basePath).ConfigurationPool;
+            pool.SetSingleValue("topLevel", "top");
+            pool.SetSingleValue("configuration.my-group.value", "grouped");
+            Assert.Equal("top", pool.GetSingleValue("topLevel", null));
+            Assert.Equal("grouped", pool.GetSingleValue("configuration.my-group.value", null));
+
+            var exported = pool.ExportToPropertyArray(null).ToDictionary(p => p.Name, p => p.Value, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal(new[] { "top" }, exported["topLevel"]);
+            Assert.Equal(new[] { "grouped" }, exported["configuration.my-group.value"]);
+
+            pool.DeleteProperty("topLevel");
+            Assert.Null(pool.GetSingleValue("topLevel", null));
+            Registry.CurrentUser.DeleteSubKeyTree(basePath);
+        }
+
+        [Fact]
+        public void AMemoryNotifierDisposedInItsHandlerLeavesTheOtherNotifiersTheirChange()
+        {
+            var pool = new ConfigurationPoolMemory();
+            var keys = new List<string>();
+            IConfigurationChangedNotifier first = pool.GetChangedNotifier(new Regex("^local"));
+            IConfigurationChangedNotifier second = pool.GetChangedNotifier(new Regex("^local"));
+            first.ChangeEvent += (sender, args) => first.Dispose();
+            second.ChangeEvent += (sender, args) => keys.AddRange(args.Keys);
+            pool.SetSingleValue("local.common.email", "mail@example.org");
+            Assert.Equal(new[] { "local.common.email" }, keys);
+        }
+
+        /// <summary>
+        /// The defaults are read through the scheduler's own conversion of random(a,b) and Quartz's
+        /// order of fields: second, minute, hour, day, month, weekday, year.
+        /// </summary>
+        [Fact]
+        public void DefaultCloudCheckAndPackageSchedulesFireOnceADayInTheirHours()
+        {
+            var configuration = CreateProvider(NewBasePath()).Configuration;
+            AssertDaily(configuration.ClientManagementService.TriggerCloudCheck.GetValue(), 19, 23);
+            AssertDaily(configuration.DataManager.TriggerCronCreatePackage.GetValue(), 7, 8);
+        }
+
+        private static void AssertDaily(string schedule, int firstHour, int lastHour)
+        {
+            var cron = new Quartz.CronExpression(TriggerFactory.CreateCronTrigger("daily", schedule).CronExpression);
+            DateTime first = cron.GetNextValidTimeAfter(DateTimeOffset.Now).Value.LocalDateTime;
+            DateTime second = cron.GetNextValidTimeAfter(first).Value.LocalDateTime;
+            Assert.InRange(first.Hour, firstHour, lastHour);
+            Assert.Equal(first.Date.AddDays(1), second.Date);
+            Assert.Equal(first.TimeOfDay, second.TimeOfDay);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Dorsavan.Configuration.Provider
                     // Schedule in a seven-field cron form with random(a,b) placeholders, here a
                     // random minute 0..59 in hour 19..23, which spreads cloud checks across
                     // clients.
-                    _triggerCloudCheck = new StringItem(_configuration, "configuration.clientManagementService.triggerCloudCheck", "random(0,59) random(19,23) * * * ? *");
+                    _triggerCloudCheck = new StringItem(_configuration, "configuration.clientManagementService.triggerCloudCheck", "0 random(0,59) random(19,23) * * ? *");
                 }
                 return _triggerCloudCheck;
             }

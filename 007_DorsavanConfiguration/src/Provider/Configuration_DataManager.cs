@@ -13,7 +13,7 @@ namespace Dorsavan.Configuration.Provider
                 {
                     // Once a day at a random minute in hour 7 or 8, so clients don't all build
                     // packages at the same moment.
-                    _triggerCronCreatePackage = new StringItem(_configuration, "configuration.dataManager.triggerCronCreatePackage", "random(0,59) random(7,8) * * * ? *");
+                    _triggerCronCreatePackage = new StringItem(_configuration, "configuration.dataManager.triggerCronCreatePackage", "0 random(0,59) random(7,8) * * ? *");
                 }
                 return _triggerCronCreatePackage;
             }
