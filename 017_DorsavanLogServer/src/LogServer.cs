@@ -362,7 +362,15 @@ namespace Dorsavan.LogServer
             {
                 // Closing the host does not dispose an instance the caller supplied, so it is
                 // disposed here. Clearing the field turns later DestroyHost calls into no-ops.
-                _host.Close(timeout);
+                // A host whose Open failed is faulted, and Close would throw on it: it is aborted.
+                if (_host.State == CommunicationState.Faulted)
+                {
+                    _host.Abort();
+                }
+                else
+                {
+                    _host.Close(timeout);
+                }
                 ((IDisposable)_host.SingletonInstance).Dispose();
                 _host = null;
             }

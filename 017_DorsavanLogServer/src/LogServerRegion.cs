@@ -181,11 +181,16 @@ namespace Dorsavan.LogServer
 					}
 
 					// Close runs before the state is read back, so the saved values reflect the
-					// finished segment.
+					// finished segment. A segment whose files were never made leaves the state of
+					// the one before it.
+					bool wasOpen = _segment.IsOpen;
 					_segment.Close();
-					LastNr = _segment.Nr;
-					LastClen = _segment.CollectionLastEventNr;
-					LastDi = _segment.DataIntegrity;
+					if (wasOpen)
+					{
+						LastNr = _segment.Nr;
+						LastClen = _segment.CollectionLastEventNr;
+						LastDi = _segment.DataIntegrity;
+					}
 
 					// Cleared only after the state is saved; if Close throws, the segment stays
 					// and a later close retries it.

@@ -58,6 +58,8 @@ namespace Dorsavan.LogServer
         /// <summary> Gets the number of. </summary>
         /// <value> The count. </value>
         public int Count { get { return _index.CollectionEventCount; } }
+        /// <summary> Gets a value indicating whether the segment's files were made and not yet closed. </summary>
+        public bool IsOpen { get { return _events != null; } }
         /// <summary> Constructor. </summary>
         /// <param name="fileSystemProvider"> The file system provider. </param>
         /// <param name="region">             The region. </param>

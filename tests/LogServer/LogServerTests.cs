@@ -120,6 +120,25 @@ namespace Dorsavan.Tests.LogServer
         }
 
         [Fact]
+        public void ASegmentWhoseFilesCouldNotBeMadeLeavesTheRegionsStateAsItWas()
+        {
+            var state = _provider.AppData.LogServerService[1];
+            state.LastNr.SetValue(2);
+            state.LastClen.SetValue(3);
+            state.LastDi.SetValue(new byte[] { 1, 2, 3 });
+            // A file where the day's folder should be, so the segment's files cannot be made.
+            Directory.CreateDirectory(Path.Combine(_root, "wa"));
+            File.WriteAllText(Path.Combine(_root, "wa", _day), string.Empty);
+
+            var service = new LogServerService(_provider, _fs);
+            Assert.ThrowsAny<IOException>(() => service.ReceiveEvent(Wa()));
+            service.Dispose();
+            Assert.Equal(2, state.LastNr.GetValue());
+            Assert.Equal(3, state.LastClen.GetValue());
+            Assert.Equal(new byte[] { 1, 2, 3 }, state.LastDi.GetValue());
+        }
+
+        [Fact]
         public void StoredEventsAreReadBackDeletedByAgeAndTheirIntegrityChecked()
         {
             var service = new LogServerService(_provider, _fs);
