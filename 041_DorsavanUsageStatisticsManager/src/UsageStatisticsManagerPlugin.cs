@@ -44,10 +44,17 @@ namespace Dorsavan.UsageStatisticsManager
                 ITrigger tUpdate = TriggerFactory.CreateCronTrigger("triggerCronStatistics", cronField);
                 schd.ScheduleJob(jUpdate, tUpdate);
 
-                // One send happens at startup, before waiting for the first cron firing. An
-                // exception here leaves Run through the finally block, which disposes the
-                // scheduler.
-                TriggerSend();
+                // One send happens at startup, before waiting for the first cron firing. A failure
+                // is logged and reported as in the scheduled job, so the scheduler stays alive.
+                try
+                {
+                    TriggerSend();
+                }
+                catch (Exception e)
+                {
+                    this.WriteLog(e);
+                    AppLogClient.QuickSendException(e);
+                }
 
                 // Run blocks here until the die signal is set. The scheduler stays alive only
                 // while this wait lasts.

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using Dorsavan.Configuration;
 using Dorsavan.Configuration.Provider;
 using Dorsavan.UsageStatisticsManager;
@@ -81,6 +82,24 @@ namespace Dorsavan.Tests.Plugins
             Assert.Equal(ELicenceStateAdvanced.ExpiredFull, data.LicenceState);
             Assert.Equal(3, data.RunGuiCounter);
             Assert.Equal(4, data.DomainUserRule.NeutralCount);
+        }
+
+        /// <summary>
+        /// The send at the start fails (its WaDb's folder is not there yet); the plug-in goes on
+        /// with its scheduled sends until the die signal.
+        /// </summary>
+        [Fact]
+        public void AFailedSendAtTheStartLeavesThePluginRunning()
+        {
+            var configuration = new ConfigurationProvider(new ConfigurationPoolMemory());
+            configuration.AppData.Gui.Statistics.RunCounter.SetValue(1);
+            configuration.Local.Data2Db.WaDbConnectionString.SetValue("Data Source=" + Path.Combine(_store, "missing", "WaDb.db"));
+            var plugin = new UsageStatisticsManagerPlugin(configuration);
+
+            Task run = Task.Run(() => plugin.Run(null));
+            Assert.False(run.Wait(3000));
+            plugin.DieSignal.Set();
+            Assert.True(run.Wait(10000));
         }
     }
 }
