@@ -45,5 +45,26 @@ namespace Dorsavan.Tests.Platform
             Thread.Sleep(2500);
             Assert.Equal(count, job.Count);
         }
+
+        [Fact]
+        public void DisposingOneSchedulerLeavesTheJobsOfAnotherFiring()
+        {
+            var job = new CountingJob();
+            IScheduler scheduler = SchedulerFactory.GetScheduler(null);
+            IScheduler other = SchedulerFactory.GetScheduler(null);
+            scheduler.ScheduleJob(job, TriggerFactory.CreateCronTrigger("keptTrigger", "* * * * * ? *"));
+            other.ScheduleJob(new CountingJob(), TriggerFactory.CreateCronTrigger("disposedTrigger", "* * * * * ? *"));
+            try
+            {
+                other.Dispose();
+                int count = job.Count;
+                Thread.Sleep(2500);
+                Assert.True(job.Count > count);
+            }
+            finally
+            {
+                scheduler.Dispose();
+            }
+        }
     }
 }

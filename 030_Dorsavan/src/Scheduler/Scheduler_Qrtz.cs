@@ -125,6 +125,9 @@ namespace Dorsavan.Scheduler
             if (allMatches != null)
             {
                 int min, max;
+                // Seeded from the low 32 bits of the clock ticks, once, so each random part of
+                // the expression draws its own value.
+                System.Random random = new System.Random((int)System.DateTime.Now.Ticks);
                 foreach (System.Text.RegularExpressions.Match match in allMatches)
                 {
                     System.Text.RegularExpressions.MatchCollection innerMatches = System.Text.RegularExpressions.Regex.Matches(match.Value, @"[0-9]+");
@@ -137,10 +140,9 @@ namespace Dorsavan.Scheduler
                         // When max <= min, the result is min, with no random draw.
                         if (interval > 0)
                         {
-                            // Seeded from the low 32 bits of the clock ticks. Example:
-                            // random(5,15) gives interval 10, so randomBase % 11 + 5 falls in
-                            // 5..15.
-                            int randomBase = new System.Random((int)System.DateTime.Now.Ticks).Next();
+                            // Example: random(5,15) gives interval 10, so randomBase % 11 + 5
+                            // falls in 5..15.
+                            int randomBase = random.Next();
                             rndMins = (randomBase % (interval + 1)) + min;
                         }
                         // Replace swaps every identical occurrence, so two equal "random(...)"

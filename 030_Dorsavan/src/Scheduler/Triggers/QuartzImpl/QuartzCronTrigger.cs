@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Quartz;
 using Quartz.Util;
 using Quartz.Impl;
+using Quartz.Impl.Matchers;
 using Quartz.Impl.Triggers;
 
 namespace Dorsavan.Scheduler.Triggers.QuartzImpl
@@ -22,7 +23,11 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
             {
                 // The key must match the one set in QuartzCronTrigger.Enable; a missing or wrong
                 // entry lands in the outer catch.
-                _jobsToExecute = (IList<JobAndContext>) context.MergedJobDataMap["JobsToExecute"];                foreach (JobAndContext jc in _jobsToExecute)
+                IList<JobAndContext> jobs = (IList<JobAndContext>) context.MergedJobDataMap["JobsToExecute"];
+                // A copy taken under the list's lock, as AddJob may add to the list meanwhile.
+                lock (jobs)
+                    _jobsToExecute = new List<JobAndContext>(jobs);
+                foreach (JobAndContext jc in _jobsToExecute)
                 {
                     try
                     {
@@ -76,7 +81,8 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
         public override void AddJob(ISchedulerJob jobToSchedule, object context)
         {
             // adding the job/context to an internal ... collection...  which will be scheduled when we enable the thing
-            _storedJobs.Add(new JobAndContext(jobToSchedule, context));
+            lock (_storedJobs)
+                _storedJobs.Add(new JobAndContext(jobToSchedule, context));
         }
 
         public override void Enable()
@@ -96,7 +102,11 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
                     jobExecutorDetail.JobDataMap["JobsToExecute"] = _storedJobs;
                     _quartzScheduler.ScheduleJob(jobExecutorDetail, _quartzTrigger).GetAwaiter().GetResult();
                 }
-                // Start also resumes a scheduler put in standby by Disable on any trigger.
+                else
+                {
+                    // Resumes this trigger if Disable paused it.
+                    _quartzScheduler.ResumeTrigger(_quartzTrigger.Key).GetAwaiter().GetResult();
+                }
                 _quartzScheduler.Start().GetAwaiter().GetResult();
             }
             _startedOnce = true;
@@ -109,9 +119,8 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
             {
                 if (_quartzScheduler != null)
                 {
-                    // Standby pauses the shared scheduler, and so pauses every trigger, not only
-                    // this one.
-                    _quartzScheduler.Standby().GetAwaiter().GetResult();
+                    // Pauses only this trigger; the others of the shared scheduler go on.
+                    _quartzScheduler.PauseTrigger(_quartzTrigger.Key).GetAwaiter().GetResult();
                 }
             }
             base.Disable();
@@ -124,9 +133,15 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
             {
                 if (_quartzScheduler != null)
                 {
-                    _quartzScheduler.Shutdown().GetAwaiter().GetResult();
-                    // Cleared so that a later Enable asks the factory for a scheduler again.
-                    _quartzScheduler = null;
+                    // Only this trigger leaves the shared scheduler, which is shut down when no
+                    // trigger is left in it.
+                    _quartzScheduler.UnscheduleJob(_quartzTrigger.Key).GetAwaiter().GetResult();
+                    if (_quartzScheduler.GetTriggerKeys(GroupMatcher<TriggerKey>.AnyGroup()).GetAwaiter().GetResult().Count == 0)
+                    {
+                        _quartzScheduler.Shutdown().GetAwaiter().GetResult();
+                        // Cleared so that a later Enable asks the factory for a scheduler again.
+                        _quartzScheduler = null;
+                    }
                 }
             }
         }
