@@ -301,6 +301,32 @@ namespace Dorsavan.Tests.ClientManagement
         }
 
         /// <summary>
+        /// The settings go whole to the settings bucket and their second copy to the logs bucket,
+        /// from a stream left at its end after writing, and, with no settings bucket set, both
+        /// copies to the logs bucket.
+        /// </summary>
+        [Fact]
+        public void SettingsPutFromAStreamReachTheBucketsWhole()
+        {
+            using (StartCloud())
+            {
+                var cloud = new CloudClient(_master);
+                var written = new MemoryStream();
+                written.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                cloud.PutSetting(written, "monitor.xml.zip");
+                var setting = new CloudClient.DataId { Key = cloud.GetSettingsPath("monitor.xml.zip") };
+                Assert.Equal(new byte[] { 1, 2, 3 }, cloud.GetSetting(setting));
+                Assert.Equal(new byte[] { 1, 2, 3 }, cloud.GetWaData(setting));
+
+                _master.Configuration.Cloud.AS3SettingsBucket.SetValue("");
+                cloud = new CloudClient(_master);
+                cloud.PutSetting(new MemoryStream(new byte[] { 4, 5 }), "monitor.xml.zip");
+                Assert.Equal(new byte[] { 4, 5 }, cloud.GetWaData(setting));
+                Assert.Equal(new byte[] { 4, 5 }, cloud.GetWaData(cloud.GetNextSetting(setting)));
+            }
+        }
+
+        /// <summary>
         /// The whole settings file; null while it is being written.
         /// </summary>
         private static string ReadSettingsFile(string file)

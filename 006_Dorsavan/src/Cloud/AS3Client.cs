@@ -168,7 +168,10 @@ namespace Dorsavan.Cloud
                         BucketName = BucketName,
                         ContentType = "application/octet-stream",
                         Key = string.Format("{0}{1}{2}", amazonDir, AmazonDirSeparator, amazonFileName),
-                        InputStream = stream
+                        InputStream = stream,
+                        // Left open, so that the backup below can send it again (each upload reads
+                        // it from its start).
+                        AutoCloseStream = false
                     };
                     WriteLog("UploadStream() request.Key", request.Key);
                     if (PutObjectProgressEvent != null)

@@ -117,8 +117,8 @@ namespace Dorsavan.Cloud
 
                 if (from != null && to != null)
                 {
-                    strFrom = ((DateTime)from).ToUniversalTime().ToString(DATETIMEFORMAT);
-                    strTo = ((DateTime)to).ToUniversalTime().ToString(DATETIMEFORMAT);
+                    strFrom = ((DateTime)from).ToUniversalTime().ToString(DATETIMEFORMAT, CultureInfo.InvariantCulture);
+                    strTo = ((DateTime)to).ToUniversalTime().ToString(DATETIMEFORMAT, CultureInfo.InvariantCulture);
                     path = new string(strFrom.TakeWhile((c, i) => strTo[i] == c).ToArray());
                 }
             }
@@ -310,8 +310,14 @@ namespace Dorsavan.Cloud
         public void PutSetting(Stream stream, string remoteName)
         {
             string path = GetSettingsPath(null);
-            byte[] bytes = new byte[stream.Length];
-            int bytesRead = stream.Read(bytes, 0, (int)stream.Length);
+            // The copies get the whole stream from its start, as the first upload sends it.
+            byte[] bytes;
+            stream.Seek(0, System.IO.SeekOrigin.Begin);
+            using (var copy = new MemoryStream())
+            {
+                stream.CopyTo(copy);
+                bytes = copy.ToArray();
+            }
             stream.Seek(0, System.IO.SeekOrigin.Begin);
             _as3SettingsClient.UploadStream(path, remoteName, stream);
             if (_as3SettingsClient.BackupAS3Client != null)
