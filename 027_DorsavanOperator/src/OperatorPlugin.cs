@@ -261,22 +261,28 @@ namespace Dorsavan.Operator
 			}
 
             String temporaryUpdatedDatabasePath = System.IO.Path.GetTempFileName();
-            using (MemoryStream compressedData = new MemoryStream(compressedBuff))
+            try
             {
-                using (System.IO.FileStream uncompressedFile = new System.IO.FileStream(temporaryUpdatedDatabasePath, FileMode.Create))
+                using (MemoryStream compressedData = new MemoryStream(compressedBuff))
                 {
-                    Utils.Compress.Compression.Decompress(compressedData, uncompressedFile);
+                    using (System.IO.FileStream uncompressedFile = new System.IO.FileStream(temporaryUpdatedDatabasePath, FileMode.Create))
+                    {
+                        Utils.Compress.Compression.Decompress(compressedData, uncompressedFile);
+                    }
                 }
+
+                UpdateWebCategories.UpdateCategory webCategoryUpdater = new UpdateWebCategories.UpdateCategory(this._configuration.Local.Data2Db.WaDbConnectionString.GetValue());
+                webCategoryUpdater.UpdateDb(temporaryUpdatedDatabasePath);
+
+                // The flag is cleared only after the database update returns, so a throw before this
+                // point leaves it set and the job retries.
+                this._configuration.AppData.Operator.DownloadWebCategories.SetValue(false);
             }
-
-            UpdateWebCategories.UpdateCategory webCategoryUpdater = new UpdateWebCategories.UpdateCategory(this._configuration.Local.Data2Db.WaDbConnectionString.GetValue());
-            webCategoryUpdater.UpdateDb(temporaryUpdatedDatabasePath);
-
-            // The flag is cleared only after the database update returns, so a throw before this
-            // point leaves it set and the job retries.
-            this._configuration.AppData.Operator.DownloadWebCategories.SetValue(false);
-
-            System.IO.File.Delete(temporaryUpdatedDatabasePath);
+            finally
+            {
+                // Deleted also when the decompression or the update throws.
+                System.IO.File.Delete(temporaryUpdatedDatabasePath);
+            }
 
             WriteLog("DowloadWebCategories() end");
 

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System.Configuration;
+using System.Runtime.CompilerServices;
 
 using Dorsavan.ServicePluginManager;
 using Dorsavan.ServiceState;
@@ -52,6 +53,7 @@ namespace Dorsavan.CoreService
       _delayer.Elapsed += new System.Timers.ElapsedEventHandler(_delayer_Elapsed);
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void Start()
     {
       WriteLog("CoreService.Start() start");
@@ -68,10 +70,11 @@ namespace Dorsavan.CoreService
       Stop(false);
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void Stop(bool shutdown)
     {
       WriteLog("CoreService.Stop() start");
-      if (shutdown) 
+      if (shutdown && _workerObject != null) 
       {
         _workerObject.Shutdown = true;
       }
@@ -99,9 +102,15 @@ namespace Dorsavan.CoreService
       WriteLog("CoreService.Stop() end");
     }
     
+    /// <summary>
+    /// Runs under the same lock as Start and Stop, and restarts only a running service.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void Restart()
     {
       WriteLog("CoreService.Restart() start");
+      if (_workerObject == null)
+        return;
 
       // Stop(false) sends the stop event. Start then makes a new worker that re-reads the plugin
       // list and sets up folder protection again.
@@ -424,7 +433,7 @@ namespace Dorsavan.CoreService
     public static int ProtectDirectories(IEnumerable<string> directories, string[] allowedProcesses, int processCount)
     {
       int retVal = 0;
-      bool removeOld = false;
+      bool removeOld = true;
 
       foreach (string directory in directories)
       {

@@ -130,15 +130,17 @@ namespace Dorsavan.SensMonitor
         private void _lockedLogTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Elapsed can still fire once after Stop or after lockedEvent is cleared on unlock.
-            // Stopping here ends the repeat instead of sending a null event.
-            if (lockedEvent == null)
+            // Stopping here ends the repeat instead of sending a null event. The field is read once,
+            // as an unlock may clear it meanwhile.
+            AppEvent locked = lockedEvent;
+            if (locked == null)
             {
                 // Should not happen, but to be sure stop periodic lock event logging
                 lockedLogTimer.Stop();
                 return;
             }
             
-            LogEvent(lockedEvent);
+            LogEvent(locked);
         }
 
         #endregion

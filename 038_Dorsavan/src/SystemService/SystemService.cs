@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Timers;
 
@@ -30,6 +31,7 @@ namespace Dorsavan.SystemService
         private WorkerClass _workerObject;
         private IConfigurationProvider _configuration;
         private IConfigurationChangedNotifier _changeNotifier;
+        private bool _started; // set by Start, with or without a licence; cleared by Stop
 
         public SystemService() : this(new ConfigurationProvider())
         {}
@@ -42,9 +44,11 @@ namespace Dorsavan.SystemService
             this._delayer.Elapsed += this._delayer_Elapsed;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Start()
         {
             WriteLog("SystemService.Start() start");
+            this._started = true;
 
             // With an invalid licence no worker is created, but the change handler stays attached,
             // so a later licence change can still start the service through Restart.
@@ -62,9 +66,11 @@ namespace Dorsavan.SystemService
             WriteLog("SystemService.Start() end");
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Stop()
         {
             WriteLog("SystemService.Stop() start");
+            this._started = false;
 
             // signal the thread to stop
             if (this._workerObject != null)
@@ -85,8 +91,12 @@ namespace Dorsavan.SystemService
             WriteLog("SystemService.Stop() end");
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Restart()
         {
+            // Under the same lock as Start and Stop; a stopped service is not started again.
+            if (!this._started)
+                return;
             // Stop joins the old worker before Start creates a new one, so their plugin servers do
             // not overlap.
             this.Stop();
