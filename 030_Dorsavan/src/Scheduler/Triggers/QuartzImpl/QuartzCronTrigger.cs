@@ -162,7 +162,7 @@ namespace Dorsavan.Scheduler.Triggers.QuartzImpl
         protected static Quartz.IScheduler _quartzScheduler = null;
 
         /// <summary>
-        /// Guards creation, start, standby and shutdown of the shared static scheduler.
+        /// Guards creation, start, pausing and shutdown of the shared static scheduler.
         /// </summary>
         protected static object _quartzSchedulerLock = new object();
 
