@@ -44,17 +44,9 @@ namespace Dorsavan.UsageStatisticsManager
                 ITrigger tUpdate = TriggerFactory.CreateCronTrigger("triggerCronStatistics", cronField);
                 schd.ScheduleJob(jUpdate, tUpdate);
 
-                // One send happens at startup, before waiting for the first cron firing. A failure
-                // is logged and reported as in the scheduled job, so the scheduler stays alive.
-                try
-                {
-                    TriggerSend();
-                }
-                catch (Exception e)
-                {
-                    this.WriteLog(e);
-                    AppLogClient.QuickSendException(e);
-                }
+                // One send happens at startup, before waiting for the first cron firing. It runs
+                // through the job, which logs and reports a failure, so the scheduler stays alive.
+                jUpdate.Execute(null);
 
                 // Run blocks here until the die signal is set. The scheduler stays alive only
                 // while this wait lasts.
@@ -171,7 +163,7 @@ namespace Dorsavan.UsageStatisticsManager
             {
                 try
                 {
-                    // TriggerSend runs on the scheduler's call, separate from the startup send in
+                    // TriggerSend runs on the scheduler's call, and once for the startup send in
                     // Run.
                     _plugin.TriggerSend();
                 }
