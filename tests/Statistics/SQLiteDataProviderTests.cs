@@ -32,11 +32,11 @@ namespace Dorsavan.Tests.Statistics
         public SQLiteDataProviderTests()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "043_DorsavanWaDbProvider", "src", "WaDb.sql")))
+            while (!File.Exists(Path.Combine(dir, "Dorsavan.WaDbProvider", "src", "WaDb.sql")))
             {
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             }
-            Run(File.ReadAllText(Path.Combine(dir, "043_DorsavanWaDbProvider", "src", "WaDb.sql")));
+            Run(File.ReadAllText(Path.Combine(dir, "Dorsavan.WaDbProvider", "src", "WaDb.sql")));
             Run(@"INSERT INTO tbl_User (Id, UserDomainId, Name, Sid) VALUES (1, NULL, 'alice', 'S-1'), (2, NULL, 'bob', 'S-2');
                   INSERT INTO tbl_Workstation (Id, Name) VALUES (1, 'PC1'), (2, 'PC2');
                   INSERT INTO tbl_TimeFrame (Id, DateTimeFrom, DateTimeTo) VALUES (1, @mon9, @mon10), (2, @mon14, @mon15), (3, @sat10, @sat11);

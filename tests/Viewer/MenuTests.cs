@@ -34,12 +34,12 @@ namespace Dorsavan.Tests.Viewer
         public MenuTests()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "043_DorsavanWaDbProvider", "src", "WaDb.sql")))
+            while (!File.Exists(Path.Combine(dir, "Dorsavan.WaDbProvider", "src", "WaDb.sql")))
             {
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             }
             using (var connection = new SQLiteConnection("Data Source=" + _file))
-            using (var cmd = new SQLiteCommand(File.ReadAllText(Path.Combine(dir, "043_DorsavanWaDbProvider", "src", "WaDb.sql")) +
+            using (var cmd = new SQLiteCommand(File.ReadAllText(Path.Combine(dir, "Dorsavan.WaDbProvider", "src", "WaDb.sql")) +
                 @"INSERT INTO tbl_Workstation (Id, Name) VALUES (1, 'PC1'), (2, 'PC2'), (3, 'PC3');
                   INSERT INTO tbl_TimeFrame (Id, DateTimeFrom, DateTimeTo) VALUES (1, '2024-03-04 09:00:00', '2024-03-04 10:00:00');
                   INSERT INTO tbl_WorkstationTimeFrame (Id, WorkstationId, TimeFrameId) VALUES (1, 1, 1);
