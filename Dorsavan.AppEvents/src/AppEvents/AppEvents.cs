@@ -105,8 +105,7 @@ namespace Dorsavan.AppEvents {
             // copied. Workstation-like members without XML mapping are not involved here, but any
             // future member that is not serialized would be lost in the clone.
             string appEventXmlStr = Utils.SerializeAppEvent(this);
-            AppEvent clone = Utils.DeserializeAppEvent(appEventXmlStr);
-            return clone;
+            return Utils.DeserializeAppEvent(appEventXmlStr);
         }
 
         /// <summary>
@@ -118,7 +117,6 @@ namespace Dorsavan.AppEvents {
             public void Add(Property property) {
 
                 // If property with same name exists ...
-                Property existingPropertyWithName = this.Get(property.Name);
                 if (AddNotFoundDelegate(property)) {
                     base.Add(property);
                 }
@@ -329,8 +327,7 @@ namespace Dorsavan.AppEvents {
 
         public static Property GetProperty(this AppEvent appEvent, string name) {
 
-            Property existingProperty = appEvent.PropertyCollection.Get(name);
-            return existingProperty;
+            return appEvent.PropertyCollection.Get(name);
         }
 
         public static string GetPropertyValue(this AppEvent appEvent, string name) {
@@ -426,8 +423,7 @@ namespace Dorsavan.AppEvents {
         /// </summary>
         public static Property Get(this List<Property> properties, string name) {
 
-            Property existingProperty = properties.Find(item => item.Name == name);
-            return existingProperty;
+            return properties.Find(item => item.Name == name);
         }
 
 
@@ -617,16 +613,16 @@ namespace Dorsavan.AppEvents {
                     // Canonical list, by sorting it to guarantee consistent serialization.
                     var properties = PropertyCollection
                         .Where(x => x.Name != "Inte")
-                        .OrderBy(a => a, new MyComparer());
+                        .OrderBy(a => a, new PropertyComparer());
 
                     // Serialize the Parameter.
                     foreach (var property in properties) {
                         // Name and Value are joined with no separator, and the bytes are UTF-8, the
                         // same as ASCII for ASCII text. Writing the byte array adds no length
                         // prefix.
-                        var outStream = Encoding.UTF8.GetBytes(property.Name + property.Value);
+                        var propertyBytes = Encoding.UTF8.GetBytes(property.Name + property.Value);
 
-                        writer.Write(outStream);
+                        writer.Write(propertyBytes);
                     }
                 }
 
@@ -634,8 +630,7 @@ namespace Dorsavan.AppEvents {
                 // the stream.
                 memStream.Flush();
 
-                var bytes = memStream.ToArray();
-                return bytes;
+                return memStream.ToArray();
             }
         }
 
@@ -673,7 +668,7 @@ namespace Dorsavan.AppEvents {
         }
     }
 
-    public class MyComparer : IComparer<Property> {
+    public class PropertyComparer : IComparer<Property> {
         public int Compare(Property x, Property y) {
             // Ordinal, so the sort order, and with it the ToBytes output, is the same in every
             // culture.
@@ -742,8 +737,7 @@ namespace Dorsavan.AppEvents {
         }
 
         public override string ToString() {
-            string output = string.Format("Property: {0} = {1}", Name, Value);
-            return output;
+            return string.Format("Property: {0} = {1}", Name, Value);
         }
 
 
