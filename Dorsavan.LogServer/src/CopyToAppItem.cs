@@ -10,13 +10,11 @@ namespace Dorsavan.LogServer {
         /// Used for log output. A null Type or Id is printed as an empty value, not as an error.
         /// </summary>
         public override string ToString() {
-            string s = string.Format(
+            return string.Format(
                 "Type = {0}, Id = {1}",
                 Type,
                 Id
             );
-
-            return s;
         }
     }
 }

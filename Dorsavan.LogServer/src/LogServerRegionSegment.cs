@@ -126,9 +126,9 @@ namespace Dorsavan.LogServer
                 // chained to BitConverter.GetBytes(0) rather than to _prevDi; _prevDi is used only
                 // for the index in Close.
                 byte[] prevDi = _events.Events.Count > 0 ? _events.Events.Last().DataIntegrity : BitConverter.GetBytes(0);
-                var step = ClientManagementService.Integrity.ComputeDataIntegrity(appEvent, prevDi);
-                appEvent.PositionIntegrity = step.PositionIntegrity;
-                appEvent.DataIntegrity = step.DataIntegrity;
+                var integrity = ClientManagementService.Integrity.ComputeDataIntegrity(appEvent, prevDi);
+                appEvent.PositionIntegrity = integrity.PositionIntegrity;
+                appEvent.DataIntegrity = integrity.DataIntegrity;
 
                 // Kept in memory, in the index, in the collection file, and then the whole index
                 // is written again, so the index on disk follows every appended event.
@@ -309,15 +309,15 @@ namespace Dorsavan.LogServer
         /// <returns> The first free. </returns>
         private static string GetFirstFree(string filePath)
         {
-            int num = 1;
+            int attempt = 1;
             string path;
 
             do
             {
                 // The counter is appended after the extension: when "P.4.tmpXml" exists the next
                 // tries are "P.4.tmpXml2", "P.4.tmpXml3" and so on.
-                path = num == 1 ? filePath : string.Format("{0}{1}", filePath, num);
-                num++;
+                path = attempt == 1 ? filePath : string.Format("{0}{1}", filePath, attempt);
+                attempt++;
             } while (_fileSystem.ExistsFile(path));
 
             return path;

@@ -235,7 +235,7 @@ namespace Dorsavan.LogServer
         private List<CopyToAppItem> LoadBlackList()
         {
             List<CopyToAppItem> list = new List<CopyToAppItem>();
-            string[] items = ((AbstractItem<string[]>)_configurationProvider.Configuration.LogServerService.CopyToAppInfoExceptions).GetValue();
+            string[] items = _configurationProvider.Configuration.LogServerService.CopyToAppInfoExceptions.GetValue();
             foreach (string item in items)
             {
                 string[] arr = item.Split(';');

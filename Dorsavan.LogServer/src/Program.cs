@@ -78,13 +78,13 @@ namespace Dorsavan.LogServer
 		/// </summary>
 		private static void InitConfiguration(ConfigurationProvider configurationProvider)
 		{
-			var pooviewUpLoggerServiceExceptions = new[]
+			var copyToAppInfoExceptions = new[]
 													{
 														"1;5",
 														"2;*"
 													};
 			configurationProvider.Configuration.LogServerService.CopyToAppInfoExceptions.SetValue(
-				pooviewUpLoggerServiceExceptions);
+				copyToAppInfoExceptions);
 			var dbRegions = new[]
 							{
 								string.Format("{0};{1};{2}", 1, 3, "*"),
