@@ -20,8 +20,7 @@ namespace Dorsavan.LogServerDatabase
         /// </summary>
         public bool ContainsWhole(Interval<T> other)
         {
-            var result = (From.CompareTo(other.From) <= 0) && !(To.CompareTo(other.To) < 0);
-            return result;
+            return (From.CompareTo(other.From) <= 0) && !(To.CompareTo(other.To) < 0);
         }
     }
 }

@@ -135,10 +135,10 @@ namespace Dorsavan.LogServerDatabase
                     return region.RowNumber;
                 }
 
-                var region2 = Regions.Find(x => x.MessageType == messageType && x.MessageIds.ContainsAsterisk());
-                if (region2 != null)
+                var asteriskRegion = Regions.Find(x => x.MessageType == messageType && x.MessageIds.ContainsAsterisk());
+                if (asteriskRegion != null)
                 {
-                    return region2.RowNumber;
+                    return asteriskRegion.RowNumber;
                 }
 
                 return DEFAULT_REGION_ID;
@@ -180,8 +180,7 @@ namespace Dorsavan.LogServerDatabase
                     filePrefix = _configurationProvider.Local.LogServerDatabase[regionId].FilePrefix.GetValue();
                 }
 
-                var region = new LogServerDbRegion(subDir, regionId, filePrefix, _fileSystemProvider, _configurationProvider, _log);
-                return region;
+                return new LogServerDbRegion(subDir, regionId, filePrefix, _fileSystemProvider, _configurationProvider, _log);
             }
         }
 

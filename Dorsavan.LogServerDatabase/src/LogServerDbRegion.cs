@@ -279,8 +279,8 @@ namespace Dorsavan.LogServerDatabase
             foreach (var directory in directories)
             {
                 // Only folders left with no files and no subfolders are removed.
-                var dirs = Directory.EnumerateFileSystemEntries(directory);
-                if (!dirs.Any())
+                var entries = Directory.EnumerateFileSystemEntries(directory);
+                if (!entries.Any())
                 {
                     _fileSystemProvider.DeleteDirectory(directory);
                 }
@@ -310,7 +310,7 @@ namespace Dorsavan.LogServerDatabase
             foreach (var item in list)
             {
                 var index = AppEvents.Utils.DeserializeAppEventCollectionIndexFromFile(item.IndexFileName);
-                var timeInterval2 = new Interval<DateTime>(index.CollectionStartTime, index.CollectionEndTime);
+                var collectionInterval = new Interval<DateTime>(index.CollectionStartTime, index.CollectionEndTime);
 
                 // Uses the same one-hour stop rule as GetEventList.
                 if (index.CollectionEventCount > 0 && to.AddHours(1) < index.CollectionStartTime)
@@ -320,7 +320,7 @@ namespace Dorsavan.LogServerDatabase
 
                 // Collections that only partly overlap from..to are not checked, but they still
                 // advance the chain below.
-                if (timeInterval.ContainsWhole(timeInterval2))
+                if (timeInterval.ContainsWhole(collectionInterval))
                 {
                     var isIntact = Integrity.CheckIndexIntegrity(item.IndexFileName, index, lastDbDi);
                     if (!isIntact)
@@ -402,8 +402,8 @@ namespace Dorsavan.LogServerDatabase
             _fileSystemProvider.DeleteFile(dataFileName);
             _fileSystemProvider.DeleteFile(indexInfoEx.IndexFileName);
 
-            var dirs = Directory.EnumerateFileSystemEntries(directory);
-            if (!dirs.Any())
+            var entries = Directory.EnumerateFileSystemEntries(directory);
+            if (!entries.Any())
             {
                 _fileSystemProvider.DeleteDirectory(directory);
             }

@@ -20,14 +20,12 @@ namespace Dorsavan.LogServerDatabase
         /// </summary>
         public bool Contains(int number)
         {
-            bool result = _messageIds.FirstOrDefault(x => x.IsNumber(number)) != null;
-            return result;
+            return _messageIds.FirstOrDefault(x => x.IsNumber(number)) != null;
         }
 
         public bool ContainsAsterisk()
         {
-            bool result = _messageIds.FirstOrDefault(x => x.IsAsterisk()) != null;
-            return result;
+            return _messageIds.FirstOrDefault(x => x.IsAsterisk()) != null;
         }
 
         #region IEnumerable<IItem> Members

@@ -24,9 +24,9 @@ namespace Dorsavan.LogServerDatabase
 
             var region = db.CreateDbRegion(Constants.AppEventType.Login, 122);
 
-            var l = region.GetEventList(new DateTime(2000, 1, 1), new DateTime(2020, 1, 1));
-            Console.WriteLine("Events count: " + l.Count);
-            foreach (var appEvent in l)
+            var events = region.GetEventList(new DateTime(2000, 1, 1), new DateTime(2020, 1, 1));
+            Console.WriteLine("Events count: " + events.Count);
+            foreach (var appEvent in events)
             {
                 Console.WriteLine(" - Id: {0}, nr: {1}, type: {2}", appEvent.Id, appEvent.Nr, appEvent.Type);
             }
@@ -34,15 +34,14 @@ namespace Dorsavan.LogServerDatabase
             Console.WriteLine();
             Console.WriteLine();
 
-            AppEventCollectionIndexEx indexEx;
-            indexEx = region.GetFirstFile();
+            AppEventCollectionIndexEx indexEx = region.GetFirstFile();
             if (indexEx != null)
             {
                 Console.WriteLine("Count: {0} from: {1}, to: {2}", indexEx.Index.CollectionEventCount, indexEx.Index.CollectionStartTime, indexEx.Index.CollectionEndTime);
             }
 
-            var lst = provider.AppData.LogServerService[0].LastClen.GetValue();
-            Console.WriteLine("provider.appData.logServerService[0].lastClen = " + lst);
+            var lastClen = provider.AppData.LogServerService[0].LastClen.GetValue();
+            Console.WriteLine("provider.appData.logServerService[0].lastClen = " + lastClen);
         }
 
         /// <summary>
@@ -50,7 +49,7 @@ namespace Dorsavan.LogServerDatabase
         /// </summary>
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs args)
         {
-            Trace.WriteLine((Exception)args.ExceptionObject);
+            Trace.WriteLine(args.ExceptionObject);
             Utils.LogUtils.LogLost((Exception)args.ExceptionObject, true);
         }
     }

@@ -37,7 +37,6 @@ namespace Dorsavan.LogServerDatabase
                 throw new ArgumentNullException("region");
             }
 
-            Region rows;
             var parts = region.Split(';');
             var rowNumber = int.Parse(parts[0]);
             // The cast does not check that the number is a defined AppEventType.
@@ -46,22 +45,21 @@ namespace Dorsavan.LogServerDatabase
             var items = parts[2];
             foreach (var item in items.Split(','))
             {
-                IItem ms = null;
+                IItem messageId = null;
                 if (item == "*")
                 {
-                    ms = new AsteriskItem();
+                    messageId = new AsteriskItem();
                 }
                 else
                 {
                     int id = int.Parse(item);
-                    ms = new NumberItem(id);
+                    messageId = new NumberItem(id);
                 }
 
-                list.Add(ms);
+                list.Add(messageId);
             }
 
-            rows = new Region(rowNumber, messageType, list.ToArray()); 
-            return rows;
+            return new Region(rowNumber, messageType, list.ToArray());
         }
 
         public override string ToString()
