@@ -189,8 +189,8 @@ namespace Dorsavan.SystemCommunication
                     _factoryDisposable = WcfObject.GetFactory<ISubscriptionServer>
                         (new ChannelFactory<ISubscriptionServer>(bindingSubscriptionServer, addressSubscriptionServer));
 
-                    _factoryDisposable.Base.Closing += _pipeFactory_Closing;
-                    _factoryDisposable.Base.Closed += _pipeFactory_Closed;
+                    _factoryDisposable.Base.Closing += _channelFactory_Closing;
+                    _factoryDisposable.Base.Closed += _channelFactory_Closed;
                     WriteLog("GetProxy() factory created");
 
                 }
@@ -202,12 +202,12 @@ namespace Dorsavan.SystemCommunication
             }
         }
 
-        private static void _pipeFactory_Closing(object sender, EventArgs e)
+        private static void _channelFactory_Closing(object sender, EventArgs e)
         {
             WriteLog("ChannelFactory.Closing()");
         }
 
-        private static void _pipeFactory_Closed(object sender, EventArgs e)
+        private static void _channelFactory_Closed(object sender, EventArgs e)
         {
             WriteLog("ChannelFactory.Closed()");
         }

@@ -122,12 +122,12 @@ namespace Dorsavan.SystemCommunication
         {
             WriteLog("Subscribe() start; subscriber", _subscriptionId);
 
-            using (var cp = CommunicationFactory.GetProxy())
+            using (var proxy = CommunicationFactory.GetProxy())
             {
                 if (this._subscriptionId == null)
                 {
                     WriteLog("Subscribe() get id");
-                    this._subscriptionId = cp.Base.GenerateSubscriptionId(Process.GetCurrentProcess().ProcessName);
+                    this._subscriptionId = proxy.Base.GenerateSubscriptionId(Process.GetCurrentProcess().ProcessName);
                 }
 
                 try
@@ -135,7 +135,7 @@ namespace Dorsavan.SystemCommunication
                     this.CreateHost();
                     WriteLog("Subscribe() subscribe; subscriber", _subscriptionId);
 
-                    cp.Base.SubscriptionRequest(this._subscriptionId, this._hostDisposable.Base.Description.Endpoints[0].Address.Uri.ToString());
+                    proxy.Base.SubscriptionRequest(this._subscriptionId, this._hostDisposable.Base.Description.Endpoints[0].Address.Uri.ToString());
                 }
                 catch
                 {
@@ -160,9 +160,9 @@ namespace Dorsavan.SystemCommunication
 
             try
             {
-                using (var cp = CommunicationFactory.GetProxy())
+                using (var proxy = CommunicationFactory.GetProxy())
                 {
-                    cp.Base.RemoveSubscription(this._subscriptionId);
+                    proxy.Base.RemoveSubscription(this._subscriptionId);
                 }
             }
             catch (Exception ex)
@@ -386,7 +386,7 @@ namespace Dorsavan.SystemCommunication
                 {
                     try
                     {
-                        RunParallelParam<T> rpp = new RunParallelParam<T>
+                        RunParallelParam<T> param = new RunParallelParam<T>
                         {
                             Counter = counter,
                             Func = func,
@@ -396,7 +396,7 @@ namespace Dorsavan.SystemCommunication
 
                         // If queuing fails for a subscriber, its decrement never happens, so
                         // Count cannot reach zero and the wait below keeps logging.
-                        ThreadPool.QueueUserWorkItem(new WaitCallback(RunParallelDelegate<T>), rpp);
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(RunParallelDelegate<T>), param);
                     }
                     catch (Exception ex)
                     {
@@ -433,46 +433,46 @@ namespace Dorsavan.SystemCommunication
         /// Runs one subscriber call. The decrement happens even when the subscriber throws, so one
         /// failing subscriber does not stall the wait.
         /// </summary>
-        protected void RunParallelDelegate<T>(object o)
+        protected void RunParallelDelegate<T>(object state)
         {
             try
             {
-                RunParallelParam<T> rpp = null;
+                RunParallelParam<T> param = null;
 
                 try
                 {
-                    rpp = (RunParallelParam<T>)o;
-                    WriteLog("RunParralelDelegate() start; subscriber", rpp.Receiver.GetType(), "subscription id", _subscriptionId);
+                    param = (RunParallelParam<T>)state;
+                    WriteLog("RunParralelDelegate() start; subscriber", param.Receiver.GetType(), "subscription id", _subscriptionId);
 
-                    rpp.Func(rpp.Receiver, rpp.Object);
-                    WriteLog("RunParralelDelegate() delegate finished; subscriber", rpp.Receiver.GetType(), "subscription id", _subscriptionId);
+                    param.Func(param.Receiver, param.Object);
+                    WriteLog("RunParralelDelegate() delegate finished; subscriber", param.Receiver.GetType(), "subscription id", _subscriptionId);
                 }
                 catch (Exception ex)
                 {
                     WriteLog(ex);
-                    if (rpp == null)
+                    if (param == null)
                     {
                         AppLog.AppLogClient.QuickSendException(ex);
                     }
                     else
                     {
-                        AppLog.AppLogClient.QuickSendException(ex, new Property("subscriber", rpp.Receiver.GetType().ToString()), new Property("SubscriptionId", _subscriptionId));
+                        AppLog.AppLogClient.QuickSendException(ex, new Property("subscriber", param.Receiver.GetType().ToString()), new Property("SubscriptionId", _subscriptionId));
                     }
                 }
 
                 // With no parameter object there is no counter to decrement.
-                if (rpp == null)
+                if (param == null)
                 {
                     return;
                 }
 
-                if (Interlocked.Decrement(ref rpp.Counter.Count) == 0)
+                if (Interlocked.Decrement(ref param.Counter.Count) == 0)
                 {
-                    WriteLog("RunParralelDelegate() last one; subscriber", rpp.Receiver.GetType(), "subscription id", _subscriptionId);
+                    WriteLog("RunParralelDelegate() last one; subscriber", param.Receiver.GetType(), "subscription id", _subscriptionId);
 
-                    rpp.Counter.IsAllDone.Set();
+                    param.Counter.IsAllDone.Set();
                 }
-                WriteLog("RunParralelDelegate() end; subscriber", rpp.Receiver.GetType(), "subscription id", _subscriptionId);
+                WriteLog("RunParralelDelegate() end; subscriber", param.Receiver.GetType(), "subscription id", _subscriptionId);
 
             }
             catch (Exception ex)

@@ -37,8 +37,7 @@ namespace Dorsavan.SystemCommunication
         private Object _subscriberListLock = new Object();
         protected virtual EventReceiver_WcfProxy Init(String subscriptionId, object param)
         {
-            var proxy = new EventReceiver_WcfProxy(subscriptionId, (String)param);
-            return proxy;
+            return new EventReceiver_WcfProxy(subscriptionId, (String)param);
         }
 
         protected class RunParallelCounter
@@ -108,7 +107,7 @@ namespace Dorsavan.SystemCommunication
             }
         }
 
-        private void RunParallelDelegate<T>(Object o)
+        private void RunParallelDelegate<T>(Object state)
         {
             try
             {
@@ -116,7 +115,7 @@ namespace Dorsavan.SystemCommunication
 
                 try
                 {
-                    dParam = (RunParallelParam<T>)o;
+                    dParam = (RunParallelParam<T>)state;
                     WriteLog("RunParralel() start; subscriber", dParam.SubscriptionId);
                     dParam.Func(dParam.Proxy, dParam.Object);
                     WriteLog("RunParralel() delegate finished; subscriber", dParam.SubscriptionId);

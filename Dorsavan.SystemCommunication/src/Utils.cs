@@ -9,10 +9,10 @@ namespace Dorsavan.SystemCommunication
     public static class Utils
     {
         /// <summary>
-        /// serializes a AppEvent into a string
+        /// serializes an OperationEvent into a string
         /// </summary>
         /// <param name="opEvent"></param>
-        /// <returns>the AppEvent in XML form</returns>
+        /// <returns>the OperationEvent in XML form</returns>
         public static String SerializeOperationEvent(OperationEvent opEvent)
         {
             if (opEvent == null)
