@@ -32,12 +32,12 @@ namespace Dorsavan.LogServer {
         public void RecoveryLogs() {
             foreach (var region in LogServerDb.Instance.GetAllRegions()) {
                 var dbRegion = LogServerDb.Instance.CreateDbRegion(region.RowNumber);
-                LogServerRegion sRegion = new LogServerRegion(
+                LogServerRegion serverRegion = new LogServerRegion(
                     dbRegion,
                     LogServerDb.FileSystemProvider,
                     LogServerDb.ConfigurationProvider
                 );
-                RecoveryDbRegionLogs(sRegion);
+                RecoveryDbRegionLogs(serverRegion);
             }
         }
 
@@ -47,10 +47,10 @@ namespace Dorsavan.LogServer {
             public AppEventCollectionIndex Previous;
             public List<IndexInfoEx> Row = new List<IndexInfoEx>();
         }
-        public void RecoveryDbRegionLogs(LogServerRegion sRegion) {
+        public void RecoveryDbRegionLogs(LogServerRegion serverRegion) {
             List<IndexInfoEx> indexesTmpXml = LogServerDbRegion.GetSortedListOfAllIndexFiles(
-                sRegion.DbRegion.FileSystemProvider,
-                sRegion.DbRegion.RootDirectory,
+                serverRegion.DbRegion.FileSystemProvider,
+                serverRegion.DbRegion.RootDirectory,
                 string.Format(
                     "{0}*",
                     "tmpXml"
@@ -67,12 +67,12 @@ namespace Dorsavan.LogServer {
                 if (!segmentsRows.ContainsKey(indexInfo.IndexInfo.Nr))
                     segmentsRows.Add(
                         indexInfo.IndexInfo.Nr,
-                        new SegmentRow { Region = sRegion }
+                        new SegmentRow { Region = serverRegion }
                     );
                 segmentsRows[indexInfo.IndexInfo.Nr].Row.Add(indexInfo);
             }
 
-            List<IndexInfoEx> allIndexes = sRegion.DbRegion.GetIndexes();
+            List<IndexInfoEx> allIndexes = serverRegion.DbRegion.GetIndexes();
             foreach (IndexInfoEx indexInfo in allIndexes) {
                 if (segmentsRows.ContainsKey(indexInfo.IndexInfo.Nr)) {
                     // The result is discarded. The call is kept because GetIndex may repair a
@@ -161,8 +161,8 @@ namespace Dorsavan.LogServer {
                         row.IndexInfo.Date
                     );
 
-                foreach (AppEvent ae in events)
-                    newSegment.AddEvent(ae);
+                foreach (AppEvent appEvent in events)
+                    newSegment.AddEvent(appEvent);
 
                 string extension = Path.GetExtension(row.IndexFileName);
                 // An XML index is kept as an integrity file, for example "a.index.xml" becomes

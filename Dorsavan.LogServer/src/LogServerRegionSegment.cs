@@ -155,9 +155,9 @@ namespace Dorsavan.LogServer
         private void AppendEvent(AppEvent appEvent)
         {
             // serializace objektu do XML
-            String event_serialized = AppEvents.Utils.SerializeAppEvent(appEvent);
+            String serializedEvent = AppEvents.Utils.SerializeAppEvent(appEvent);
 
-            _fileSystem.AppendTextToFile(_collectionPath, event_serialized);
+            _fileSystem.AppendTextToFile(_collectionPath, serializedEvent);
         }
 
         /// <summary> Gets the next nr. </summary>
@@ -234,9 +234,9 @@ namespace Dorsavan.LogServer
         /// </summary>
         protected void WriteIndex()
         {
-            String index_serialized = AppEvents.Utils.SerializeAppEventCollectionIndex(_index);
+            String serializedIndex = AppEvents.Utils.SerializeAppEventCollectionIndex(_index);
 
-            _fileSystem.CreateTextFile(_indexPath, index_serialized);
+            _fileSystem.CreateTextFile(_indexPath, serializedIndex);
         }
 
         protected void WriteFileBegin()
