@@ -126,9 +126,9 @@ namespace Dorsavan.LogServer
                 // chained to BitConverter.GetBytes(0) rather than to _prevDi; _prevDi is used only
                 // for the index in Close.
                 byte[] prevDi = _events.Events.Count > 0 ? _events.Events.Last().DataIntegrity : BitConverter.GetBytes(0);
-                var step = ClientManagementService.Integrity.ComputeDataIntegrity(appEvent, prevDi);
-                appEvent.PositionIntegrity = step.PositionIntegrity;
-                appEvent.DataIntegrity = step.DataIntegrity;
+                var integrity = ClientManagementService.Integrity.ComputeDataIntegrity(appEvent, prevDi);
+                appEvent.PositionIntegrity = integrity.PositionIntegrity;
+                appEvent.DataIntegrity = integrity.DataIntegrity;
 
                 // Kept in memory, in the index, in the collection file, and then the whole index
                 // is written again, so the index on disk follows every appended event.
@@ -155,9 +155,9 @@ namespace Dorsavan.LogServer
         private void AppendEvent(AppEvent appEvent)
         {
             // serializace objektu do XML
-            String event_serialized = AppEvents.Utils.SerializeAppEvent(appEvent);
+            String serializedEvent = AppEvents.Utils.SerializeAppEvent(appEvent);
 
-            _fileSystem.AppendTextToFile(_collectionPath, event_serialized);
+            _fileSystem.AppendTextToFile(_collectionPath, serializedEvent);
         }
 
         /// <summary> Gets the next nr. </summary>
@@ -234,9 +234,9 @@ namespace Dorsavan.LogServer
         /// </summary>
         protected void WriteIndex()
         {
-            String index_serialized = AppEvents.Utils.SerializeAppEventCollectionIndex(_index);
+            String serializedIndex = AppEvents.Utils.SerializeAppEventCollectionIndex(_index);
 
-            _fileSystem.CreateTextFile(_indexPath, index_serialized);
+            _fileSystem.CreateTextFile(_indexPath, serializedIndex);
         }
 
         protected void WriteFileBegin()
@@ -309,15 +309,15 @@ namespace Dorsavan.LogServer
         /// <returns> The first free. </returns>
         private static string GetFirstFree(string filePath)
         {
-            int num = 1;
+            int attempt = 1;
             string path;
 
             do
             {
                 // The counter is appended after the extension: when "P.4.tmpXml" exists the next
                 // tries are "P.4.tmpXml2", "P.4.tmpXml3" and so on.
-                path = num == 1 ? filePath : string.Format("{0}{1}", filePath, num);
-                num++;
+                path = attempt == 1 ? filePath : string.Format("{0}{1}", filePath, attempt);
+                attempt++;
             } while (_fileSystem.ExistsFile(path));
 
             return path;
