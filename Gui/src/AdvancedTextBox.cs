@@ -20,11 +20,11 @@ namespace Gui
             {
                 // Copied to a local so a handler removed on another thread between the check and
                 // the call cannot cause a null call.
-                EventHandler<ClipboardEventArgs> Pasted = this.Pasted;
-                if (Pasted != null)
+                EventHandler<ClipboardEventArgs> pasted = Pasted;
+                if (pasted != null)
                 {
                     String clipboardText = Clipboard.GetText();
-                    Pasted(this, new ClipboardEventArgs(clipboardText));
+                    pasted(this, new ClipboardEventArgs(clipboardText));
                 }
             }
             // The handler runs before the paste is applied, so it sees the clipboard text but not

@@ -59,8 +59,7 @@ namespace Gui
                 SharpSetup.Base.MsiConnection.Instance.Open(GetFilePath(), false);
                 SharpSetup.Base.SetupHelper.ApplyMsiProperties();
 
-                string propertyValue = SharpSetup.Base.MsiConnection.Instance.GetProperty(propertyName);
-                return propertyValue;
+                return SharpSetup.Base.MsiConnection.Instance.GetProperty(propertyName);
             }
             finally
             {

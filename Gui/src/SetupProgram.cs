@@ -286,35 +286,35 @@ namespace Gui
                         // that scenario returns.
                         using (ProgresStep progresStep = new ProgresStep())
                         {
-                            progresStep.ProcessInstallScenario("silent");
+                            progresStep.ProcessInstallScenario(ProgresStep.SilentMode);
                         }
                     }
                     else if (_installationScenario == InstallationScenario.Upgrade)
                     {
                         using (ProgresStep progresStep = new ProgresStep())
                         {
-                            progresStep.ProcessUpgradeScenario("silent");
+                            progresStep.ProcessUpgradeScenario(ProgresStep.SilentMode);
                         }
                     }
                     else if (_installationScenario == InstallationScenario.Uninstallation)
                     {
                         using (ProgresStep progresStep = new ProgresStep())
                         {
-                            progresStep.ProcessUninstallScenario("silent");
+                            progresStep.ProcessUninstallScenario(ProgresStep.SilentMode);
                         }
                     }
                     else if (_installationScenario == InstallationScenario.Repair)
                     {
                         using (ProgresStep progresStep = new ProgresStep())
                         {
-                            progresStep.ProcessRepairScenario("silent");
+                            progresStep.ProcessRepairScenario(ProgresStep.SilentMode);
                         }
                     }
                 }
                 else
                 {
                     // Nepodporovany installation scenario.
-                    System.Windows.Forms.MessageBox.Show($"Nepodporovaný scénář: {_installationScenario.ToString()}.", Deployment_Resources.Resources.ProgramName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                    System.Windows.Forms.MessageBox.Show($"Nepodporovaný scénář: {_installationScenario}.", Deployment_Resources.Resources.ProgramName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
             }
             catch (Exception exception)

@@ -162,8 +162,7 @@ namespace Gui
             // constructor throws.
             using (Stream iconFileStream = executingAssembly.GetManifestResourceStream("Gui.ResourceFiles." + fileName))
             {
-                Icon result = new Icon(iconFileStream);
-                return result;
+                return new Icon(iconFileStream);
             }
         }
 
@@ -182,8 +181,7 @@ namespace Gui
                 // open for its lifetime; a copy of the loaded image does not need it.
                 using (Bitmap loaded = new Bitmap(imageFileStream))
                 {
-                    Bitmap result = new Bitmap(loaded);
-                    return result;
+                    return new Bitmap(loaded);
                 }
             }
         }
