@@ -494,8 +494,8 @@ namespace Deployment_Resources {
         }
         
         /// <summary>
-        /// Distinct from InstalationProgress, with its own resx entry. Culture fallback applies to
-        /// each key separately.
+        /// Distinct from InstalationProgress, with a key of its own, which the resx does not hold,
+        /// so it reads null. Culture fallback applies to each key separately.
         /// </summary>
         public static string InstalationProgress1 {
             get {
