@@ -209,9 +209,9 @@ namespace Dorsavan.UpdateManager
                 si.Arguments = String.Format(@"/i ""{0}"" /quiet /norestart /l*vx ""{1}"" FROM_VERSION={2} TO_VERSION={3}", msi, Path.Combine(Path.GetTempPath(), "ou_upg.log"), inst.FromVersion, inst.ToVersion);
                 si.CreateNoWindow = false;
                 si.UseShellExecute = false;
-                Process su = Process.Start(si);
-                su.EnableRaisingEvents = true;
-                su.Exited += this.updateProcess_Exited;
+                Process updater = Process.Start(si);
+                updater.EnableRaisingEvents = true;
+                updater.Exited += this.updateProcess_Exited;
                 delete = false;
             }
             catch (Exception ex)
