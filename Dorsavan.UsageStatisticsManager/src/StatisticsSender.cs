@@ -18,10 +18,10 @@ namespace Dorsavan.UsageStatisticsManager
 
         public void SendChangedPerDay(UsageStatisticsData data)
         {
-            DateTime lastsendtime = _configuration.AppData.UsageStatisticsManager.LastSendTime.GetValue();
+            DateTime lastSendTime = _configuration.AppData.UsageStatisticsManager.LastSendTime.GetValue();
             // Skips once a send has succeeded today. The stamp is written only after the service
             // call returns, so calls made before then still send.
-            if (lastsendtime >= DateTime.Today)
+            if (lastSendTime >= DateTime.Today)
                 return;
             Send(data);
         }
@@ -48,9 +48,9 @@ namespace Dorsavan.UsageStatisticsManager
 
             try
             {
-                using (UsageStatistics.UsageStatisticsClient clie = new UsageStatistics.UsageStatisticsClient())
+                using (UsageStatistics.UsageStatisticsClient client = new UsageStatistics.UsageStatisticsClient())
                 {
-                    clie.SendStatistics(data);
+                    client.SendStatistics(data);
                 }
                 // Stamped only on success, so a failed call is retried on the next call.
                 _configuration.AppData.UsageStatisticsManager.LastSendTime.SetValue(DateTime.Now);

@@ -33,20 +33,20 @@ namespace Dorsavan.UsageStatisticsManager
             this.WriteLog("UsageStatisticsManagerPlugin.DoWorkInternal() start");
 
             //load scheduled at time
-            string cronField = _configuration.Configuration.UsageStatisticsManager.SendCron.GetValue();
+            string cronPattern = _configuration.Configuration.UsageStatisticsManager.SendCron.GetValue();
 
             //-- Job and trigger creation 
-            IScheduler schd = null;
+            IScheduler scheduler = null;
             try
             {
-                schd = SchedulerFactory.GetScheduler(null);
-                Job jUpdate = new Job(this);
-                ITrigger tUpdate = TriggerFactory.CreateCronTrigger("triggerCronStatistics", cronField);
-                schd.ScheduleJob(jUpdate, tUpdate);
+                scheduler = SchedulerFactory.GetScheduler(null);
+                Job sendJob = new Job(this);
+                ITrigger sendTrigger = TriggerFactory.CreateCronTrigger("triggerCronStatistics", cronPattern);
+                scheduler.ScheduleJob(sendJob, sendTrigger);
 
                 // One send happens at startup, before waiting for the first cron firing. It runs
                 // through the job, which logs and reports a failure, so the scheduler stays alive.
-                jUpdate.Execute(null);
+                sendJob.Execute(null);
 
                 // Run blocks here until the die signal is set. The scheduler stays alive only
                 // while this wait lasts.
@@ -57,9 +57,9 @@ namespace Dorsavan.UsageStatisticsManager
             {
                 // The scheduler is null if GetScheduler threw, so it is disposed only when it was
                 // created.
-                if (schd != null)
+                if (scheduler != null)
                 {
-                    schd.Dispose();
+                    scheduler.Dispose();
                 }
             }
             this.WriteLog("UsageStatisticsManagerPlugin.DoWorkInternal() end");
@@ -83,8 +83,8 @@ namespace Dorsavan.UsageStatisticsManager
             UsageStatisticsData data = this.GetData();
             this.WriteLog("UsageStatisticsManagerPlugin.TriggerSend() data obtained");
 
-            StatisticsSender client = new StatisticsSender(_configuration);
-            client.SendChangedPerDay(data);
+            StatisticsSender sender = new StatisticsSender(_configuration);
+            sender.SendChangedPerDay(data);
             this.WriteLog("UsageStatisticsManagerPlugin.TriggerSend() end");
         }
 
