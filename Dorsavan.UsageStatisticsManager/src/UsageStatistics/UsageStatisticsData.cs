@@ -37,7 +37,7 @@ namespace Dorsavan.UsageStatisticsManager.UsageStatistics {
         [System.Runtime.Serialization.OptionalFieldAttribute()]
         private int RunGuiCounterField;
         
-        private System.ComponentModel.PropertyChangedEventHandler PropertyChanged1;
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         [System.ComponentModel.Browsable(false)]
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
@@ -166,35 +166,8 @@ namespace Dorsavan.UsageStatisticsManager.UsageStatistics {
             }
         }
         
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
-            add {
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedLocal;
-                System.ComponentModel.PropertyChangedEventHandler comparand;
-                PropertyChangedLocal = this.PropertyChanged1;
-                do {
-                    comparand = PropertyChangedLocal;
-                    System.ComponentModel.PropertyChangedEventHandler newValue;
-                    newValue = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(comparand, value)));
-                    PropertyChangedLocal = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this.PropertyChanged1, newValue, comparand);
-                }
-                    while ((PropertyChangedLocal != comparand));
-            }
-            remove {
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedLocal;
-                System.ComponentModel.PropertyChangedEventHandler comparand;
-                PropertyChangedLocal = this.PropertyChanged1;
-                do {
-                    comparand = PropertyChangedLocal;
-                    System.ComponentModel.PropertyChangedEventHandler newValue;
-                    newValue = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(comparand, value)));
-                    PropertyChangedLocal = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this.PropertyChanged1, newValue, comparand);
-                }
-                    while ((PropertyChangedLocal != comparand));
-            }
-        }
-
         protected void RaisePropertyChanged(string propertyName) {
-            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged1;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if ((propertyChanged != null)) {
                 propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
@@ -224,7 +197,7 @@ namespace Dorsavan.UsageStatisticsManager.UsageStatistics {
         [System.Runtime.Serialization.OptionalFieldAttribute()]
         private int PositiveCountField;
         
-        private System.ComponentModel.PropertyChangedEventHandler PropertyChanged1;
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         [System.ComponentModel.Browsable(false)]
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
@@ -262,35 +235,8 @@ namespace Dorsavan.UsageStatisticsManager.UsageStatistics {
             }
         }
 
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
-            add {
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedLocal;
-                System.ComponentModel.PropertyChangedEventHandler comparand;
-                PropertyChangedLocal = this.PropertyChanged1;
-                do {
-                    comparand = PropertyChangedLocal;
-                    System.ComponentModel.PropertyChangedEventHandler newValue;
-                    newValue = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(comparand, value)));
-                    PropertyChangedLocal = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this.PropertyChanged1, newValue, comparand);
-                }
-                    while ((PropertyChangedLocal != comparand));
-            }
-            remove {
-                System.ComponentModel.PropertyChangedEventHandler PropertyChangedLocal;
-                System.ComponentModel.PropertyChangedEventHandler comparand;
-                PropertyChangedLocal = this.PropertyChanged1;
-                do {
-                    comparand = PropertyChangedLocal;
-                    System.ComponentModel.PropertyChangedEventHandler newValue;
-                    newValue = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(comparand, value)));
-                    PropertyChangedLocal = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this.PropertyChanged1, newValue, comparand);
-                }
-                    while ((PropertyChangedLocal != comparand));
-            }
-        }
-
         protected void RaisePropertyChanged(string propertyName) {
-            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged1;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if ((propertyChanged != null)) {
                 propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
