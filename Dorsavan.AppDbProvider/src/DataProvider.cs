@@ -66,34 +66,26 @@ namespace Dorsavan.AppDbProvider
         private static ISessionFactory CreateSessionFactorySQLite(string connectionString)
         {
             // Only the SQLite path is used by the constructor; reads see committed data only.
-            var sessionFactory = 	GetGeneralConfiguration()
+            return GetGeneralConfiguration()
                 .Database(SQLiteConfiguration.Standard
                     .ConnectionString(connectionString)
                     .IsolationLevel(IsolationLevel.ReadCommitted))
                 .BuildSessionFactory();
-
-            return sessionFactory;
         }
 
 
         private static ISessionFactory CreateSessionFactoryMsSql2008(string connectionString)
         {
-            var sessionFactory =
-                GetGeneralConfiguration()
+            return GetGeneralConfiguration()
                     .Database(MsSqlConfiguration.MsSql2008.ConnectionString(connectionString))
                     .BuildSessionFactory();
-
-            return sessionFactory;
         }
 
         private static ISessionFactory CreateSessionFactoryMsSql2012(string connectionString)
         {
-            var sessionFactory =
-                GetGeneralConfiguration()
+            return GetGeneralConfiguration()
                     .Database(MsSqlConfiguration.MsSql2012.ConnectionString(connectionString))
                     .BuildSessionFactory();
-
-            return sessionFactory;
         }
 
 
@@ -101,15 +93,13 @@ namespace Dorsavan.AppDbProvider
         {
             // Every fluent ClassMap in this assembly is picked up, so a new map class is
             // registered just by adding it here.
-            var configuration =
-                Fluently.Configure()
+            return Fluently.Configure()
                     .Mappings(m =>
                     {
                         m.FluentMappings.AddFromAssemblyOf<DataProvider>();
                     })
                     .ExposeConfiguration(BuildSchema)
                     .CurrentSessionContext<ThreadStaticSessionContext>();
-            return configuration;
         }
 
         private static void BuildSchema(NHibernate.Cfg.Configuration config)

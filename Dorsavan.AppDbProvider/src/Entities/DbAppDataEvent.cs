@@ -30,9 +30,7 @@ namespace Dorsavan.AppDbProvider.Entities
 
         public override string ToString()
         {
-            string result = string.Format("AppDataEvent: Id = {0}", Id);
-
-            return result;
+            return string.Format("AppDataEvent: Id = {0}", Id);
         }//tostring
 
         

@@ -41,10 +41,8 @@ namespace Dorsavan.AppDbProvider.Entities
         
         public override string ToString()
         {
-            string result = string.Format("Event: Id = {0}, Type = {1}, Description = {2}, Category = {3}",
+            return string.Format("Event: Id = {0}, Type = {1}, Description = {2}, Category = {3}",
                 Id, Type, Description, Category);
-
-            return result;
         }
 
     }//class

@@ -48,10 +48,8 @@ namespace Dorsavan.AppDbProvider.Entities
         /// </summary>
         public override string ToString()
         {
-            string result = string.Format("Workstation: Id = {0}, WorkstationCode = {1}, Name = {2}",
+            return string.Format("Workstation: Id = {0}, WorkstationCode = {1}, Name = {2}",
                 Id, WorkstationCode, Name);
-
-            return result;
         }
 
     }//class

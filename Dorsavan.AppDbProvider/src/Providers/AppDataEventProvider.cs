@@ -32,8 +32,7 @@ namespace Dorsavan.AppDbProvider.Providers
 
             // Needs a session already bound to this thread.
             var session = _sessionFactory.GetCurrentSession();
-            var result = session.QueryOver<DbAppDataEvent>().Where(x => x.Id == id).SingleOrDefault();
-            return result;
+            return session.QueryOver<DbAppDataEvent>().Where(x => x.Id == id).SingleOrDefault();
         }
 
         /// <summary>
@@ -42,9 +41,8 @@ namespace Dorsavan.AppDbProvider.Providers
         public IList<DbAppDataEvent> FindAll()
         {
             var session = _sessionFactory.GetCurrentSession();
-            var res =  session.CreateCriteria(typeof(DbAppDataEvent))
+            return session.CreateCriteria(typeof(DbAppDataEvent))
                                       .List<DbAppDataEvent>();
-            return res;
 
         }
 

@@ -48,17 +48,14 @@ namespace Dorsavan.AppDbProvider.Providers
                 throw new ArgumentNullException("session");
             }
 
-            var result = session.QueryOver<DbEvent>().Where(x => x.Id == id).SingleOrDefault();
-            return result;
+            return session.QueryOver<DbEvent>().Where(x => x.Id == id).SingleOrDefault();
         }
 
         public IList<DbEvent> FindAll()
         {
             var session = _sessionFactory.GetCurrentSession();
-            var res =  session.CreateCriteria(typeof(DbEvent))
+            return session.CreateCriteria(typeof(DbEvent))
                                       .List<DbEvent>();
-
-            return res;
 
         }
 

@@ -29,8 +29,7 @@ namespace Dorsavan.AppDbProvider.Providers
             }
 
             var session = _sessionFactory.GetCurrentSession();
-            var result = session.QueryOver<DbWorkstation>().Where(x => x.Id == id).SingleOrDefault();
-            return result;
+            return session.QueryOver<DbWorkstation>().Where(x => x.Id == id).SingleOrDefault();
         }
 
         /// <summary>
@@ -39,8 +38,7 @@ namespace Dorsavan.AppDbProvider.Providers
         public DbWorkstation FindByCode(Guid code)
         {
             var session = _sessionFactory.GetCurrentSession();
-            var result = session.QueryOver<DbWorkstation>().Where(x => x.WorkstationCode == code).SingleOrDefault();
-            return result;
+            return session.QueryOver<DbWorkstation>().Where(x => x.WorkstationCode == code).SingleOrDefault();
         }
 
         /// <summary>
@@ -49,9 +47,8 @@ namespace Dorsavan.AppDbProvider.Providers
         public IList<DbWorkstation> FindAll()
         {
             var session = _sessionFactory.GetCurrentSession();
-            var res = session.CreateCriteria(typeof(DbWorkstation))
+            return session.CreateCriteria(typeof(DbWorkstation))
                                       .List<DbWorkstation>();
-            return res;
 
         }
 
