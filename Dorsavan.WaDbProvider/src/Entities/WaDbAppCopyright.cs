@@ -7,9 +7,7 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbAppCopyright: Id = {0}, Name = {1}", Id, Name);
-            return result;
+            return string.Format("WaDbAppCopyright: Id = {0}, Name = {1}", Id, Name);
         }
     }
 }

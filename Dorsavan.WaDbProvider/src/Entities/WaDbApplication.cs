@@ -10,8 +10,7 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result = string.Format("WaDbApplication: Id = {0}, Name = {1}", Id, Name);
-            return result;
+            return string.Format("WaDbApplication: Id = {0}, Name = {1}", Id, Name);
         }
     }
 }

@@ -21,8 +21,7 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result = string.Format("WaDbDomain: Id = {0}, Name = {1}", Id, Name);
-            return result;
+            return string.Format("WaDbDomain: Id = {0}, Name = {1}", Id, Name);
         }
 
         /// <summary>

@@ -10,9 +10,7 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbDriveName: Id = {0}, Name = {1}", Id, Name);
-            return result;
+            return string.Format("WaDbDriveName: Id = {0}, Name = {1}", Id, Name);
         }
     }
 }

@@ -21,12 +21,10 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format(
+            return string.Format(
                     "WaDbForegroundApplication: Id = {0}, UserTimeFrameId = {1}, DriveNameId = {2}, DirectoryId = {3}, ApplicationId = {4}, AppProductNameId = {5}, AppDescriptionId = {6}, AppCopyrightId = {7}, Duration = {8}",
                     Id, UserTimeFrameId, DriveNameId, DirectoryId, ApplicationId, AppProductNameId, AppDescriptionId,
                     AppCopyrightId, Duration);
-            return result;
         }
     }
 }

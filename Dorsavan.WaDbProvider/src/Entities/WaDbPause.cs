@@ -14,10 +14,8 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbPause: Id = {0}, UserTimeFrameId = {1}, Duration  = {2} ",
+            return string.Format("WaDbPause: Id = {0}, UserTimeFrameId = {1}, Duration  = {2} ",
                               Id, UserTimeFrameId, Duration);
-            return result;
         }
     }
 }

@@ -13,10 +13,8 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbTimeFrame: Id = {0}, DateTimeFrom = {1}, DateTimeTo = {2}", Id, DateTimeFrom,
+            return string.Format("WaDbTimeFrame: Id = {0}, DateTimeFrom = {1}, DateTimeTo = {2}", Id, DateTimeFrom,
                               DateTimeTo);
-            return result;
         }
     }
 }

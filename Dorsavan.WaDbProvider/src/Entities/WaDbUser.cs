@@ -12,10 +12,8 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbUser: Id = {0}, UserDomainId = {1}, Name = {2}, SID = {3}",
+            return string.Format("WaDbUser: Id = {0}, UserDomainId = {1}, Name = {2}, SID = {3}",
                               Id, UserDomainId, Name, Sid);
-            return result;
         }
     }
 }

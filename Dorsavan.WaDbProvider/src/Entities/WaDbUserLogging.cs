@@ -16,11 +16,9 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format(
+            return string.Format(
                     "WaDbUserLogging: Id = {0}, UserTimeFrameId = {1}, LoggingActionId = {2}, RemoteId = {3}, Time = {4}",
                     Id, UserTimeFrameId, LoggingActionId, RemoteId, Time);
-            return result;
         }
     }
 }

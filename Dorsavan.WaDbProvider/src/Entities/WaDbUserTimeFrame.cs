@@ -12,11 +12,9 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbUserTimeFrame: Id = {0}, UserId = {1}, WorkstationTimeFrameId = {2}", Id,
+            return string.Format("WaDbUserTimeFrame: Id = {0}, UserId = {1}, WorkstationTimeFrameId = {2}", Id,
                               UserId,
                               WorkstationTimeFrameId);
-            return result;
         }
     }
 }

@@ -17,11 +17,9 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format(
+            return string.Format(
                     "WaDbWebBrowsing: Id = {0}, UserTimeFrameId = {1}, BrowserId = {2}, WebDomainId = {3}, ProtocolId = {4}, LocationId = {5}, IpAddressId = {6}, Duration = {7}",
                     Id, UserTimeFrameId, BrowserId, WebDomainId, ProtocolId, LocationId, IpAddressId, Duration);
-            return result;
         }
     }
 }

@@ -18,11 +18,9 @@ namespace Dorsavan.WaDbProvider.Entities
         {
             // Prints the domain name under the DomainId label. A null Domain prints as empty
             // instead of throwing.
-            var result =
-                string.Format(
+            return string.Format(
                     "WaDbWorkstation: Id = {0}, DomainId = {1}, Wsid = {2}, Dsid = {3}, Name = {4}, Workgroup = {5}, WorkstationCode = {6}",
                     Id, Domain != null ? Domain.Name : null, Wsid, Dsid, Name, Workgroup, WorkstationCode);
-            return result;
         }
     }
 }

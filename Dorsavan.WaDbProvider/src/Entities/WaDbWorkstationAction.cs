@@ -15,10 +15,8 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbWorkstationAction: Id = {0}, WorkStationTimeFrameId = {1}, PowerUpActionId = {2}, Time = {3}",
+            return string.Format("WaDbWorkstationAction: Id = {0}, WorkStationTimeFrameId = {1}, PowerUpActionId = {2}, Time = {3}",
                               Id, WorkStationTimeFrameId, PowerUpActionId, Time);
-            return result;
         }
     }
 }

@@ -11,10 +11,8 @@ namespace Dorsavan.WaDbProvider.Entities
 
         public override string ToString()
         {
-            var result =
-                string.Format("WaDbWorkstationTimeFrame: Id = {0}, WorkstationId = {1}, TimeFrameId = {2}",
+            return string.Format("WaDbWorkstationTimeFrame: Id = {0}, WorkstationId = {1}, TimeFrameId = {2}",
                               Id, WorkstationId, TimeFrameId);
-            return result;
         }
     }
 }
