@@ -10,9 +10,9 @@ namespace Talderia.Dorsavan.DataLayer
         public IEnumerable<T> Data { get; private set; }
         public bool HasNextPage { get; private set; }
 
-        public BaseResult(bool isNextPage, IEnumerable<T> data)
+        public BaseResult(bool hasNextPage, IEnumerable<T> data)
         {
-            HasNextPage = isNextPage;
+            HasNextPage = hasNextPage;
             Data = data;
         }
     }

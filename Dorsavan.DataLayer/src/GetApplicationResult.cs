@@ -9,12 +9,12 @@ using Talderia.Dorsavan.Data;
 namespace Talderia.Dorsavan.DataLayer
 {
     /// <summary>
-    /// Page of application rows from the data layer; isNextPage tells the caller whether another
+    /// Page of application rows from the data layer; hasNextPage tells the caller whether another
     /// page can be requested.
     /// </summary>
     public class GetApplicationResult : BaseResult<ApplicationRow>
     {
-        public GetApplicationResult(bool isNextPage, IEnumerable<ApplicationRow> data): base(isNextPage, data)
+        public GetApplicationResult(bool hasNextPage, IEnumerable<ApplicationRow> data): base(hasNextPage, data)
         {
         }         
     }

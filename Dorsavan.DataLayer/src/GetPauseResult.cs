@@ -9,12 +9,12 @@ using Talderia.Dorsavan.Data;
 namespace Talderia.Dorsavan.DataLayer
 {
     /// <summary>
-    /// Page of pause rows from the data layer; isNextPage tells the caller whether another page
+    /// Page of pause rows from the data layer; hasNextPage tells the caller whether another page
     /// follows.
     /// </summary>
     public class GetPauseResult : BaseResult<PauseRow>
     {
-        public GetPauseResult(bool isNextPage, IEnumerable<PauseRow> data): base(isNextPage, data)
+        public GetPauseResult(bool hasNextPage, IEnumerable<PauseRow> data): base(hasNextPage, data)
         {
         }        
     }

@@ -9,11 +9,11 @@ using Talderia.Dorsavan.Data;
 namespace Talderia.Dorsavan.DataLayer
 {
     /// <summary>
-    /// Page of web rows; isNextPage tells the caller whether another page follows.
+    /// Page of web rows; hasNextPage tells the caller whether another page follows.
     /// </summary>
     public class GetWebResult : BaseResult<WebRow>
     {
-        public GetWebResult(bool isNextPage, IEnumerable<WebRow> data) : base(isNextPage, data)
+        public GetWebResult(bool hasNextPage, IEnumerable<WebRow> data) : base(hasNextPage, data)
         {
         }            
     }
