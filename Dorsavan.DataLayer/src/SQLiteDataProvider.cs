@@ -289,8 +289,8 @@ namespace Talderia.Dorsavan.DataLayer
                         switch (value.Type)
                         {
                             case -1: snapShot.Pause += value.Duration; break;
-                            case 0: snapShot.NonWorking += value.Duration; break;
-                            case 2: snapShot.Working += value.Duration; break;
+                            case (long)ERowType.NonWorking: snapShot.NonWorking += value.Duration; break;
+                            case (long)ERowType.Working: snapShot.Working += value.Duration; break;
                             default: snapShot.Neutral += value.Duration; break;
                         }
                     }
