@@ -67,13 +67,13 @@ namespace Dorsavan.Data2Db
             string[] filesInFolder = _fileSystemProvider.GetFiles(waDataFolder, "*.xml");
             // True if at least one file imported. A run where every file failed leaves
             // LastImportWa unchanged.
-            bool ImportSuccess = false;
+            bool anyFileImported = false;
             foreach (string file in filesInFolder)
             {
                 try
                 {
                     ImportWaDataFile(file, backupFolder);
-                    ImportSuccess = true;
+                    anyFileImported = true;
                 }
                 catch (Exception ex)
                 {
@@ -84,7 +84,7 @@ namespace Dorsavan.Data2Db
                 // only in backup and is reported through the log and AppLogClient.
                 MoveFileToBackup(file, backupFolder);
             }
-            if (ImportSuccess)
+            if (anyFileImported)
             {
                 // Written as local time in a fixed invariant format, for example 2000-01-31
                 // 13:05:07.250.
@@ -283,7 +283,7 @@ namespace Dorsavan.Data2Db
                 // no pause.
                 if (waData.Pause.Duration > 0)
                 {
-                    WaDbPause waPause = _waDbProvider.DbPause.GetItemByValues(waUserTimeFrm.Id, waData.Pause.Duration);
+                    _waDbProvider.DbPause.GetItemByValues(waUserTimeFrm.Id, waData.Pause.Duration);
                 }
 
                 foreach (AppSummary summ in waData.ForegroundApplication)
@@ -417,8 +417,7 @@ namespace Dorsavan.Data2Db
                 // the same SQLite connection as the import. The cast requires that the provider is
                 // SQLite.
                 SQLiteConnection cn = (SQLiteConnection)_waDbProvider.SessionFactory.GetCurrentSession().Connection;
-                long defaultWorkingTypeId = Configuration.Utils.GetDefaultWorkingTypeForDomain(cn, dbWebDomain.Name, out webCategoryDomainId);
-                return defaultWorkingTypeId;
+                return Configuration.Utils.GetDefaultWorkingTypeForDomain(cn, dbWebDomain.Name, out webCategoryDomainId);
             }
 
         }
