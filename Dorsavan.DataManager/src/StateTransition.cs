@@ -1,7 +1,7 @@
 namespace Dorsavan.DataManager {
     using System;
     using System.Collections.Generic;
-    using Appevent = Dorsavan.AppEvents.AppEvent;
+    using Dorsavan.AppEvents;
     
     /// <summary>
     /// A transition from SourceState to DestinationState, fired by any of a set of event ids;
@@ -12,17 +12,17 @@ namespace Dorsavan.DataManager {
         public int SourceState { get; private set; }
         public int DestinationState { get; private set; }
         
-        public event Action<Appevent> Delegates;
+        public event Action<AppEvent> Delegates;
         
-        public StateTransition(int sourceState, int destinationState, IEnumerable<int> events, Action<Appevent> delegates) {
+        public StateTransition(int sourceState, int destinationState, IEnumerable<int> events, Action<AppEvent> delegates) {
             if (events == null) {
-                throw new ArgumentNullException(paramName: "events");
+                throw new ArgumentNullException("events");
             }
             SourceState = sourceState;
             DestinationState = destinationState;
             // Copies the ids so later changes to the caller's sequence have no effect; duplicate
             // ids collapse.
-            _events = new HashSet<int>(collection: events);
+            _events = new HashSet<int>(events);
             if (delegates != null) {
                 Delegates += delegates;
             }
@@ -31,15 +31,15 @@ namespace Dorsavan.DataManager {
         /// True only when the machine is in SourceState and the event id is one of this
         /// transition's ids.
         /// </summary>
-        public virtual bool IsPosible(int sourceState, Appevent appEvent) {
-            return SourceState == sourceState && _events.Contains(item: appEvent.Id);
+        public virtual bool IsPossible(int sourceState, AppEvent appEvent) {
+            return SourceState == sourceState && _events.Contains(appEvent.Id);
         }
-        public virtual void ProcessEvent(Appevent appEvent) {
+        public virtual void ProcessEvent(AppEvent appEvent) {
             // Reads the handler into a local once so a concurrent unsubscribe cannot null it
             // between the check and the call.
-            Action<Appevent> handler = Delegates;
+            Action<AppEvent> handler = Delegates;
             if (handler != null) {
-                handler(obj: appEvent);
+                handler(appEvent);
             }
         }
     }

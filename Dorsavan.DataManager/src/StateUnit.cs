@@ -66,7 +66,7 @@ namespace Dorsavan.DataManager
             if (!_transitions.ContainsKey(State))
                 return null;
 
-            return _transitions[State].Find((item) => item.IsPosible(State, appEvent));
+            return _transitions[State].Find((item) => item.IsPossible(State, appEvent));
         }
 
         public void WriteLog(params object[] objParams)
