@@ -15,7 +15,7 @@ namespace Dorsavan.DataManager {
         /// A null predicate passed to the constructor fails here, not at construction.
         /// </summary>
         public override bool Meet(T entity) {
-            return Delegate(arg: entity);
+            return Delegate(entity);
         }
     }    
 }

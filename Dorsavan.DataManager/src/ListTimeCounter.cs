@@ -41,14 +41,12 @@ namespace Dorsavan.DataManager
         /// </summary>
         public List<T> GetSummary()
         {
-            List<T> summaryList = _summaries.Select(item =>
+            return _summaries.Select(item =>
                 {
                     item.Key.Duration = (int)Math.Round(item.Value);
                     return item.Key;
                 })
                 .ToList();
-
-            return summaryList;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Dorsavan.DataManager {
         }
         public override bool Meet(T entity) {
             // Stops at the first criterion that is met, so later ones may not be evaluated.
-            return _criterias.Any(predicate: c => c.Meet(entity: entity));
+            return _criterias.Any(c => c.Meet(entity));
         }
     }
 }

@@ -8,13 +8,13 @@ namespace Dorsavan.DataManager {
         /// </summary>
         private double _totalDuration = 0;
         public override void End(Dorsavan.AppEvents.AppEvent appEvent) {
-            base.End(appEvent: appEvent);
+            base.End(appEvent);
             _totalDuration += Duration.TotalSeconds;
         }
         public PauseSummary GetSummary() {
             // Each call overwrites Duration and returns the same instance, e.g. 1.4 s plus 1.4 s
             // gives 3, not 2.
-            _pauseSummary.Duration = (int)Math.Round(a: _totalDuration);
+            _pauseSummary.Duration = (int)Math.Round(_totalDuration);
             return _pauseSummary;
         }
     }
