@@ -67,15 +67,13 @@ namespace Dorsavan.UpdateWebCategories
                 {
                     // Rebuilds the pattern as written in the file by reversing back and restoring
                     // the star.
-                    var xmask = StringUtils.Reverse(_sortedReversedMaskList[index].Mask);
-                    var xcategory = _sortedReversedMaskList[index].Category;
-                    var result = new MaskItem()
+                    var mask = StringUtils.Reverse(_sortedReversedMaskList[index].Mask);
+                    var category = _sortedReversedMaskList[index].Category;
+                    return new MaskItem()
                     {
-                        Mask = "*" + xmask,
-                        Category = xcategory
+                        Mask = "*" + mask,
+                        Category = category
                     };
-
-                    return result;
                 }
             }
 

@@ -9,8 +9,7 @@ namespace Dorsavan.UpdateWebCategories
             char[] charArray = text.ToCharArray();
             // Reverses UTF-16 code units, so surrogate pairs come out split.
             Array.Reverse(charArray);
-            string reverseString = new string(charArray);
-            return reverseString;
+            return new string(charArray);
         }
     }
 }

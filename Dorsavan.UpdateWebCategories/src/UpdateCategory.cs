@@ -53,8 +53,8 @@ namespace Dorsavan.UpdateWebCategories
                         // Runs on the same connection without passing the transaction; SQLite
                         // shares one transaction per connection, so rows inserted earlier are
                         // visible.
-                        var c = FindCategory(categoryItem.Key.Name, connection);
-                        if (c == null)
+                        var storedCategory = FindCategory(categoryItem.Key.Name, connection);
+                        if (storedCategory == null)
                         {
                             category = CreateCategory(
                                 categoryItem.Key.Name,
@@ -64,12 +64,12 @@ namespace Dorsavan.UpdateWebCategories
                         }
                         else
                         {
-                            category = c;
+                            category = storedCategory;
                             // A type set by the user is kept; only types the user has not changed
                             // follow the file.
-                            if (!c.IsChangedByUser && (categoryItem.Key.Type != c.Type))
+                            if (!storedCategory.IsChangedByUser && (categoryItem.Key.Type != storedCategory.Type))
                             {
-                                UpdateCategoryType(c.Id, categoryItem.Key.Type, connection, transaction);
+                                UpdateCategoryType(storedCategory.Id, categoryItem.Key.Type, connection, transaction);
                                 category.Type = categoryItem.Key.Type;
                             }
                         }
@@ -175,9 +175,7 @@ VALUES (@name, 0, @workingTypeId)";
             }
 
             // Reads the row back to get its new Id.
-            var category = FindCategory(name, connection);
-
-            return category;
+            return FindCategory(name, connection);
         }
 
         void UpdateCategoryType(long categoryId, EType type, SQLiteConnection connection, SQLiteTransaction transaction)
@@ -259,16 +257,13 @@ WHERE [id] = @typeId";
 
                 var name = (string)command.ExecuteScalar();
                 // Case-sensitive parse; the stored name must spell an EType member exactly.
-                var type = (EType)Enum.Parse(typeof(EType), name);
-
-                return type;
+                return (EType)Enum.Parse(typeof(EType), name);
             }
         }
 
         long TypeToTypeId(EType type, SQLiteConnection connection)
         {
-            var result = TypeToTypeId(type.ToString(), connection);
-            return result;
+            return TypeToTypeId(type.ToString(), connection);
         }
 
         long TypeToTypeId(string name, SQLiteConnection connection)
@@ -283,8 +278,7 @@ WHERE [Name] = @name";
                 command.Parameters.AddWithValue("@name", name);
 
                 // Throws when no row matches, since the null result cannot be cast to long.
-                var result = (long)command.ExecuteScalar();
-                return result;
+                return (long)command.ExecuteScalar();
             }
         }
 
