@@ -196,9 +196,9 @@ namespace Talderia.Dorsavan.Main
                 UpdateHomeScreen();
                 return;
             }
-            Domains.UpdateList2(true);
-            Apps.UpdateList2(true);
-            Pauses.UpdateList2(true);
+            Domains.LoadList(true);
+            Apps.LoadList(true);
+            Pauses.LoadList(true);
             UpdateLineGraph();
         }
 

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using Talderia.Dorsavan.DataLayer;
 using Talderia.Dorsavan.Interfaces;
 using Talderia.Dorsavan.Main.Controls.List.Controls;
 using Talderia.Dorsavan.MyListLibrary;
@@ -110,7 +111,7 @@ namespace Talderia.Dorsavan.Main
     public class AppMainViewModel : ListMainViewModel
     {
         public AppMainViewModel(AppsViewModel owner)
-            : base(owner, 2)
+            : base(owner, (int)EOrderAppByColumn.Duration)
         {
         }
     }
@@ -118,7 +119,7 @@ namespace Talderia.Dorsavan.Main
     public class DomainMainViewModel : ListMainViewModel
     {
         public DomainMainViewModel(DomainsViewModel owner)
-            : base(owner, 2)
+            : base(owner, (int)EOrderWebByColumn.Duration)
         {
         }
     }
@@ -126,7 +127,7 @@ namespace Talderia.Dorsavan.Main
     public class PauseMainViewModel : ListMainViewModel
     {
         public PauseMainViewModel(PausesViewModel owner)
-            : base(owner, 1)
+            : base(owner, (int)EOrderPauseByColumn.Duration)
         {
         }
     }

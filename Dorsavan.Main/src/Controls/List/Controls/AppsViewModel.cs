@@ -40,7 +40,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
         /// Rows currently loaded, which is also the offset for the next More page. Zero means
         /// nothing has been loaded yet.
         /// </summary>
-        private int _howManyRowReload = 0;
+        private int _loadedRowCount = 0;
 
         #endregion Properties
 
@@ -79,18 +79,14 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 
                 if (appRowVm.IsSelected)
                 {
-                    bool contains = AppMainViewModel.SelectedRows.Contains(appRowVm);
-
-                    if (contains == false)
+                    if (AppMainViewModel.SelectedRows.Contains(appRowVm) == false)
                     {
                         AppMainViewModel.SelectedRows.Add(appRowVm);
                     }
                 }
                 else
                 {
-                    bool contains = AppMainViewModel.SelectedRows.Contains(appRowVm);
-
-                    if (contains)
+                    if (AppMainViewModel.SelectedRows.Contains(appRowVm))
                     {
                         AppMainViewModel.SelectedRows.Remove(appRowVm);
                     }
@@ -100,13 +96,13 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 
         public override void UpdateList()
         {
-            UpdateList2();
+            LoadList();
             ParentViewModel.UpdateLineGraph();
         }
 
         public override void UpdateListWithoutGraphs()
         {
-            UpdateList2();
+            LoadList();
         }
 
         /// <summary>
@@ -122,11 +118,11 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
             AppMainViewModel.SelectedRows = new List<AppDomainPauseVM>();
         }
 
-        #region LOAD2
+        #region Load
 
-        public void UpdateList2()
+        public void LoadList()
         {
-            UpdateList2(false);
+            LoadList(false);
         }
 
         /// <summary>
@@ -134,11 +130,11 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
         /// Example: RowCount 50 plus two More pages of 20 refetches 90 rows from offset 0.
         /// resetOffset, or nothing loaded, falls back to RowCount.
         /// </summary>
-        public void UpdateList2(bool resetOffset)
+        public void LoadList(bool resetOffset)
         {
-            if (resetOffset || (_howManyRowReload == 0))
+            if (resetOffset || (_loadedRowCount == 0))
             {
-                _howManyRowReload = RowCount;
+                _loadedRowCount = RowCount;
             }
 
             // ColumnSortedIndex is cast directly, so its values must match EOrderAppByColumn.
@@ -147,21 +143,16 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 
             var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
 
-            var ul = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
-            var cl = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
+            var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+            var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
             DataLayer.ETypeFilter filter = ApplyFilter(_popModel);
 
             var args = GetArgumentForDbProvider(model);
 
-            var from = args.From;
-            var to = args.To;
-            var fromTime = args.FromTime;
-            var toTime = args.ToTime;
-
             DataLayer.GetApplicationResult res = MainWindow.DataProvider
-						.GetApplication(_howManyRowReload, 0, SearchText, from, to, fromTime, toTime, model.DayOfWeek, filter,
-						                new List<long>(ul), cl, columnIndex,
+						.GetApplication(_loadedRowCount, 0, SearchText, args.From, args.To, args.FromTime, args.ToTime, model.DayOfWeek, filter,
+						                new List<long>(selectedUsers), selectedComputers, columnIndex,
 						                AppMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 
 		    // Every row object is replaced below, so the selection starts empty.
@@ -170,8 +161,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 
 		    foreach (ApplicationRow row in res.Data)
 		    {
-			    var vm = new AppRowVM(AppMainViewModel, row);
-			    AppMainViewModel.Data.Add(vm);
+			    AppMainViewModel.Data.Add(new AppRowVM(AppMainViewModel, row));
 		    }
 
 		    // A trailing MoreVM marks that further rows exist. More() expects it to be the last
@@ -180,7 +170,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 			    AppMainViewModel.Data.Add(new MoreVM(AppMainViewModel));
 		}
 
-		#endregion LOAD2
+		#endregion Load
 
 		/// <summary>
 		/// Only rows whose type differs are written. Every selected row must be an AppRowVM.
@@ -208,23 +198,22 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 
             var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
 
-            var ul = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
-            var cl = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
+            var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+            var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
             DataLayer.ETypeFilter filter = ApplyFilter(_popModel);
 
-            var config = App.DorsavanConfiguration;
-            int count = config.LoadRowCountMore();
+            int count = App.DorsavanConfiguration.LoadRowCountMore();
 
             var args = GetArgumentForDbProvider(model);
 
             DataLayer.GetApplicationResult res = MainWindow.DataProvider
-						.GetApplication(count, _howManyRowReload, SearchText, args.From, args.To, args.FromTime, args.ToTime, model.DayOfWeek, filter,
-						                new List<long>(ul), cl, columnIndex,
+						.GetApplication(count, _loadedRowCount, SearchText, args.From, args.To, args.FromTime, args.ToTime, model.DayOfWeek, filter,
+						                new List<long>(selectedUsers), selectedComputers, columnIndex,
 						                AppMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 
 			// The offset advances by the requested count, not by the number of rows returned.
-			_howManyRowReload += count;
+			_loadedRowCount += count;
 
 		    // Drops the trailing MoreVM before appending. The list must end with it and must not
 		    // be empty.
@@ -248,15 +237,13 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		public List<ITopUserItem> LoadToolTip(long id)
         {
             var model = ParentViewModel.ToolBarWithIntervalsViewModel.Model;
-            var svm = ParentViewModel.SelectUserOrComputerViewModel;
-            var ul = svm.SelectUserViewModel.SelectedUserList;
-            var cl = svm.SelectComputerViewModel.SelectedComputerList;
+            var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
+            var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+            var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
-            List<ITopUserItem> result = MainWindow.DataProvider
+            return MainWindow.DataProvider
                 .GetTop5UsersForApplication(id,  
-                    model.From, model.To, model.FromTime, model.ToTime, model.DayOfWeek, new List<long>(ul), cl);
-
-            return result;
+                    model.From, model.To, model.FromTime, model.ToTime, model.DayOfWeek, new List<long>(selectedUsers), selectedComputers);
         }
 
         #endregion

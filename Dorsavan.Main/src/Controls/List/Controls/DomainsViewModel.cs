@@ -43,7 +43,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		/// Number of rows loaded so far. Zero means nothing has been loaded yet, so the next
 		/// refresh starts from RowCount.
 		/// </summary>
-		private int _howManyRowReload = 0;
+		private int _loadedRowCount = 0;
 		private PopModel _popModel = new PopModel();
 		#endregion Members
 
@@ -81,16 +81,14 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 				// The Contains checks keep duplicates out of SelectedRows.
 				if (item.IsSelected)
 				{
-					var sel = DomainMainViewModel.SelectedRows.Contains(item);
-					if (!sel)
+					if (!DomainMainViewModel.SelectedRows.Contains(item))
 					{
 						DomainMainViewModel.SelectedRows.Add(item);
 					}
 				}
 				else
 				{
-					var sel = DomainMainViewModel.SelectedRows.Contains(item);
-					if (sel)
+					if (DomainMainViewModel.SelectedRows.Contains(item))
 					{
 						DomainMainViewModel.SelectedRows.Remove(item);
 					}
@@ -103,13 +101,13 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		/// </summary>
 		public override void UpdateList()
 		{
-			UpdateList2();
+			LoadList();
 			ParentViewModel.UpdateLineGraph();
 		}
 
 		public override void UpdateListWithoutGraphs()
 		{
-			UpdateList2();
+			LoadList();
 		}
 
 
@@ -122,9 +120,9 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 			DomainMainViewModel.SelectedRows = new List<AppDomainPauseVM>();
 		}
 
-		public void UpdateList2()
+		public void LoadList()
 		{
-			UpdateList2(false);
+			LoadList(false);
 		}
 
 		/// <summary>
@@ -132,41 +130,34 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		/// by More stay visible. Example: RowCount 50 plus two More pages of 20 gives 90, so the
 		/// refresh asks for 90 rows from offset 0.
 		/// </summary>
-		public void UpdateList2(bool resetOffset)
+		public void LoadList(bool resetOffset)
 		{
-			if (resetOffset || _howManyRowReload == 0)
+			if (resetOffset || _loadedRowCount == 0)
 			{
-				_howManyRowReload = RowCount;
+				_loadedRowCount = RowCount;
 			}
 			var sort = (EOrderWebByColumn)DomainMainViewModel.ColumnSortedIndex;
 
 			var toolBarModel = ParentViewModel.ToolBarWithIntervalsViewModel.Model;
-			var mwp = ParentViewModel.SelectUserOrComputerViewModel;
+			var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
 
-			var selectedUsers = mwp.SelectUserViewModel.SelectedUserList;
-			var selectedComputers = mwp.SelectComputerViewModel.SelectedComputerList;
+			var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+			var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
 			var viewType = ApplyFilter(_popModel);
 
 			var argument = GetArgumentForDbProvider(toolBarModel);
-			
-			var start = argument.From;
-			var end = argument.To;
-			var startTime = argument.FromTime;
-			var endTime = argument.ToTime;
 
-			// Ascending sort maps to EOrder 0 and descending to 1. The user list is passed as a
-			// new List copy.
-			var datasource = MainWindow.DataProvider.GetWeb(_howManyRowReload, 0, SearchText, start, end, startTime, endTime
+			// The user list is passed as a new List copy.
+			var datasource = MainWindow.DataProvider.GetWeb(_loadedRowCount, 0, SearchText, argument.From, argument.To, argument.FromTime, argument.ToTime
 				, toolBarModel.DayOfWeek, viewType, new List<long>(selectedUsers), selectedComputers, sort,
-				(EOrder)(DomainMainViewModel.SortKindAsc ? 0 : 1));
+				DomainMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 			// The old row objects are discarded, so the selection is reset with them.
 			DomainMainViewModel.SelectedRows = new List<AppDomainPauseVM>();
 			DomainMainViewModel.Data.Clear();
-			foreach (var x in datasource.Data)
+			foreach (var row in datasource.Data)
 			{
-				var y = new WebRowVM(DomainMainViewModel, x);
-				DomainMainViewModel.Data.Add(y);
+				DomainMainViewModel.Data.Add(new WebRowVM(DomainMainViewModel, row));
 			}
 			if (datasource.HasNextPage)
 			{
@@ -189,35 +180,34 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		}
 
 		/// <summary>
-		/// Fetches the next page starting at offset _howManyRowReload and appends it to the list.
+		/// Fetches the next page starting at offset _loadedRowCount and appends it to the list.
 		/// </summary>
 		public void More()
 		{
 			var sort = (EOrderWebByColumn)DomainMainViewModel.ColumnSortedIndex;
 
 			var toolBarModel = ParentViewModel.ToolBarWithIntervalsViewModel.Model;
-			var mwp = ParentViewModel.SelectUserOrComputerViewModel;
+			var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
 
-			var selectedUsers = mwp.SelectUserViewModel.SelectedUserList;
-			var selectedComputers = mwp.SelectComputerViewModel.SelectedComputerList;
+			var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+			var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
 			var viewType = ApplyFilter(_popModel);
-			var model = App.DorsavanConfiguration;
-			var nextRows = model.LoadRowCountMore();
+			var nextRows = App.DorsavanConfiguration.LoadRowCountMore();
 			var argument = GetArgumentForDbProvider(toolBarModel);
-			var datasource = MainWindow.DataProvider.GetWeb(nextRows, _howManyRowReload, SearchText, argument.From, argument.To, argument.FromTime, argument.ToTime
+			var datasource = MainWindow.DataProvider.GetWeb(nextRows, _loadedRowCount, SearchText, argument.From, argument.To, argument.FromTime, argument.ToTime
 				, toolBarModel.DayOfWeek, viewType, new List<long>(selectedUsers), selectedComputers, sort,
-				(EOrder)(DomainMainViewModel.SortKindAsc ? 0 : 1));
+				DomainMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 
 			// Advanced only after the fetch, which used the old value as its offset. It grows by
 			// the requested count, not by the number of rows returned.
-			_howManyRowReload += nextRows;
+			_loadedRowCount += nextRows;
 			// Drops the trailing MoreVM row and assumes the list ends with it. On an empty list,
 			// RemoveAt(-1) throws.
 			DomainMainViewModel.Data.RemoveAt(DomainMainViewModel.Data.Count - 1);
-			foreach (var x in datasource.Data)
+			foreach (var row in datasource.Data)
 			{
-				DomainMainViewModel.Data.Add(new WebRowVM(DomainMainViewModel, x));
+				DomainMainViewModel.Data.Add(new WebRowVM(DomainMainViewModel, row));
 			}
 			if (datasource.HasNextPage)
 			{
@@ -232,15 +222,14 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		public List<ITopUserItem> LoadToolTip(long id)
 		{
 			var toolBarModel = ParentViewModel.ToolBarWithIntervalsViewModel.Model;
-			var mwp = ParentViewModel.SelectUserOrComputerViewModel;
+			var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
 
-			var selectedUsers = mwp.SelectUserViewModel.SelectedUserList;
-			var selectedComputers = mwp.SelectComputerViewModel.SelectedComputerList;
+			var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+			var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
 
-			var data = MainWindow.DataProvider.GetTop5UsersForDomains(id, toolBarModel.From, toolBarModel.To, toolBarModel.FromTime, toolBarModel.ToTime,
+			return MainWindow.DataProvider.GetTop5UsersForDomains(id, toolBarModel.From, toolBarModel.To, toolBarModel.FromTime, toolBarModel.ToTime,
 				toolBarModel.DayOfWeek, new List<long>(selectedUsers), selectedComputers);
-			return data;
 		}
 		#endregion
 	}

@@ -130,8 +130,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
         /// </summary>
         protected LogListViewModel()
         {
-            DorsavanConfiguration config = App.DorsavanConfiguration;
-            _rowCount = config.LoadRowCount();
+            _rowCount = App.DorsavanConfiguration.LoadRowCount();
 
             SearchTextChangedCommand = new RelayCommand(UpdateListWithoutGraphs);
             ClearCommand = new RelayCommand<KeyEventArgs>(ClearAction);
@@ -147,24 +146,24 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
         /// </summary>
         protected ETypeFilter ApplyFilter(PopModel popModel)
         {
-            ETypeFilter etf = ETypeFilter.None;
+            ETypeFilter typeFilter = ETypeFilter.None;
 
             if (popModel.ShowWorking)
             {
-                etf |= ETypeFilter.Allow;
+                typeFilter |= ETypeFilter.Allow;
             }
 
             if (popModel.ShowNeutral)
             {
-                etf |= ETypeFilter.Neutral;
+                typeFilter |= ETypeFilter.Neutral;
             }
 
             if (popModel.ShowNonWorking)
             {
-                etf |= ETypeFilter.Deny;
+                typeFilter |= ETypeFilter.Deny;
             }
 
-            return etf;
+            return typeFilter;
         }
 
         /// <summary>
@@ -199,15 +198,13 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
                     var fromTime = new TimeSpan(model.SelectedTime.Value.Hours, 0, 0);
                     var toTime = fromTime.Add(new TimeSpan(1, 0, 0));
 
-                    var args = new DbProviderCallArgument
+                    return new DbProviderCallArgument
                     {
                         From = from,
                         To = to,
                         FromTime = fromTime,
                         ToTime = toTime
                     };
-
-                    return args;
                 }
             }
 

@@ -50,7 +50,7 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		/// <summary>
 		/// Number of rows loaded so far. Zero makes the next refresh start from RowCount.
 		/// </summary>
-		private int _howManyRowReload = 0;
+		private int _loadedRowCount = 0;
 		#endregion
 
 		#region Public Interface
@@ -67,58 +67,51 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 		/// </summary>
 		public override void UpdateList()
 		{
-			UpdateList2();
+			LoadList();
 		}
 
 		public override void UpdateListWithoutGraphs()
 		{
-			UpdateList2();
+			LoadList();
 		}
 
 		public override void UnselectSelectedRows()
 		{
 		}
 
-		public void UpdateList2()
+		public void LoadList()
 		{
-			UpdateList2(false);
+			LoadList(false);
 		}
 
 		/// <summary>
 		/// Without resetOffset, the refresh reloads every row already shown. Example: RowCount 50
 		/// plus one More page of 20 reloads 70 rows from offset 0.
 		/// </summary>
-		public void UpdateList2(bool resetOffset)
+		public void LoadList(bool resetOffset)
 		{
 
-			if (resetOffset || _howManyRowReload == 0)
+			if (resetOffset || _loadedRowCount == 0)
 			{
-				_howManyRowReload = RowCount;
+				_loadedRowCount = RowCount;
 			}
 			var sort = (EOrderPauseByColumn)PauseMainViewModel.ColumnSortedIndex;
 
 			var toolBarModel = ParentViewModel.ToolBarWithIntervalsViewModel.Model;
-			var mwp = ParentViewModel.SelectUserOrComputerViewModel;
+			var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
 
-			var selectedUsers = mwp.SelectUserViewModel.SelectedUserList;
-			var selectedComputers = mwp.SelectComputerViewModel.SelectedComputerList;
+			var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+			var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
 			var argument = GetArgumentForDbProvider(toolBarModel);
-			
-			var start = argument.From;
-			var end = argument.To;
-			var startTime = argument.FromTime;
-			var endTime = argument.ToTime;
 
-			// Ascending sort maps to EOrder 0 and descending to 1.
-			var datasource = MainWindow.DataProvider.GetPause(_howManyRowReload, 0, start, end, startTime, endTime
+			var datasource = MainWindow.DataProvider.GetPause(_loadedRowCount, 0, argument.From, argument.To, argument.FromTime, argument.ToTime
 				, toolBarModel.DayOfWeek, new List<long>(selectedUsers), selectedComputers, sort,
-				(EOrder)(PauseMainViewModel.SortKindAsc ? 0 : 1));
+				PauseMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 			PauseMainViewModel.Data.Clear();
-			foreach (var x in datasource.Data)
+			foreach (var row in datasource.Data)
 			{
-				var y = new PauseRowVM(PauseMainViewModel, x);
-				PauseMainViewModel.Data.Add(y);
+				PauseMainViewModel.Data.Add(new PauseRowVM(PauseMainViewModel, row));
 			}
 			if (datasource.HasNextPage)
 			{
@@ -131,27 +124,26 @@ namespace Talderia.Dorsavan.Main.Controls.List.Controls
 			var sort = (EOrderPauseByColumn)PauseMainViewModel.ColumnSortedIndex;
 
 			var toolBarModel = ParentViewModel.ToolBarWithIntervalsViewModel.Model;
-			var mwp = ParentViewModel.SelectUserOrComputerViewModel;
+			var selectUserOrComputerViewModel = ParentViewModel.SelectUserOrComputerViewModel;
 
-			var selectedUsers = mwp.SelectUserViewModel.SelectedUserList;
-			var selectedComputers = mwp.SelectComputerViewModel.SelectedComputerList;
+			var selectedUsers = selectUserOrComputerViewModel.SelectUserViewModel.SelectedUserList;
+			var selectedComputers = selectUserOrComputerViewModel.SelectComputerViewModel.SelectedComputerList;
 
-			var model = App.DorsavanConfiguration; 
-			var nextRows = model.LoadRowCountMore();
+			var nextRows = App.DorsavanConfiguration.LoadRowCountMore();
 
 			var argument = GetArgumentForDbProvider(toolBarModel);
-			var datasource = MainWindow.DataProvider.GetPause(nextRows, _howManyRowReload, argument.From, argument.To, argument.FromTime, argument.ToTime
+			var datasource = MainWindow.DataProvider.GetPause(nextRows, _loadedRowCount, argument.From, argument.To, argument.FromTime, argument.ToTime
 				, toolBarModel.DayOfWeek, new List<long>(selectedUsers), selectedComputers, sort,
-				(EOrder)(PauseMainViewModel.SortKindAsc ? 0 : 1));
+				PauseMainViewModel.SortKindAsc ? EOrder.Asc : EOrder.Desc);
 
 			// Advanced after the fetch, which used the old value as its offset. It grows by the
 			// requested count, not by the rows returned.
-			_howManyRowReload += nextRows;
+			_loadedRowCount += nextRows;
 			// Drops the trailing MoreVM row. On an empty list, RemoveAt(-1) throws.
 			PauseMainViewModel.Data.RemoveAt(PauseMainViewModel.Data.Count - 1);
-			foreach (var x in datasource.Data)
+			foreach (var row in datasource.Data)
 			{
-				PauseMainViewModel.Data.Add(new PauseRowVM(PauseMainViewModel, x));
+				PauseMainViewModel.Data.Add(new PauseRowVM(PauseMainViewModel, row));
 			}
 			if (datasource.HasNextPage)
 			{
