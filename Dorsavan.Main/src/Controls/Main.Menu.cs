@@ -30,7 +30,7 @@ namespace Talderia.Dorsavan.Main.Controls
 		/// Cached master flag. Null means it has not been read yet; once read it is kept, so later
 		/// configuration changes are not picked up.
 		/// </summary>
-		private bool? _canExecuteShowWizard;
+		private bool? _isMaster;
 
 		/// <summary>
 		/// Konec
@@ -109,8 +109,7 @@ namespace Talderia.Dorsavan.Main.Controls
 		{
 			get
 			{
-				DorsavanConfiguration cfg = App.DorsavanConfiguration;
-				return cfg.LoadIsDebug();
+				return App.DorsavanConfiguration.LoadIsDebug();
 			}
 		}
 
@@ -123,13 +122,12 @@ namespace Talderia.Dorsavan.Main.Controls
 			{
 				// The first access loads the flag from configuration; later calls return the
 				// cached value.
-				if (_canExecuteShowWizard.HasValue == false)
+				if (_isMaster.HasValue == false)
 				{
-					DorsavanConfiguration cfg = App.DorsavanConfiguration;
-					_canExecuteShowWizard = cfg.LoadIsMaster();
+					_isMaster = App.DorsavanConfiguration.LoadIsMaster();
 				}
 
-				return _canExecuteShowWizard.Value;
+				return _isMaster.Value;
 			}
 		}
 
@@ -311,7 +309,7 @@ namespace Talderia.Dorsavan.Main.Controls
 		private void ShowAboutDialogAction()
 		{
 			AboutWindow window = new AboutWindow();
-			window.Owner = Application.Current.MainWindow; ;
+			window.Owner = Application.Current.MainWindow;
 
 			AboutViewModel vm = new AboutViewModel();
 			window.DataContext = vm;
@@ -361,8 +359,7 @@ namespace Talderia.Dorsavan.Main.Controls
 
 			try
 			{
-				DorsavanConfiguration cfg = App.DorsavanConfiguration;
-				string basePath = cfg.LoadInstallLocationClientFolder();
+				string basePath = App.DorsavanConfiguration.LoadInstallLocationClientFolder();
 
 				if (string.IsNullOrEmpty(basePath) == false)
 				{
