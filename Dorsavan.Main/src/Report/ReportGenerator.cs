@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using Talderia.Dorsavan.Data;
+using Talderia.Dorsavan.DataLayer;
 using Talderia.Dorsavan.Interfaces;
 using Talderia.Dorsavan.MyListLibrary;
 using Talderia.Dorsavan.Navigation;
@@ -207,7 +208,7 @@ namespace Talderia.Dorsavan.Main.Report
       bool isAsc = _parent.Domains.DomainMainViewModel.SortKindAsc;
       string sortImgTxt = SortToString(isAsc);
 
-      sb.Append("<tr class='header'><th>" + Resources.Resources.Report_Web_Columns_Type + (sortIndex == 0 ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_Web_Columns_Domain + (sortIndex == 1 ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_Web_Columns_Duration + (sortIndex == 2 ? sortImgTxt : "") + "</th></tr>");
+      sb.Append("<tr class='header'><th>" + Resources.Resources.Report_Web_Columns_Type + (sortIndex == (int)EOrderWebByColumn.Type ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_Web_Columns_Domain + (sortIndex == (int)EOrderWebByColumn.Domain ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_Web_Columns_Duration + (sortIndex == (int)EOrderWebByColumn.Duration ? sortImgTxt : "") + "</th></tr>");
 
       if (_parent.Domains.DomainMainViewModel.Data.Count == 0)
       {
@@ -250,10 +251,10 @@ namespace Talderia.Dorsavan.Main.Report
       sb.Append("<p style='page-break-before: always' />");
     }
 
-    string SortToString(bool b)
+    string SortToString(bool isAsc)
     {
       string sortImgTxt;
-      if (b)
+      if (isAsc)
         sortImgTxt = "<img src='img/sort_asc.png' style='vertical-align: baseline; margin-left: 5px' />";
       else
         sortImgTxt = "<img src='img/sort_desc.png' style='vertical-align: baseline; margin-left: 5px' />";
@@ -277,7 +278,7 @@ namespace Talderia.Dorsavan.Main.Report
       bool isAsc = _parent.Apps.AppMainViewModel.SortKindAsc;
       string sortImgTxt = SortToString(isAsc);
 
-      sb.Append("<tr class='header'><th>" + Resources.Resources.Report_App_Columns_Type + (sortIndex == 0 ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_App_Columns_Application + (sortIndex == 1 ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_App_Columns_Duration + (sortIndex == 2 ? sortImgTxt : "") + "</th></tr>");
+      sb.Append("<tr class='header'><th>" + Resources.Resources.Report_App_Columns_Type + (sortIndex == (int)EOrderAppByColumn.Type ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_App_Columns_Application + (sortIndex == (int)EOrderAppByColumn.Application ? sortImgTxt : "") + "</th><th>" + Resources.Resources.Report_App_Columns_Duration + (sortIndex == (int)EOrderAppByColumn.Duration ? sortImgTxt : "") + "</th></tr>");
 
       if (_parent.Apps.AppMainViewModel.Data.Count == 0)
       {
