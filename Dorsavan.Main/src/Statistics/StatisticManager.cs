@@ -87,15 +87,15 @@ namespace Talderia.Dorsavan.Main.Statistics
         /// </summary>
         private void Save()
         {
-            BasicConfig c = new BasicConfig();
+            BasicConfig config = new BasicConfig();
 
-            c[RUN_COUNTER] = this._runCount.ToString();
+            config[RUN_COUNTER] = this._runCount.ToString();
             // Days print at least two digits and fractional seconds are dropped, so 1 day 2 h 3
             // min 4.5 s is stored as "01.02:03:04". This is a form that TimeSpan.TryParse with the
             // invariant culture reads back in LoadRunTimeTotal.
-            c[RUN_TIME_TOTAL] = this._runTimeTotal.ToString("dd\\.hh\\:mm\\:ss", CultureInfo.InvariantCulture);
+            config[RUN_TIME_TOTAL] = this._runTimeTotal.ToString("dd\\.hh\\:mm\\:ss", CultureInfo.InvariantCulture);
 
-            c.SaveRegistry();
+            config.SaveRegistry();
         }
 
         /// <summary>
@@ -104,18 +104,18 @@ namespace Talderia.Dorsavan.Main.Statistics
         /// <returns>The run counter number.</returns>
         private int LoadRunCount()
         {
-            int res = 0;
-            BasicConfig c = new BasicConfig();
+            int runCount = 0;
+            BasicConfig config = new BasicConfig();
 
-            string val = c[RUN_COUNTER];
-            int tmp;
+            string text = config[RUN_COUNTER];
+            int parsed;
             // A missing or non-numeric value leaves the count at 0, so the first run becomes 1.
-            if (int.TryParse(val, out tmp))
+            if (int.TryParse(text, out parsed))
             {
-                res = tmp;
+                runCount = parsed;
             }
 
-            return res;
+            return runCount;
         }
 
         /// <summary>
@@ -124,18 +124,18 @@ namespace Talderia.Dorsavan.Main.Statistics
         /// <returns>The run time from the registry.</returns>
         private TimeSpan LoadRunTimeTotal()
         {
-            TimeSpan res = TimeSpan.Zero;
-            BasicConfig c = new BasicConfig();
+            TimeSpan runTimeTotal = TimeSpan.Zero;
+            BasicConfig config = new BasicConfig();
 
-            string val = c[RUN_TIME_TOTAL];
-            TimeSpan tmp;
+            string text = config[RUN_TIME_TOTAL];
+            TimeSpan parsed;
             // A missing or unparsable value starts the total from zero.
-            if (TimeSpan.TryParse(val, CultureInfo.InvariantCulture, out tmp))
+            if (TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out parsed))
             {
-                res = tmp;
+                runTimeTotal = parsed;
             }
 
-            return res;
+            return runTimeTotal;
         }
     }
 }
