@@ -44,11 +44,11 @@ namespace Talderia.Dorsavan.Main.Debug
             RaisePropertyChanged(() => RedoList);
         }
 
-        private static string Describe(HistorySnapShot s)
+        private static string Describe(HistorySnapShot snapShot)
         {
             return string.Format(CultureInfo.InvariantCulture, "{0} {1:yyyy-MM-dd}..{2:yyyy-MM-dd} {3}-{4} {5} {6} {7} {8} users [{9}] computers [{10}]",
-                s.MainScreenMode, s.From, s.To, s.FromTime, s.ToTime, s.SelectedInterval, s.SelectedTime, s.SelectedDays, s.GraphType,
-                string.Join(",", s.SelectedUsers), string.Join(",", s.SelectedComputers));
+                snapShot.MainScreenMode, snapShot.From, snapShot.To, snapShot.FromTime, snapShot.ToTime, snapShot.SelectedInterval, snapShot.SelectedTime, snapShot.SelectedDays, snapShot.GraphType,
+                string.Join(",", snapShot.SelectedUsers), string.Join(",", snapShot.SelectedComputers));
         }
     }
 }
