@@ -324,9 +324,9 @@ namespace Talderia.Dorsavan.Main.Licence.Panels
             // IsStandalone is recomputed only for Trial; other states keep the previous value.
             if (type == ELicenceStateAdvanced.Trial)
             {
-                var type1 = App.DorsavanConfiguration.LoadClientCommunicationType();
+                var communicationType = App.DorsavanConfiguration.LoadClientCommunicationType();
                 // A communication type of "none" counts as standalone.
-                IsStandalone = type1 == "none";
+                IsStandalone = communicationType == "none";
             }
         }
 
