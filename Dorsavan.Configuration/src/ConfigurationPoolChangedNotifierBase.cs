@@ -49,9 +49,9 @@ namespace Dorsavan.Configuration
 			this.WriteLog("ConfigurationPoolChangedNotifierBase::OnChange() end");
 		}
 
-		public void WriteLog(params object[] objParams)
+		public void WriteLog(params object[] args)
 		{
-			LogUtils.WriteLog(this.GetType().Name, objParams);
+			LogUtils.WriteLog(this.GetType().Name, args);
 		}
 
 

@@ -85,12 +85,12 @@ namespace Dorsavan.Configuration
                         }
                         if (actual != null)
                         {
-                            foreach (string actualPair in actual.Keys)
+                            foreach (string actualKey in actual.Keys)
                             {
-                                bool changedSingle = !_properties.ContainsKey(actualPair);
+                                bool changedSingle = !_properties.ContainsKey(actualKey);
                                 if (changedSingle)
                                 {
-                                    changed.Add(actualPair);
+                                    changed.Add(actualKey);
                                 }
                             }
                         }
@@ -505,11 +505,11 @@ namespace Dorsavan.Configuration
 
             var registry = CreateRegistryPath(propertyName);
             lock (RegistryLock)
-            using (var hive = GetKey(true))
+            using (var rootKey = GetKey(true))
             {
                 // CreateSubKey creates any missing intermediate keys, so setting a value can
                 // create its parent path.
-                using (var setting = registry.Path == null ? hive : hive.CreateSubKey(registry.Path, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                using (var setting = registry.Path == null ? rootKey : rootKey.CreateSubKey(registry.Path, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
                     CreateRegistryValueData(setting, registry.Item, value);
                 }
@@ -520,9 +520,9 @@ namespace Dorsavan.Configuration
         {
             var registry = CreateRegistryPath(propertyName);
             lock (RegistryLock)
-            using (var hive = GetKey(true))
+            using (var rootKey = GetKey(true))
             {
-                using (var setting = registry.Path == null ? hive : hive.OpenSubKey(registry.Path, true))
+                using (var setting = registry.Path == null ? rootKey : rootKey.OpenSubKey(registry.Path, true))
                 {
                     DeleteRegistryValueData(setting, registry.Item);
                 }
@@ -636,8 +636,8 @@ namespace Dorsavan.Configuration
             var copyFrom = 1;
             for (int x = copyFrom; x < pattern.Length; x++)
             {
-                var theLastChar = x == pattern.Length - 1;
-                if (pattern[x] == '\\' && !theLastChar && (pattern[x + 1] == '.'))
+                var isLastChar = x == pattern.Length - 1;
+                if (pattern[x] == '\\' && !isLastChar && (pattern[x + 1] == '.'))
                 {
                     SettingPathAppend(result, pattern.Substring(copyFrom, x - copyFrom));
                     x++;

@@ -26,11 +26,11 @@ namespace Dorsavan.Configuration.Provider
                 if (_rootPath == null) {
                     // The default root is only computed on first access, so a change to the
                     // install location after that is not reflected here.
-                    string s = _configuration.Local.Setup.InstallLocation.GetValue();
+                    string installLocation = _configuration.Local.Setup.InstallLocation.GetValue();
                     // The trailing backslash keeps the default ending in a separator, e.g.
                     // "C:\App" becomes "C:\App\log\".
-                    string data = Path.Combine(s, @"log\");
-                    _rootPath = new StringItem(_configuration, "local.logServerDatabase.rootPath", data);
+                    string defaultRootPath = Path.Combine(installLocation, @"log\");
+                    _rootPath = new StringItem(_configuration, "local.logServerDatabase.rootPath", defaultRootPath);
                 }
                 return _rootPath;
             }
