@@ -132,8 +132,7 @@ namespace Dorsavan.Configuration {
 		/// </summary>
 		public override IConfigurationChangedNotifier GetChangedNotifier(Regex filter)
 		{
-			ChangedNotifier notifier = new ChangedNotifier(_sources, filter);
-			return notifier;
+			return new ChangedNotifier(_sources, filter);
 		}
 
 		/// <summary>

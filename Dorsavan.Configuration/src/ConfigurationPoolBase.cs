@@ -44,8 +44,7 @@ namespace Dorsavan.Configuration {
 			foreach (ConfigurationProperty property in propertySet.PropertyArray) {
 				propertyDictionary[property.Name] = property.Value;
 			}
-			ConfigurationProperty[] tempAllConfigurationProperties = ExportToPropertyArray();
-			foreach (ConfigurationProperty property in tempAllConfigurationProperties) {
+			foreach (ConfigurationProperty property in ExportToPropertyArray()) {
 				// Entries not in the incoming set are deleted only when a clear regex exists and
 				// matches; with a null regex nothing is deleted.
 				if (propertyDictionary.ContainsKey(property.Name) == false) { // new property is not contain enumerated property!!

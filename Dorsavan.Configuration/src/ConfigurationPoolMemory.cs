@@ -74,7 +74,7 @@ namespace Dorsavan.Configuration {
 			_properties.Remove(propertyName);
 		}
 
-		public override void ClearSetting(System.Text.RegularExpressions.Regex filter)
+		public override void ClearSetting(Regex filter)
 		{
 			// Keys are copied first because removing from a dictionary while enumerating it
 			// throws.
@@ -103,7 +103,7 @@ namespace Dorsavan.Configuration {
 		/// <summary>
 		/// Each call registers a new notifier that stays in the pool until it is disposed.
 		/// </summary>
-		public override IConfigurationChangedNotifier GetChangedNotifier(System.Text.RegularExpressions.Regex filter)
+		public override IConfigurationChangedNotifier GetChangedNotifier(Regex filter)
 		{
 			ChangedNotifier notifier = new ChangedNotifier(this, filter);
 			_notifiers.Add(notifier);

@@ -35,7 +35,7 @@ namespace Dorsavan.Configuration
                 }
                 _monitor = new RegistryUtils.RegistryMonitor(_registryKey);
                 _monitor.RegChanged += new EventHandler(_monitor_RegChanged);
-                _monitor.Error += new System.IO.ErrorEventHandler(_monitor_Error);
+                _monitor.Error += new ErrorEventHandler(_monitor_Error);
                 // Watches the whole subtree for key and value changes, because settings live in
                 // nested subkeys.
                 _monitor.Recursive = true;
@@ -116,7 +116,7 @@ namespace Dorsavan.Configuration
                 }
             }
 
-            private void _monitor_Error(object sender, System.IO.ErrorEventArgs args)
+            private void _monitor_Error(object sender, ErrorEventArgs args)
             {
                 this.LogException(args.GetException());
             }
@@ -313,7 +313,7 @@ namespace Dorsavan.Configuration
                 var currentKey = keyNameDelim + x;
                 if (x < value.Length)
                 {
-                    key.SetValue(currentKey, value[x], Microsoft.Win32.RegistryValueKind.String);
+                    key.SetValue(currentKey, value[x], RegistryValueKind.String);
                 }
                 else
                 {

@@ -51,8 +51,7 @@ namespace Dorsavan.Configuration.Provider
         /// </summary>
         protected string KeyRegex()
         {
-            string preparedKey = Key.Replace(".", @"\.");
-            return "^" + preparedKey;
+            return "^" + Key.Replace(".", @"\.");
         }
     }
 

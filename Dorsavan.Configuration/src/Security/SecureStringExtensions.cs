@@ -65,7 +65,7 @@ namespace Dorsavan.Configuration.Security {
     /// memory.
     /// </summary>
     public abstract class SensitiveData<T> : IDisposable where T : class {
-        protected System.Runtime.InteropServices.GCHandle _gcHandle;
+        protected GCHandle _gcHandle;
         protected T _data;
 
         public SensitiveData(T data) {
