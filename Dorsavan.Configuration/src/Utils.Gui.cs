@@ -6,7 +6,7 @@ using Dorsavan.Configuration.Provider;
 namespace Dorsavan.Configuration
 {
     /// <summary>
-    /// One removable volume, as the statistics viewer's configuration (019) lists them. Sizes are
+    /// One removable volume, as the statistics viewer's configuration lists them. Sizes are
     /// in bytes.
     /// </summary>
     public class RemovableVolume

@@ -7,7 +7,7 @@ namespace Dorsavan.Configuration
         /// <summary>
         /// The working type a new web domain gets from the web categories of WaDb: the type of the
         /// category whose longest pattern (*.example.com) the domain ends with; webCategoryDomainId
-        /// is that category's Id (tbl_WebCategory, as 040 links domains). With no matching pattern
+        /// is that category's Id (tbl_WebCategory, as UpdateWebCategories links domains). With no matching pattern
         /// it is null and the type is Neutral. Runs on the caller's open connection.
         /// </summary>
         public static long GetDefaultWorkingTypeForDomain(IDbConnection connection, string domainName, out long? webCategoryDomainId)
