@@ -31,7 +31,7 @@ namespace Dorsavan.Constants
         /// <summary>
         /// AES always uses 16-byte blocks, so this size must not change with key size.
         /// </summary>
-        public const int ENCRYPTION_BLOCKSIZE = 16; // fixed for RijnAdel 
+        public const int ENCRYPTION_BLOCKSIZE = 16; // fixed for Rijndael 
 
         public const int ENCRYPTION_SALTSIZE = 4;
 

@@ -57,7 +57,7 @@ namespace Dorsavan.Constants {
 		/// Clears the setting from the pool according to its name.
 		/// </summary>
 		/// <param name="filter">Represents a regular expression on the setting name.</param>
-		void ClearSetting(System.Text.RegularExpressions.Regex filter);
+		void ClearSetting(Regex filter);
 		#endregion methods about generic properties
 	}
 }

@@ -38,7 +38,7 @@ namespace Dorsavan.Constants
         }
 
         /// <summary>
-        /// Logs with the time format of the log files, e.g. "2024-01-05 13:07:09.042".
+        /// Formats the time in the time format of the log files, e.g. "2024-01-05 13:07:09.042".
         /// </summary>
         public static string ToLogFormat(this DateTime value)
         {
