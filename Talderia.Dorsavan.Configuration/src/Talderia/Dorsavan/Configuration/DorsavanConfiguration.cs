@@ -90,7 +90,7 @@ namespace Talderia.Dorsavan.Configuration
 		private const String APPDATA_USAGESTATISTICS_LASTSENDTIME               // value: "{0}",DateTime
 			= "appData.usageStatistics.lastSendTime";
 
-		private const String APPDATA_SYSTRAY_LASTDISPLAYLASTDISPLAYDOMAINANDAPPSTATISTIC // value: "{0}",DateTime
+		private const String APPDATA_SYSTRAY_LASTDISPLAYDOMAINANDAPPSTATISTIC // value: "{0}",DateTime
 			= "appData.sysTray.lastDisplayDomainAndAppStatistic";
 
 		private const String CONFIGURATION_CLIENTMANAGEMENTSERVICE_ENDPOINT     // value: "nazev PC"
@@ -161,8 +161,8 @@ namespace Talderia.Dorsavan.Configuration
 
 		public DateTime LastImportWa()
 		{
-			BasicConfig b = new BasicConfig();
-			String value = b[APPDATA_DATA2DB_LASTIMPORTWA];
+			BasicConfig basicConfig = new BasicConfig();
+			String value = basicConfig[APPDATA_DATA2DB_LASTIMPORTWA];
 			DateTime result;
 			// Parsed with the invariant culture, the same culture SaveDateTime writes with. An
 			// unparsable or missing value gives DateTime.MinValue.
@@ -253,28 +253,28 @@ namespace Talderia.Dorsavan.Configuration
 
 		public String LoadGroupCode()
 		{
-			global::Dorsavan.Configuration.BasicConfig config = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig config = new BasicConfig();
 			String result = config[LOCAL_COMMON_GROUPCODE];
 			return result;
 		}
 
 		public void SaveGroupCode(String groupCode)
 		{
-			global::Dorsavan.Configuration.BasicConfig config = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig config = new BasicConfig();
 			config[LOCAL_COMMON_GROUPCODE] = groupCode;
 			config.SaveRegistry();
 		}
 
 		public String LoadWorkstationName()
 		{
-			global::Dorsavan.Configuration.BasicConfig config = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig config = new BasicConfig();
 			String result = config[CONFIGURATION_CLIENTMANAGEMENTSERVICE_ENDPOINT];
 			return result;
 		}
 
 		public void SaveWorkstationName(String workstationName)
 		{
-			global::Dorsavan.Configuration.BasicConfig config = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig config = new BasicConfig();
 			config[CONFIGURATION_CLIENTMANAGEMENTSERVICE_ENDPOINT] = workstationName;
 			config.SaveRegistry();
 		}
@@ -292,14 +292,13 @@ namespace Talderia.Dorsavan.Configuration
 
 		public String LoadClientCommunicationType()
 		{
-			global::Dorsavan.Configuration.BasicConfig c = new global::Dorsavan.Configuration.BasicConfig();
-			String result = c[CONFIGURATION_COMMON_CLIENTCOMMUNICATIONTYPE];
-			return result;
+			BasicConfig config = new BasicConfig();
+			return config[CONFIGURATION_COMMON_CLIENTCOMMUNICATIONTYPE];
 		}
 
 		public void SetClientCommunicationType(String type)
 		{
-			global::Dorsavan.Configuration.BasicConfig config = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig config = new BasicConfig();
 			config[CONFIGURATION_COMMON_CLIENTCOMMUNICATIONTYPE] = type;
 			config.SaveRegistry();
 		}
@@ -307,7 +306,7 @@ namespace Talderia.Dorsavan.Configuration
 		public bool LoadMonitoringEnabled()
 		{
 			bool result = true;
-			global::Dorsavan.Configuration.BasicConfig configuration = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig configuration = new BasicConfig();
 			String value = configuration[CONFIGURATION_COMMON_MONITORINGENABLED];
 			bool v;
 			// A missing or unparsable value leaves monitoring enabled. bool.TryParse accepts
@@ -321,7 +320,7 @@ namespace Talderia.Dorsavan.Configuration
 
 		public void SaveMonitoringEnabled(bool state)
 		{
-			global::Dorsavan.Configuration.BasicConfig configuration = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig configuration = new BasicConfig();
 			configuration[CONFIGURATION_COMMON_MONITORINGENABLED] = state.ToString();
 			configuration.SaveRegistry();
 		}
@@ -330,7 +329,7 @@ namespace Talderia.Dorsavan.Configuration
 		{
 			// Used when the stored value is missing or not an integer.
 			int result = 50;
-			global::Dorsavan.Configuration.BasicConfig configuration = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig configuration = new BasicConfig();
 			String value = configuration[APPDATA_GUI_ROWCOUNT];
 			int v;
 			if (int.TryParse(value, out v))
@@ -344,7 +343,7 @@ namespace Talderia.Dorsavan.Configuration
 		{
 			// Used when the stored value is missing or not an integer.
 			int result = 25;
-			global::Dorsavan.Configuration.BasicConfig configuration = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig configuration = new BasicConfig();
 			String value = configuration[APPDATA_GUI_ROWCOUNTMORE];
 			int v;
 			if (int.TryParse(value, out v))
@@ -376,8 +375,8 @@ namespace Talderia.Dorsavan.Configuration
 		{
 			// "hh\:mm" leaves out the day part and seconds, so only hours and minutes under 24
 			// survive.
-			_basicConfig[APPDATA_GUI_FROMTIME] = configModel.FromTime.ToString("hh\\:mm", System.Globalization.CultureInfo.InvariantCulture);
-			String toTimeString = configModel.ToTime.ToString("hh\\:mm", System.Globalization.CultureInfo.InvariantCulture);
+			_basicConfig[APPDATA_GUI_FROMTIME] = configModel.FromTime.ToString("hh\\:mm", CultureInfo.InvariantCulture);
+			String toTimeString = configModel.ToTime.ToString("hh\\:mm", CultureInfo.InvariantCulture);
 			// A ToTime of exactly one day formats as "00:00". It is stored as "24:00" so that
 			// LoadTimeSpan reads it back as a full day rather than midnight.
 			if (toTimeString == "00:00") toTimeString = "24:00";
@@ -506,7 +505,7 @@ namespace Talderia.Dorsavan.Configuration
 		public DateTime LoadLastDisplayNastavenoDomainApp()
 		{
 			DateTime result;
-			DateTime? loadDateTime = this.LoadDateTime(APPDATA_SYSTRAY_LASTDISPLAYLASTDISPLAYDOMAINANDAPPSTATISTIC);
+			DateTime? loadDateTime = this.LoadDateTime(APPDATA_SYSTRAY_LASTDISPLAYDOMAINANDAPPSTATISTIC);
 			// A missing or unparsable value gives DateTime.MinValue.
 			result = loadDateTime.HasValue ? loadDateTime.GetValueOrDefault() : DateTime.MinValue;
 			return result;
@@ -514,7 +513,7 @@ namespace Talderia.Dorsavan.Configuration
 
 		public void SaveLastDisplayNastavenoDomainApp(DateTime date)
 		{
-			this.SaveDateTime(APPDATA_SYSTRAY_LASTDISPLAYLASTDISPLAYDOMAINANDAPPSTATISTIC, date);
+			this.SaveDateTime(APPDATA_SYSTRAY_LASTDISPLAYDOMAINANDAPPSTATISTIC, date);
 		}
 		public DateTime LoadLastDisplayNewComputers()
 		{
@@ -540,23 +539,23 @@ namespace Talderia.Dorsavan.Configuration
 		private TimeSpan LoadTimeSpan(String key, TimeSpan defaultValue)
 		{
 			TimeSpan result;
-			String s = _basicConfig[key];
+			String value = _basicConfig[key];
 			String inputStr;
 			// TimeSpan.TryParse rejects "24:00" because the hour is out of range. It is parsed as
 			// "00:00" and one day is added back, giving 1.00:00.
-			if (s == "24:00")
+			if (value == "24:00")
 			{
 				inputStr = "00:00";
 			}
 			else
 			{
-				inputStr = s;
+				inputStr = value;
 			}
 			TimeSpan v;
 			if (TimeSpan.TryParse(inputStr, CultureInfo.InvariantCulture, out v))
 			{
 				result = v;
-				if (s == "24:00")
+				if (value == "24:00")
 				{
 					result = result.Add(new TimeSpan(1, 0, 0, 0));
 				}
@@ -572,11 +571,11 @@ namespace Talderia.Dorsavan.Configuration
 			where T : struct
 		{
 			T result;
-			String s = _basicConfig[key];
+			String value = _basicConfig[key];
 			T v;
 			// Accepts either the member name or its numeric value. Text that fails to parse gives
 			// the default.
-			if (Enum.TryParse<T>(s, out v))
+			if (Enum.TryParse<T>(value, out v))
 			{
 				result = v;
 			}
@@ -595,12 +594,12 @@ namespace Talderia.Dorsavan.Configuration
 		private DateTime? LoadDateTime(string key, DateTime? defaultValue)
 		{
 			DateTime? result;
-			global::Dorsavan.Configuration.BasicConfig configuration = new global::Dorsavan.Configuration.BasicConfig();
-			String v1 = configuration[key];
+			BasicConfig configuration = new BasicConfig();
+			String value = configuration[key];
 			DateTime v;
 			// Invariant culture, to match SaveDateTime. Anything unparsable gives defaultValue,
 			// which is null for the one-argument overload.
-			if (DateTime.TryParse(v1, CultureInfo.InvariantCulture, DateTimeStyles.None, out v))
+			if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out v))
 			{
 				result = v;
 			}
@@ -614,7 +613,7 @@ namespace Talderia.Dorsavan.Configuration
 		private bool LoadBool(string key, bool defaultValue)
 		{
 			bool result;
-			global::Dorsavan.Configuration.BasicConfig configuration = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig configuration = new BasicConfig();
 			String value = configuration[key];
 			// Only "1" and "0" are recognised. Any other value, including a missing one, gives the
 			// default.
@@ -635,7 +634,7 @@ namespace Talderia.Dorsavan.Configuration
 
 		private void SaveDateTime(string key, DateTime dateTime)
 		{
-			global::Dorsavan.Configuration.BasicConfig configuration = new global::Dorsavan.Configuration.BasicConfig();
+			BasicConfig configuration = new BasicConfig();
 			// Written in the invariant culture so that LoadDateTime parses it the same way on any
 			// system locale.
 			configuration[key] = dateTime.ToString(CultureInfo.InvariantCulture);
