@@ -106,8 +106,7 @@ namespace Dorsavan.Configuration
 		public Talderia.Dorsavan.Configuration.ConfigurationProperty2 FindPropertyByName(String name)
 		{
 			ConfigurationProperty result = _properties.Find(p => String.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
-			Talderia.Dorsavan.Configuration.ConfigurationProperty2 retval = Talderia.Dorsavan.Configuration.ConfigurationProperty2.Create(result);
-			return retval;
+			return Talderia.Dorsavan.Configuration.ConfigurationProperty2.Create(result);
 		}
 
 		private String GetPropertyValueSingle(Talderia.Dorsavan.Configuration.ConfigurationProperty2 prop)

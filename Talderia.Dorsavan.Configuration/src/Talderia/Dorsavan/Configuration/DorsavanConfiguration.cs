@@ -135,8 +135,7 @@ namespace Talderia.Dorsavan.Configuration
 			// A fresh BasicConfig has an empty list, so this reads the current registry value
 			// directly. Each loader below works the same way.
 			BasicConfig basicConfig = new BasicConfig();
-			String value = basicConfig[LOCAL_SETUP_INSTALLLOCATIONCLIENTFOLDER];
-			return value;
+			return basicConfig[LOCAL_SETUP_INSTALLLOCATIONCLIENTFOLDER];
 		}
 
 		public String LoadCulture()
@@ -174,8 +173,7 @@ namespace Talderia.Dorsavan.Configuration
 		public String LoadWaDbConnectionString()
 		{
 			BasicConfig configuration = new BasicConfig();
-			String connectionString = configuration[LOCAL_DATA2DB_WADBCONNECTIONSTRING];
-			return connectionString;
+			return configuration[LOCAL_DATA2DB_WADBCONNECTIONSTRING];
 		}
 
 		public void SaveEmail(string email)
@@ -188,8 +186,7 @@ namespace Talderia.Dorsavan.Configuration
 		public string LoadEmail()
 		{
 			BasicConfig configuration = new BasicConfig();
-			string email = configuration[LOCAL_COMMON_EMAIL];
-			return email;
+			return configuration[LOCAL_COMMON_EMAIL];
 		}
 
 		public bool LoadIsSlave()
@@ -234,8 +231,7 @@ namespace Talderia.Dorsavan.Configuration
 		public bool ExistPassword()
 		{
 			PasswordManager pm = new PasswordManager();
-			bool result = pm.IsPasswordSet();
-			return result;
+			return pm.IsPasswordSet();
 		}
 
 		public void SavePassword(SecureString password)
@@ -247,15 +243,13 @@ namespace Talderia.Dorsavan.Configuration
 		public bool IsValidPassword(SecureString password)
 		{
 			PasswordManager pm = new PasswordManager();
-			bool result = pm.IsPasswordValid(password);
-			return result;
+			return pm.IsPasswordValid(password);
 		}
 
 		public String LoadGroupCode()
 		{
 			BasicConfig config = new BasicConfig();
-			String result = config[LOCAL_COMMON_GROUPCODE];
-			return result;
+			return config[LOCAL_COMMON_GROUPCODE];
 		}
 
 		public void SaveGroupCode(String groupCode)
@@ -268,8 +262,7 @@ namespace Talderia.Dorsavan.Configuration
 		public String LoadWorkstationName()
 		{
 			BasicConfig config = new BasicConfig();
-			String result = config[CONFIGURATION_CLIENTMANAGEMENTSERVICE_ENDPOINT];
-			return result;
+			return config[CONFIGURATION_CLIENTMANAGEMENTSERVICE_ENDPOINT];
 		}
 
 		public void SaveWorkstationName(String workstationName)
@@ -286,8 +279,7 @@ namespace Talderia.Dorsavan.Configuration
 
 		public DateTime? LoadLastGuiRun()
 		{
-			DateTime? retval = LoadDateTime(APPDATA_GUI_LASTRUNOFTHEPROGRAM);
-			return retval;
+			return LoadDateTime(APPDATA_GUI_LASTRUNOFTHEPROGRAM);
 		}
 
 		public String LoadClientCommunicationType()
@@ -481,8 +473,7 @@ namespace Talderia.Dorsavan.Configuration
 
 		public DateTime? GetNextDbImportTime()
 		{
-			DateTime? retval = global::Dorsavan.Configuration.Utils.GetNextDbImportTime();
-			return retval;
+			return global::Dorsavan.Configuration.Utils.GetNextDbImportTime();
 		}
 
 		public List<FlashInfo> GetRemovableVolumes()
@@ -588,8 +579,7 @@ namespace Talderia.Dorsavan.Configuration
 
 		private DateTime? LoadDateTime(string key)
 		{
-			DateTime? result = this.LoadDateTime(key, default(DateTime?));
-			return result;
+			return this.LoadDateTime(key, default(DateTime?));
 		}
 		private DateTime? LoadDateTime(string key, DateTime? defaultValue)
 		{
