@@ -14,7 +14,7 @@ namespace Dorsavan.Configuration.Provider
                     // Backup folders default to beside the executable; with "C:\App" this gives
                     // "C:\App\BackupWaData". There is no trailing separator, unlike the client
                     // management paths.
-                    string exeFolder = GetProcessFolder();
+                    string exeFolder = GetProgramFolder();
 
                     string backupPath = System.IO.Path.Combine(exeFolder, "BackupWaData");
                     _waDataBackupPath = new StringItem(_configuration, "local.data2Db.waDataBackupPath", backupPath);
@@ -30,7 +30,7 @@ namespace Dorsavan.Configuration.Provider
             {
                 if (_appDataBackupPath == null)
                 {
-                    string exeFolder = GetProcessFolder();
+                    string exeFolder = GetProgramFolder();
 
                     string backupPath = System.IO.Path.Combine(exeFolder, "BackupAppData");
                     _appDataBackupPath = new StringItem(_configuration, "local.data2Db.appDataBackupPath", backupPath);
@@ -79,7 +79,7 @@ namespace Dorsavan.Configuration.Provider
     /// <summary>
     /// The program's folder (under Mono the process's main module is the runtime).
     /// </summary>
-    private static string GetProcessFolder()
+    private static string GetProgramFolder()
     {
         return System.AppDomain.CurrentDomain.BaseDirectory;
     }
