@@ -35,7 +35,7 @@ namespace Dorsavan.Configuration
                 }
                 _monitor = new RegistryUtils.RegistryMonitor(_registryKey);
                 _monitor.RegChanged += new EventHandler(_monitor_RegChanged);
-                _monitor.Error += new System.IO.ErrorEventHandler(_monitor_Error);
+                _monitor.Error += new ErrorEventHandler(_monitor_Error);
                 // Watches the whole subtree for key and value changes, because settings live in
                 // nested subkeys.
                 _monitor.Recursive = true;
@@ -85,12 +85,12 @@ namespace Dorsavan.Configuration
                         }
                         if (actual != null)
                         {
-                            foreach (string actualPair in actual.Keys)
+                            foreach (string actualKey in actual.Keys)
                             {
-                                bool changedSingle = !_properties.ContainsKey(actualPair);
+                                bool changedSingle = !_properties.ContainsKey(actualKey);
                                 if (changedSingle)
                                 {
-                                    changed.Add(actualPair);
+                                    changed.Add(actualKey);
                                 }
                             }
                         }
@@ -116,7 +116,7 @@ namespace Dorsavan.Configuration
                 }
             }
 
-            private void _monitor_Error(object sender, System.IO.ErrorEventArgs args)
+            private void _monitor_Error(object sender, ErrorEventArgs args)
             {
                 this.LogException(args.GetException());
             }
@@ -313,7 +313,7 @@ namespace Dorsavan.Configuration
                 var currentKey = keyNameDelim + x;
                 if (x < value.Length)
                 {
-                    key.SetValue(currentKey, value[x], Microsoft.Win32.RegistryValueKind.String);
+                    key.SetValue(currentKey, value[x], RegistryValueKind.String);
                 }
                 else
                 {
@@ -505,11 +505,11 @@ namespace Dorsavan.Configuration
 
             var registry = CreateRegistryPath(propertyName);
             lock (RegistryLock)
-            using (var hive = GetKey(true))
+            using (var rootKey = GetKey(true))
             {
                 // CreateSubKey creates any missing intermediate keys, so setting a value can
                 // create its parent path.
-                using (var setting = registry.Path == null ? hive : hive.CreateSubKey(registry.Path, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                using (var setting = registry.Path == null ? rootKey : rootKey.CreateSubKey(registry.Path, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
                     CreateRegistryValueData(setting, registry.Item, value);
                 }
@@ -520,9 +520,9 @@ namespace Dorsavan.Configuration
         {
             var registry = CreateRegistryPath(propertyName);
             lock (RegistryLock)
-            using (var hive = GetKey(true))
+            using (var rootKey = GetKey(true))
             {
-                using (var setting = registry.Path == null ? hive : hive.OpenSubKey(registry.Path, true))
+                using (var setting = registry.Path == null ? rootKey : rootKey.OpenSubKey(registry.Path, true))
                 {
                     DeleteRegistryValueData(setting, registry.Item);
                 }
@@ -636,8 +636,8 @@ namespace Dorsavan.Configuration
             var copyFrom = 1;
             for (int x = copyFrom; x < pattern.Length; x++)
             {
-                var theLastChar = x == pattern.Length - 1;
-                if (pattern[x] == '\\' && !theLastChar && (pattern[x + 1] == '.'))
+                var isLastChar = x == pattern.Length - 1;
+                if (pattern[x] == '\\' && !isLastChar && (pattern[x + 1] == '.'))
                 {
                     SettingPathAppend(result, pattern.Substring(copyFrom, x - copyFrom));
                     x++;
