@@ -239,7 +239,7 @@ namespace Dorsavan.CoreService
         using (AppLogClient client = new AppLogClient())
         {
           client.SendAppEvent((int)AppEvents.AppEventPriorityEnum.AEP_ServiceStart,
-                              (AppEvents.XmlProperty)null,
+                              null,
                               new AppEvents.Property("Cp.SerName", "CoreService"));
         }
       }
@@ -257,7 +257,7 @@ namespace Dorsavan.CoreService
         using (AppLogClient client = new AppLogClient())
         {
           client.SendAppEvent((int)AppEvents.AppEventPriorityEnum.AEP_ServiceStop,
-                              (AppEvents.XmlProperty)null,
+                              null,
                               new AppEvents.Property("Cp.SerName", "CoreService"));
         }
       }
@@ -275,8 +275,8 @@ namespace Dorsavan.CoreService
         var protectedDirs = new HashSet<string>();
 
         ConfigurationProvider configurationProvider = new ConfigurationProvider();
-        string dataDb2 = Dorsavan.Utils.DbUtils.GetDataSource(configurationProvider.Local.Data2Db.AppDbConnectionString.GetValue());
-        string dir = System.IO.Path.GetDirectoryName(dataDb2);
+        string appDb = Dorsavan.Utils.DbUtils.GetDataSource(configurationProvider.Local.Data2Db.AppDbConnectionString.GetValue());
+        string dir = System.IO.Path.GetDirectoryName(appDb);
         // The set drops duplicates when several databases share a folder. A path with no directory
         // part gives null or empty and is not protected.
         if (!string.IsNullOrEmpty(dir))

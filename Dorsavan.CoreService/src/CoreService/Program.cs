@@ -22,19 +22,19 @@ namespace Dorsavan.CoreService
             // against the executable's folder.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
-            CoreWindowsService sv = new CoreWindowsService();
+            CoreWindowsService service = new CoreWindowsService();
             // Console mode only for an interactive user other than LocalSystem; otherwise the
             // service control manager runs it.
             if (Environment.UserInteractive && !WindowsIdentity.GetCurrent().IsSystem)
             {
-                sv.StartConsoleApplication(args);
+                service.StartConsoleApplication(args);
                 Console.WriteLine("Press any key to stop program...");
                 Console.Read();
-                sv.StopConsoleApplication();
+                service.StopConsoleApplication();
             }
             else
             {
-                ServiceBase.Run(sv);
+                ServiceBase.Run(service);
             }
 
         }
