@@ -16,21 +16,21 @@ namespace Dorsavan.SystemService
             // default directory.
             System.IO.Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
-            SystemWindowsService service1 = new SystemWindowsService();
+            SystemWindowsService service = new SystemWindowsService();
 
             // SYSTEM runs go to the service manager.
             if (Environment.UserInteractive && !WindowsIdentity.GetCurrent().IsSystem)
             {
-                service1.StartConsoleApplication(args);
+                service.StartConsoleApplication(args);
 
                 Console.WriteLine("Press any key to stop program...");
                 Console.Read();
 
-                service1.StopConsoleApplication();
+                service.StopConsoleApplication();
             }
             else
             {
-                ServiceBase.Run(service1);
+                ServiceBase.Run(service);
             }
         }
 

@@ -127,11 +127,9 @@ namespace Dorsavan.SystemService
         {
             try
             {
-                // Inside the using, AppLogClient is the local instance. In the catch it is the
-                // type again, for the static QuickSendException.
-                using (var AppLogClient = new AppLogClient())
+                using (var client = new AppLogClient())
                 {
-                    AppLogClient.SendAppEvent((int)ApplBaseAppEvents.ServiceStart, null,
+                    client.SendAppEvent((int)ApplBaseAppEvents.ServiceStart, null,
                                               new Property("Cp.SerName", @"SystemService"));
                 }
             }
@@ -146,9 +144,9 @@ namespace Dorsavan.SystemService
         {
             try
             {
-                using (var AppLogClient = new AppLogClient())
+                using (var client = new AppLogClient())
                 {
-                    AppLogClient.SendAppEvent((int)ApplBaseAppEvents.ServiceStop, null,
+                    client.SendAppEvent((int)ApplBaseAppEvents.ServiceStop, null,
                                               new Property("Cp.SerName", @"SystemService"));
                 }
             }
