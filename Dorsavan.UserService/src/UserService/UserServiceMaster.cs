@@ -133,8 +133,8 @@ namespace Dorsavan.UserService
       }
 
 
-      ConfigurationProvider rootElement = new ConfigurationProvider();
-      var plugins = rootElement.Local.UserService.Clients.GetValue();
+      ConfigurationProvider configuration = new ConfigurationProvider();
+      var plugins = configuration.Local.UserService.Clients.GetValue();
       WriteLog("UserServiceMaster.Init() plugins (count ", plugins.Length, ")");
       _pluginServer = new PluginServer(plugins);
 
@@ -169,7 +169,7 @@ namespace Dorsavan.UserService
         new ServiceState.ServiceState().NotifyOfStop(PROCESS_SINGLETON_NAME);
       return true;
     }
-    private static void OnParentDie(object obj, EventArgs args)
+    private static void OnParentDie(object sender, EventArgs args)
     {
       WriteLog("UserServiceMaster.OnParentDie() start");
       if (_dieSignal != null)
@@ -184,8 +184,8 @@ namespace Dorsavan.UserService
         using (AppLogClient appLogClient = new AppLogClient())
         {
           appLogClient.SendAppEvent(
-            3,
-            (XmlProperty)null,
+            (int)AppEventPriorityEnum.AEP_ServiceStart,
+            null,
             new Property("Cp.SerName", "UserService")
             );
         }
@@ -204,8 +204,8 @@ namespace Dorsavan.UserService
         using (AppLogClient appLogClient = new AppLogClient())
         {
           appLogClient.SendAppEvent(
-            4,
-            (XmlProperty)null,
+            (int)AppEventPriorityEnum.AEP_ServiceStop,
+            null,
             new Property("Cp.SerName", "UserService")
             );
         }
