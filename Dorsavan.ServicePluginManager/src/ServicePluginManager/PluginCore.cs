@@ -113,8 +113,7 @@ namespace Dorsavan.ServicePluginManager
         {
             WriteLog("PluginCore.IsRunning() thread state", _workerThread == null ? ThreadState.Unstarted.ToString() : _workerThread.ThreadState.ToString());
            
-            bool ret = _workerThread != null && (_workerThread.ThreadState &  (ThreadState.Unstarted | ThreadState.Stopped)) == 0;
-            return ret;
+            return _workerThread != null && (_workerThread.ThreadState &  (ThreadState.Unstarted | ThreadState.Stopped)) == 0;
         }
 
         /// <summary>

@@ -250,20 +250,20 @@ namespace Dorsavan.ServicePluginManager
             if (plugins.Count <= 0) // no threads
                 return;
 
-            RunParallelCounter lPrc = new RunParallelCounter();
+            RunParallelCounter counter = new RunParallelCounter();
             // Each work item decrements this once; the one that reaches zero sets IsAllDone.
-            lPrc.Count = plugins.Count;
+            counter.Count = plugins.Count;
 
             // The event is disposed only after the wait below returns, so no work item can still
             // need it.
-            using(lPrc.IsAllDone = new ManualResetEvent(false))
+            using(counter.IsAllDone = new ManualResetEvent(false))
             {
                 foreach (PluginRecord plugin in plugins)
                 {
                     try
                     {
                         RunParallelParam param = new RunParallelParam();
-                        param.Counter = lPrc;
+                        param.Counter = counter;
                         param.Func = func;
                         param.Rec = plugin;
                         ThreadPool.QueueUserWorkItem(RunParallelDelegate, param);
@@ -280,7 +280,7 @@ namespace Dorsavan.ServicePluginManager
 
                 // Waits with no overall time limit and logs a line every 30 seconds while any
                 // module is still busy.
-                while (!lPrc.IsAllDone.WaitOne(NOTDONE_MESSAGE_TIMEOUT))
+                while (!counter.IsAllDone.WaitOne(NOTDONE_MESSAGE_TIMEOUT))
                 {
                     WriteLog("RunParallel() tasks takes too long");
                 }
