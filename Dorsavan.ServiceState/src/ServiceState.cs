@@ -220,9 +220,7 @@ namespace Dorsavan.ServiceState
                 eventHandle = EventWaitHandle.OpenExisting(handleName, EventWaitHandleRights.Synchronize);
                 // A zero timeout tests the state without blocking; an event that cannot be opened
                 // counts as not running.
-                var isSignaled = eventHandle.WaitOne(TimeSpan.Zero, false);
-
-                return isSignaled;
+                return eventHandle.WaitOne(TimeSpan.Zero, false);
             }
             catch
             {
@@ -264,7 +262,6 @@ namespace Dorsavan.ServiceState
         {
             EventWaitHandleSecurity eventSecurity;
             EventWaitHandleAccessRule accessRule;
-            EventWaitHandle eventHandle;
 
             eventSecurity = new EventWaitHandleSecurity();
 
@@ -284,9 +281,7 @@ namespace Dorsavan.ServiceState
 
             // If the event already exists, the existing one is opened and the security argument
             // does not change it.
-            eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, handleName, out createdNew, eventSecurity);
-
-            return eventHandle;
+            return new EventWaitHandle(false, EventResetMode.ManualReset, handleName, out createdNew, eventSecurity);
         }
 
         private void LogException(Exception ex)
