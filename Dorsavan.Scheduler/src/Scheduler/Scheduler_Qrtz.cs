@@ -101,11 +101,7 @@ namespace Dorsavan.Scheduler
         /// <param name="dorsavanCron"></param>
         public static string ConvertDorsavanCronToCRON(string dorsavanCron)
         {
-            string cron = dorsavanCron;
-
-            cron = DorsavanCronToCron_Random(cron);
-
-            return cron;
+            return DorsavanCronToCron_Random(dorsavanCron);
         }
         #endregion //Public Methods
 
