@@ -59,7 +59,7 @@ namespace Dorsavan.SensMonitor
             lockedLogTimer.Elapsed += new ElapsedEventHandler(_lockedLogTimer_Elapsed);
 
             // Initialize runningLogging
-            runningLogTimer = new System.Timers.Timer(5 * 60 * 1000);
+            runningLogTimer = new System.Timers.Timer(Common.SYSTEMRUNNING_LOG_INTERVAL);
             runningLogTimer.Elapsed += new ElapsedEventHandler(_runningLogTimer_Elapsed);
             // Built once and sent again on every running tick. Only the locked event carries the
             // user's details.
@@ -370,9 +370,7 @@ namespace Dorsavan.SensMonitor
             properties[2] = new Property("Cp.UserName", userName);
             properties[3] = new Property("Cp.UserSid", userSid);
             
-            AppEvent appEvent = AppLogClient.CreateWaEvent(eventId, null, properties);
-
-            return appEvent;
+            return AppLogClient.CreateWaEvent(eventId, null, properties);
         }
 
         private static void LogEvent(AppEvent appEvent)
