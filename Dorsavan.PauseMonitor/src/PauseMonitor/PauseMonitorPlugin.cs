@@ -53,7 +53,7 @@ namespace Dorsavan.PauseMonitor
             UInt32 lastInputTicks = GetLastInputTicks();
 
             DateTime idlePauseStart = GetTimeNow();
-            DateTime nextPausePoint = idlePauseStart.AddMilliseconds(300000);
+            DateTime nextPausePoint = idlePauseStart.AddMilliseconds(Common.PAUSE_MIN_DURATION);
 
             bool wasPausePoint = false;
 
@@ -83,7 +83,7 @@ namespace Dorsavan.PauseMonitor
                     LogPause(idlePauseStart, timeNow, !idleInterupted);
 
                     idlePauseStart = timeNow;
-                    nextPausePoint = timeNow.AddMilliseconds(300000);
+                    nextPausePoint = timeNow.AddMilliseconds(Common.PAUSE_MIN_DURATION);
                     // A pause that input ended at this point is already logged as ended.
                     wasPausePoint = !idleInterupted;
                 }
@@ -92,7 +92,7 @@ namespace Dorsavan.PauseMonitor
                 if (idleInterupted)
                 {
                     idlePauseStart = timeNow;
-                    nextPausePoint = timeNow.AddMilliseconds(300000);
+                    nextPausePoint = timeNow.AddMilliseconds(Common.PAUSE_MIN_DURATION);
                 }
             }
 
