@@ -43,11 +43,11 @@ namespace Dorsavan.GarbageManager
 
             try
             {
-                ISchedulerJob jobCheckForDbNeedGarbageClean = new GarbageCleanJob(this);
+                ISchedulerJob cleanJob = new GarbageCleanJob(this);
 
-                ITrigger triggerEvery60Seconds = TriggerFactory.CreateCronTrigger("triggerCronGarbage", cleanCron);
+                ITrigger cleanTrigger = TriggerFactory.CreateCronTrigger("triggerCronGarbage", cleanCron);
 
-                scheduler.ScheduleJob(jobCheckForDbNeedGarbageClean, triggerEvery60Seconds);
+                scheduler.ScheduleJob(cleanJob, cleanTrigger);
 
                 // Cleans once right away so old data goes at startup instead of waiting for the
                 // first cron fire; an exception here is not caught and ends Run, with the
