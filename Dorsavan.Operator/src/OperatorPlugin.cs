@@ -137,7 +137,7 @@ namespace Dorsavan.Operator
         #region Constructor
 
         public OperatorPlugin()
-            : this((Dorsavan.Configuration.Provider.IConfigurationProvider)(new ConfigurationProvider()))
+            : this(new ConfigurationProvider())
         {
 
         }
