@@ -14,8 +14,7 @@ namespace Dorsavan.FileSystem
         /// </summary>
         public bool ExistsDirectory(string path)
         {
-            bool b = Directory.Exists(path);
-            return b;
+            return Directory.Exists(path);
         }
         public void CreateDirectory(string path)
         {
@@ -24,8 +23,7 @@ namespace Dorsavan.FileSystem
 
         public bool ExistsFile(string fileName)
         {
-            bool b = File.Exists(fileName);
-            return b;
+            return File.Exists(fileName);
         }
         /// <summary>
         /// File.CreateText overwrites an existing file, and WriteLine adds a line terminator after
@@ -81,18 +79,15 @@ namespace Dorsavan.FileSystem
         /// </summary>
         public DateTime Now()
         {
-            DateTime t = DateTime.Now;
-            return t;
+            return DateTime.Now;
         }
         public string ReadAllText(string fileName)
         {
-            string s = File.ReadAllText(fileName);
-            return s;
+            return File.ReadAllText(fileName);
         }
         public byte[] ReadAllBytes(string fileName)
         {
-            byte[] data = File.ReadAllBytes(fileName);
-            return data;
+            return File.ReadAllBytes(fileName);
         }
         public void DeleteFile(string fileName)
         {
@@ -111,8 +106,7 @@ namespace Dorsavan.FileSystem
         /// </summary>
         public string[] GetDirectories(string path)
         {
-            string[] directories = Directory.GetDirectories(path);
-            return directories;
+            return Directory.GetDirectories(path);
         }
 
 
@@ -159,8 +153,7 @@ namespace Dorsavan.FileSystem
         {
             // With SearchOption.AllDirectories the whole tree is walked before returning, and one
             // unreadable subdirectory makes the entire call throw.
-            string[] files = Directory.GetFiles(path, searchPattern, searchOption);
-            return files;
+            return Directory.GetFiles(path, searchPattern, searchOption);
         }
         //
         // Summary:
@@ -185,8 +178,7 @@ namespace Dorsavan.FileSystem
         //     path is null.
         public string[] GetFiles(string path, string searchPattern)
         {
-            string[] files = Directory.GetFiles(path, searchPattern);
-            return files;
+            return Directory.GetFiles(path, searchPattern);
         }
         //
         // Summary:
@@ -205,8 +197,7 @@ namespace Dorsavan.FileSystem
         //     path is null.
         public string[] GetFiles(string path)
         {
-            string[] files = Directory.GetFiles(path);
-            return files;
+            return Directory.GetFiles(path);
         }
         #endregion
     }
