@@ -8,13 +8,11 @@ using System.IO;
 namespace Dorsavan.ClientManagementService {
     public static class AesUtils {
         public static string Encrypt(string plainText, string password) {
-            string salt = "salt", sealedIv = "iv-4567890123456", hashAlgorithm = "SHA1";
+            string salt = "salt", initialVector = "iv-4567890123456", hashAlgorithm = "SHA1";
             int passwordIterations = 2, keySize = 256;
 
-            string cipherText = Encrypt(plainText, password,
-                salt, hashAlgorithm, passwordIterations, sealedIv, keySize);
-
-            return cipherText;
+            return Encrypt(plainText, password,
+                salt, hashAlgorithm, passwordIterations, initialVector, keySize);
         }
 
         public static string Encrypt(
@@ -37,9 +35,9 @@ namespace Dorsavan.ClientManagementService {
             byte[] plainTextBytes = Encoding.UTF8.GetBytes(plainText);
 
             // パスワードからバイトを取得
-            PasswordDeriveBytes password1 = new PasswordDeriveBytes(
+            PasswordDeriveBytes derivedBytes = new PasswordDeriveBytes(
                 password, saltValueBytes, hashAlgorithm, passwordIterations);
-            byte[] keyBytes = password1.GetBytes(keySize / 8);
+            byte[] keyBytes = derivedBytes.GetBytes(keySize / 8);
 
             using (RijndaelManaged symmetricKey = new RijndaelManaged()) {
                 symmetricKey.Mode = CipherMode.CBC;
@@ -62,13 +60,11 @@ namespace Dorsavan.ClientManagementService {
         }
 
         public static string Decrypt(string cipherText, string password) {
-            string salt = "salt", sealedIv = "iv-4567890123456", hashAlgorithm = "SHA1";
+            string salt = "salt", initialVector = "iv-4567890123456", hashAlgorithm = "SHA1";
             int passwordIterations = 2, keySize = 256;
 
-            string plainText = Decrypt(cipherText, password,
-                salt, hashAlgorithm, passwordIterations, sealedIv, keySize);
-
-            return plainText;
+            return Decrypt(cipherText, password,
+                salt, hashAlgorithm, passwordIterations, initialVector, keySize);
         }
 
         public static string Decrypt(
@@ -89,9 +85,9 @@ namespace Dorsavan.ClientManagementService {
             byte[] cipherTextBytes = Convert.FromBase64String(cipherText);
 
             // パスワードからバイトを取得
-            PasswordDeriveBytes password1 = new PasswordDeriveBytes(
+            PasswordDeriveBytes derivedBytes = new PasswordDeriveBytes(
                 password, saltValueBytes, hashAlgorithm, passwordIterations);
-            byte[] keyBytes = password1.GetBytes(keySize / 8);
+            byte[] keyBytes = derivedBytes.GetBytes(keySize / 8);
 
             using (RijndaelManaged symmetricKey = new RijndaelManaged()) {
                 symmetricKey.Mode = CipherMode.CBC;

@@ -69,12 +69,11 @@ namespace Dorsavan.ClientManagementService {
         /// <returns></returns>
         public static string Encrypt(string plainText, X509Certificate2 certificate) {
             //byteを文字列にする前に暗号処理を
-            byte[] uTF8 = Encoding.UTF8.GetBytes(plainText);
-            byte[] crypt = EncryptCore(uTF8, certificate);
+            byte[] plainTextBytes = Encoding.UTF8.GetBytes(plainText);
+            byte[] encrypt = EncryptCore(plainTextBytes, certificate);
 
             //暗号化したものを文字列にして返却
-            string cipherText = Convert.ToBase64String(crypt);
-            return cipherText;
+            return Convert.ToBase64String(encrypt);
         }
 
         /// <summary>
@@ -85,12 +84,11 @@ namespace Dorsavan.ClientManagementService {
         /// <returns></returns>
         public static string Decrypt(string cipherText, X509Certificate2 certificate) {
             //文字列からbyteに変換して復号化処理へ
-            byte[] cBase64String = Convert.FromBase64String(cipherText);
-            byte[] decrypt = DecryptCore(cBase64String, certificate);
+            byte[] cipherTextBytes = Convert.FromBase64String(cipherText);
+            byte[] decrypt = DecryptCore(cipherTextBytes, certificate);
 
             //元にもどしたものを文字列にして返却
-            string plainText = Encoding.UTF8.GetString(decrypt);
-            return plainText;
+            return Encoding.UTF8.GetString(decrypt);
         }
 
         /// <summary>
@@ -105,8 +103,7 @@ namespace Dorsavan.ClientManagementService {
             //数値情報を暗号化する
             byte[] encrypt = EncryptCore(plainTextBase64Byte, certificate);
 
-            string result = Convert.ToBase64String(encrypt);
-            return result;
+            return Convert.ToBase64String(encrypt);
         }
 
         /// <summary>
@@ -122,8 +119,7 @@ namespace Dorsavan.ClientManagementService {
             //数値情報を復号化する
             byte[] decrypt = DecryptCore(cipherTextByte, certificate);
 
-            string result = Convert.ToBase64String(decrypt);
-            return result;
+            return Convert.ToBase64String(decrypt);
         }
 
         /// <summary>

@@ -46,11 +46,11 @@ namespace Dorsavan.ClientManagementService
         public ClientManagementWindowsService(IFileSystemProvider fileSystemProvider, IConfigurationProvider configurationProvider)
         {
             // get database from configuration
-            string fileSystemData = configurationProvider.Local.ClientManagementService.CommunicationSecurityDb.GetValue();
+            string connectionString = configurationProvider.Local.ClientManagementService.CommunicationSecurityDb.GetValue();
 
             // The location of the credentials store comes from configuration here. The console
             // constructors receive a ready-made provider instead.
-            Init(fileSystemProvider, configurationProvider, new WorkstationCommunicationSecurityProvider(fileSystemData));
+            Init(fileSystemProvider, configurationProvider, new WorkstationCommunicationSecurityProvider(connectionString));
         }
         
         /// <summary>

@@ -26,7 +26,7 @@ namespace Dorsavan.ClientManagementService
         /// Retry delay after a failed upload: 1 * 60 * 60 * 1000 ms = 3,600,000 ms, which is one
         /// hour.
         /// </summary>
-        private Timer _sendSettingTimer = new System.Timers.Timer(1 * 60 * 60 * 1000); // 1 hour
+        private Timer _sendSettingTimer = new System.Timers.Timer(TRY_SENDSETTING_INTERVAL); // 1 hour
         private IFileSystemProvider _fileSystem;
         private IConfigurationProvider _configuration;
         private CloudClient _client;
@@ -125,9 +125,9 @@ namespace Dorsavan.ClientManagementService
             // Callers must handle this. ReceiveEvent catches it, but CheckSettingSent does not.
             if (filePaths == null || filePaths.Length == 0) throw new Exception("Invalid setting configuration");
             this.WriteLog("SendSettings() foreach");
-            var pmanenger = new Dorsavan.Configuration.Security.PasswordManager(_configuration);
+            var passwordManager = new Dorsavan.Configuration.Security.PasswordManager(_configuration);
             // One data password encrypts every file in this pass and is disposed after the loop.
-            using (var datapassword = pmanenger.GetDataPassword())
+            using (var datapassword = passwordManager.GetDataPassword())
             {
                 // The time is recorded only when a file uploaded and none failed. If any file
                 // fails, or every file is missing, the timer is restarted.
@@ -158,11 +158,11 @@ namespace Dorsavan.ClientManagementService
                         // and the file on disk keeps its value.
                         if (passwordData != null)
                         {
-                            using (var hash = pmanenger.GetPasswordHash())
+                            using (var hash = passwordManager.GetPasswordHash())
                             {
                                 // The uploaded value is the Base64 of the password hash, never the
                                 // stored password.
-                                passwordData.Value = new string[] { Convert.ToBase64String(((SensitiveData<byte[]>)hash).Data) };
+                                passwordData.Value = new string[] { Convert.ToBase64String(hash.Data) };
                             }
                         }
 

@@ -76,7 +76,7 @@ namespace Dorsavan.ClientManagementService
             {
                 // A missing String1 ends in an exception from reading Value on a null match, which
                 // the catch below reports as Stat "1".
-                string phone = ParseString("String1", @params);
+                string encryptedSecret = ParseString("String1", @params);
                 int op = ParseInt("Int1", @params);
                 // Int1 acts as an operation selector; only 1 is accepted.
                 if (op != 1)
@@ -88,10 +88,10 @@ namespace Dorsavan.ClientManagementService
                 // requests do not count as a heartbeat.
                 _lastActivityMonitor.HeartBeat(workstation.WorkstationCode);
 
-                string rt = _serviceCore.NewComunicationSecurityInternal(phone, workstation);
+                string result = _serviceCore.NewComunicationSecurityInternal(encryptedSecret, workstation);
                 // A null result means success (Stat "0"); any returned string is reported as Stat
                 // "2" with ErrCode "123", and the string itself is not passed back.
-                if (rt == null)
+                if (result == null)
                 {
                     SetParameter(@params, "Stat", "0");
                 }
@@ -211,7 +211,7 @@ namespace Dorsavan.ClientManagementService
                 int offset = ParseInt("Int1", @params);
                 ParseInt("Int2", @params);
                 int totalSize = ParseInt("Int3", @params);
-                string md5 = ParseString("Inte", @params);
+                string integrity = ParseString("Inte", @params);
 
                 #endregion
 
@@ -221,7 +221,7 @@ namespace Dorsavan.ClientManagementService
                 // request as received.
                 byte[] body = @params.ToBytes();
 
-                _serviceCore.StoreWaDataInternal(workstation, waDataPart, body, md5, offset, totalSize);
+                _serviceCore.StoreWaDataInternal(workstation, waDataPart, body, integrity, offset, totalSize);
 
                 SetParameter(@params, "Stat", "0");
             }
@@ -259,7 +259,7 @@ namespace Dorsavan.ClientManagementService
                 int offset = ParseInt("Int1", @params);
                 ParseInt("Int2", @params);
                 int totalSize = ParseInt("Int3", @params);
-                string md5 = ParseString("Inte", @params);
+                string integrity = ParseString("Inte", @params);
 
                 #endregion
 
@@ -267,7 +267,7 @@ namespace Dorsavan.ClientManagementService
 
                 byte[] body = @params.ToBytes();
 
-                _serviceCore.StoreAppDataInternal(workstation, zipFile, body, md5, offset, totalSize);
+                _serviceCore.StoreAppDataInternal(workstation, zipFile, body, integrity, offset, totalSize);
 
                 SetParameter(@params, "Stat", "0");
             }
@@ -303,7 +303,7 @@ namespace Dorsavan.ClientManagementService
             {
                 #region read params
 
-                Guid md5 = ParseGuid("String1", @params);
+                Guid packageCode = ParseGuid("String1", @params);
                 int offset = ParseInt("Int1", @params);
                 int size = ParseInt("Int2", @params);
 
@@ -321,7 +321,7 @@ namespace Dorsavan.ClientManagementService
 
                 _lastActivityMonitor.HeartBeat(workstation.WorkstationCode);
 
-                GetMsiFileResult fileResult = _serviceCore.GetMsiFileInternal(md5, offset, size);
+                GetMsiFileResult fileResult = _serviceCore.GetMsiFileInternal(packageCode, offset, size);
 
                 msiPart = fileResult.MsiPart;
 
@@ -415,8 +415,7 @@ namespace Dorsavan.ClientManagementService
         /// </summary>
         private void SetParameter(Dorsavan.AppEvents.Parameter param, string propertyName, byte[] value)
         {
-            string content = Convert.ToBase64String(value);
-            SetParameter(param, propertyName, content);
+            SetParameter(param, propertyName, Convert.ToBase64String(value));
         }
 
         private void SetParameter(Dorsavan.AppEvents.Parameter param, string propertyName, string value)
@@ -434,8 +433,7 @@ namespace Dorsavan.ClientManagementService
 
             if (finded == null || enableMultipleValue)
             {
-                Property set = new Property(propertyName, value);
-                param.PropertyCollection.Add(set);
+                param.PropertyCollection.Add(new Property(propertyName, value));
             }
             else
             {
@@ -454,21 +452,18 @@ namespace Dorsavan.ClientManagementService
                 return null;
             }
 
-            CategoryVersionParameter result = new CategoryVersionParameter
+            return new CategoryVersionParameter
             {
                 Id = items[0],
                 ServerVersion = items[1]
             };
-
-            return result;
         }
 
         private string ParseString(string propertyName, Dorsavan.AppEvents.Parameter @params)
         {
             // Throws a NullReferenceException when the property is absent; callers rely on their
             // catch block for that.
-            string value = @params.PropertyCollection.Find(x => x.Name == propertyName).Value;
-            return value;
+            return @params.PropertyCollection.Find(x => x.Name == propertyName).Value;
         }
 
         private int ParseInt(string propertyName, Dorsavan.AppEvents.Parameter @params)
@@ -477,8 +472,7 @@ namespace Dorsavan.ClientManagementService
             Property finded = @params.PropertyCollection.Find(x => x.Name == propertyName);
             if (finded == null || !int.TryParse(finded.Value, out intValue))
             {
-                string error = string.Format("Parse param '{0}' failed.", propertyName);
-                throw new ArgumentException(error);
+                throw new ArgumentException(string.Format("Parse param '{0}' failed.", propertyName));
             }
             return intValue;
         }
@@ -490,8 +484,7 @@ namespace Dorsavan.ClientManagementService
             Property finded = @params.PropertyCollection.Find(x => x.Name == propertyName);
             if (finded == null || !Guid.TryParse(finded.Value, out guid))
             {
-                string error = string.Format("Parse param '{0}' failed.", propertyName);
-                throw new ArgumentException(error);
+                throw new ArgumentException(string.Format("Parse param '{0}' failed.", propertyName));
             }
             return guid;
         }
@@ -505,8 +498,7 @@ namespace Dorsavan.ClientManagementService
             // regional settings.
             if (finded == null || !DateTime.TryParse(finded.Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
             {
-                string error = string.Format("Parse param '{0}' failed.", propertyName);
-                throw new ArgumentException(error);
+                throw new ArgumentException(string.Format("Parse param '{0}' failed.", propertyName));
             }
             return time;
         }

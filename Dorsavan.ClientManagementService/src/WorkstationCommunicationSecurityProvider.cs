@@ -45,7 +45,7 @@ namespace Dorsavan.ClientManagementService
         /// </summary>
         public WorkstationCommunicationSecurity FindByCode(Guid workstationCode)
         {
-            WorkstationCommunicationSecurity rt = null;
+            WorkstationCommunicationSecurity result = null;
 
             using(SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
@@ -67,11 +67,11 @@ namespace Dorsavan.ClientManagementService
 
                     if(reader.Read())
                     {
-                        rt = new WorkstationCommunicationSecurity();
+                        result = new WorkstationCommunicationSecurity();
                         // The casts assume both columns hold text; a NULL or non-text value
                         // throws.
-                        rt.WorkstationCode = new Guid((string)reader["Code"]);
-                        rt.Verification = (string)reader["Verification"];
+                        result.WorkstationCode = new Guid((string)reader["Code"]);
+                        result.Verification = (string)reader["Verification"];
                     }
                 }
                 finally
@@ -80,7 +80,7 @@ namespace Dorsavan.ClientManagementService
                 }
             }
 
-            return rt;
+            return result;
         }
 
         /// <summary>
@@ -94,15 +94,15 @@ namespace Dorsavan.ClientManagementService
                 throw new ArgumentNullException("data");
             }
 
-            string sqlTmp = null;
+            string sql = null;
             WorkstationCommunicationSecurity finded = this.FindByCode(data.WorkstationCode);
             if(finded == null)
             {
-                sqlTmp = "INSERT INTO [Workstation] ([Code], [Verification])values(@code,@verification);";
+                sql = "INSERT INTO [Workstation] ([Code], [Verification])values(@code,@verification);";
             }
             else
             {
-                sqlTmp = "UPDATE [Workstation] set Verification=@verification where Code=@code;";
+                sql = "UPDATE [Workstation] set Verification=@verification where Code=@code;";
             }
 
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
@@ -110,7 +110,7 @@ namespace Dorsavan.ClientManagementService
             {
                 cmd.Connection = conn;
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandText = sqlTmp;
+                cmd.CommandText = sql;
 
                 cmd.Parameters.AddRange(new SQLiteParameter[]
                 {
