@@ -12,8 +12,7 @@ namespace Dorsavan.ClientManagementService
 
         public override string ToString()
         {
-            string ret = string.Format("IndexFileName = {0}, Date = {1}, Nr = {2}", this.IndexFileName, this.Date, this.Nr);
-            return ret;
+            return string.Format("IndexFileName = {0}, Date = {1}, Nr = {2}", this.IndexFileName, this.Date, this.Nr);
         }
 
         /// <summary>
@@ -35,13 +34,12 @@ namespace Dorsavan.ClientManagementService
             string fn = Path.GetFileName(fileName);
             int nr = ParseNrFromFileName(fn);
 
-            IndexInfo ret = new IndexInfo()
+            return new IndexInfo()
             {
                 IndexFileName = fileName,
                 Date = date,
                 Nr = nr
             };
-            return ret;
         }
 
         private static DateTime ParseDateFromPath(string pathPart)
@@ -53,8 +51,7 @@ namespace Dorsavan.ClientManagementService
             int year = int.Parse(m.Groups["year"].Value);
             int month = int.Parse(m.Groups["month"].Value);
             int day = int.Parse(m.Groups["day"].Value);
-            DateTime ret = new DateTime(year, month, day);
-            return ret;
+            return new DateTime(year, month, day);
         }
 
         private static int ParseNrFromFileName(string fileNamePart)
@@ -63,8 +60,7 @@ namespace Dorsavan.ClientManagementService
             // int.Parse throw.
             Regex rgx = new Regex(string.Format(".(?<nr>\\d*).index.({0}|{1})", "xml", "tmpXml"));
             Match m = rgx.Match(fileNamePart);
-            int ret = int.Parse(m.Groups["nr"].Value);
-            return ret;
+            return int.Parse(m.Groups["nr"].Value);
         }
 
         private static void WriteLog(params object[] args)

@@ -75,15 +75,14 @@ namespace Dorsavan.ClientManagementService
 
             // The number parsed from the index file name is chained into the position hash, so
             // renaming an index file makes its check fail.
-            IndexInfo ii = IndexInfo.Parse(indexPath);
-            int clen = ii.Nr;
+            IndexInfo indexInfo = IndexInfo.Parse(indexPath);
+            int clen = indexInfo.Nr;
             // Chaining the previous data integrity ties each index to its predecessor, so
             // reordering or removing one breaks the next position hash.
             byte[] toPi = JoinData(prevDi, clen, di);
             byte[] pi = ComputeHash(toPi, (IntegrityAlgorithm)index.PositionIntegrityAlgorithm);
 
-            var ret = new IndexIntegrity { DataIntegrity = di, PositionIntegrity = pi, CollectionIntegrity = ci };
-            return ret;
+            return new IndexIntegrity { DataIntegrity = di, PositionIntegrity = pi, CollectionIntegrity = ci };
         }
 
         /// <summary>
@@ -97,8 +96,7 @@ namespace Dorsavan.ClientManagementService
             // changes its position hash even if its data is unchanged.
             byte[] toPi = JoinData(prevDi, appEvent.Nr, di);
             byte[] pi = ComputeHash(toPi, (IntegrityAlgorithm)appEvent.PositionIntegrityAlgorithm);
-            var ret = new IterationStepResult { DataIntegrity = di, PositionIntegrity = pi };
-            return ret;
+            return new IterationStepResult { DataIntegrity = di, PositionIntegrity = pi };
         }
 
         /// <summary>
@@ -115,14 +113,12 @@ namespace Dorsavan.ClientManagementService
                 sb.Append(item.Value);
             }
             sb.Append(appEvent.XmlProperty.Name);
-            string xmlPr = appEvent.XmlProperty.SerializeToString();
-            sb.Append(xmlPr);
+            sb.Append(appEvent.XmlProperty.SerializeToString());
             sb.Append(appEvent.Nr);
 
             // Non-ASCII characters become '?', so values differing only in such characters hash
             // equally.
-            byte[] ret = Encoding.ASCII.GetBytes(sb.ToString());
-            return ret;
+            return Encoding.ASCII.GetBytes(sb.ToString());
         }
 
         /// <summary>
@@ -133,16 +129,14 @@ namespace Dorsavan.ClientManagementService
             // BitConverter uses machine byte order, so hashes depend on little-endian hosts
             // matching.
             byte[] bb = BitConverter.GetBytes(clen);
-            byte[] ret = Constants.Utils.ConcatArrays<byte>(lastDi, bb, di);
-            return ret;
+            return Constants.Utils.ConcatArrays<byte>(lastDi, bb, di);
         }
 
         private static byte[] JoinData(int lastDi, int nr, byte[] di)
         {
             byte[] ld = BitConverter.GetBytes(lastDi);
             byte[] n = BitConverter.GetBytes(nr);
-            byte[] ret = Constants.Utils.ConcatArrays<byte>(ld, n, di);
-            return ret;
+            return Constants.Utils.ConcatArrays<byte>(ld, n, di);
         }
 
         private static byte[] JoinData(int cfen, byte[] ci, int clen, int cec, DateTime cst, DateTime cet, int cia)
@@ -156,8 +150,7 @@ namespace Dorsavan.ClientManagementService
             byte[] r_cet = Encoding.ASCII.GetBytes(cet.ToString(System.Globalization.CultureInfo.InvariantCulture));
             byte[] r_cia = BitConverter.GetBytes(cia);
 
-            byte[] ret = Constants.Utils.ConcatArrays<byte>(r_cfen, ci, r_clen, r_cec, r_cst, r_cet, r_cia);
-            return ret;
+            return Constants.Utils.ConcatArrays<byte>(r_cfen, ci, r_clen, r_cec, r_cst, r_cet, r_cia);
         }
 
         private static byte[] ComputeHash(byte[] data, IntegrityAlgorithm algorithm)
