@@ -41,17 +41,17 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
 
     private static List<string> EndpointsFromServers(IEnumerable<string> servers)
     {
-      var l = new List<string>(servers);
-      for (int i = 0; i < l.Count; i++)
+      var endPoints = new List<string>(servers);
+      for (int i = 0; i < endPoints.Count; i++)
       {
-        if (!l[i].Contains(":"))
+        if (!endPoints[i].Contains(":"))
         {
-          l[i] += ":26523";
+          endPoints[i] += ":" + Constants.ClientManagementService.PORT;
         }
-        l[i] = "net.tcp://" + l[i] + "/wcfService";
-        WriteLog("pathsToServer", l[i]);
+        endPoints[i] = "net.tcp://" + endPoints[i] + "/wcfService";
+        WriteLog("pathsToServer", endPoints[i]);
       }
-      return l;
+      return endPoints;
     }
 
     public ClientManagementServiceCommunicationHelper(string pathToServer)
@@ -76,15 +76,15 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
         string oldPassword = GetPasswordFromRegistry();
         if (oldPassword != String.Empty)
         {
-          return 21; // toto znamená, že existuje password v registry
+          return (int)Enums.ResponceCodeEnum.ERR_SMS_PASSWORD_ILLEGAL_VALUE; // toto znamená, že existuje password v registry
         }
         else
         {
           var param = new Parameter();
-          var serverCertificate = GetCertFromRegistry();
-          var passwordb64Bytes = GenerateRandomPasswordToByteArray();
-          var passwordb64 = Convert.ToBase64String(passwordb64Bytes);
-          encryptedResult = Security.RSA.EncryptStringToStringB64(passwordb64Bytes, serverCertificate);
+          var serverPublicKey = GetCertFromRegistry();
+          var passwordBytes = GenerateRandomPasswordToByteArray();
+          var passwordb64 = Convert.ToBase64String(passwordBytes);
+          encryptedResult = Security.RSA.EncryptStringToStringB64(passwordBytes, serverPublicKey);
           param.AddProperty(new Property("String1", encryptedResult));
           param.AddProperty(new Property("Int1", "1"));
           var workstation = new Workstation(_configurationProvider);
@@ -209,9 +209,9 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
         param.AddProperty(new Property("Int3", totalFileSize.ToString()));
 
         string passwordb64 = GetPasswordFromRegistry();
-        byte[] passwordb64Bytes = Convert.FromBase64String(passwordb64);
+        byte[] passwordBytes = Convert.FromBase64String(passwordb64);
 
-        var integrity = CommunicationIntegrity.GetIntegrity(passwordb64Bytes, waDataPart, workstation, param);
+        var integrity = CommunicationIntegrity.GetIntegrity(passwordBytes, waDataPart, workstation, param);
         param.AddProperty(new Property("Inte", integrity));
         serverService.StoreWaData(workstation, ref param, waDataPart);
         Property status = param.PropertyCollection.Find(x => x.Name == "Stat");
@@ -295,9 +295,9 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
       if (res == 0)
       {
         msiFile = new byte[fileSize];
-        int totalSizeToDo = GetPropertyValueInt(param, "Int2");
-        Array.Copy(part, 0, msiFile, position, totalSizeToDo);
-        position = totalSizeToDo;
+        int partSize = GetPropertyValueInt(param, "Int2");
+        Array.Copy(part, 0, msiFile, position, partSize);
+        position = partSize;
         while (position < fileSize)
         {
           param.AddProperty(new Property("String1", guid));
@@ -306,9 +306,9 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
           res = GetMsiFileInternal(workstation, ref param, out part);
           if (res == 0)
           {
-            totalSizeToDo = GetPropertyValueInt(param, "Int2");
-            Array.Copy(part, 0, msiFile, position, totalSizeToDo);
-            position += totalSizeToDo;
+            partSize = GetPropertyValueInt(param, "Int2");
+            Array.Copy(part, 0, msiFile, position, partSize);
+            position += partSize;
           }
           else
           {
@@ -419,9 +419,9 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
     private AsymmetricAlgorithm GetCertFromRegistry()
     {
       string base64Cert = _configurationProvider.Local.ClientManagementService.CommunicationSecurityClientCert.GetValue();
-      var cert = Convert.FromBase64String(base64Cert);
-      var certB = new X509Certificate2(cert);
-      return certB.PublicKey.Key;
+      var certBytes = Convert.FromBase64String(base64Cert);
+      var cert = new X509Certificate2(certBytes);
+      return cert.PublicKey.Key;
     }
 
     private void SavePasswordToRegistry(string password)
@@ -440,8 +440,7 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
     private string GenerateRandomPasswordToString()
     {
       byte[] password = GenerateRandomPasswordToByteArray();
-      string password64 = Convert.ToBase64String(password);
-      return password64;
+      return Convert.ToBase64String(password);
     }
 
     private ChannelFactory<IWcfServer> CreateCommunicationChanel()
@@ -470,8 +469,8 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
         try
         {
           var myChannelFactory = new ChannelFactory<IWcfServer>(channelBinding, new EndpointAddress(endpointAdress));
-          IWcfServer wcfPlugin = myChannelFactory.CreateChannel();
-          ((IChannel)wcfPlugin).Open();
+          IWcfServer channel = myChannelFactory.CreateChannel();
+          ((IChannel)channel).Open();
           return myChannelFactory;
         }
         catch (System.ServiceModel.CommunicationException exception)

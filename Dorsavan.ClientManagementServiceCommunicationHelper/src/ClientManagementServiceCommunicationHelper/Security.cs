@@ -24,8 +24,8 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
 
       foreach (byte B in Bytes)
       {
-        Result.Append(HexAlphabet[(int)(B >> 4)]);
-        Result.Append(HexAlphabet[(int)(B & 0xF)]);
+        Result.Append(HexAlphabet[B >> 4]);
+        Result.Append(HexAlphabet[B & 0xF]);
       }
 
       return Result.ToString();
@@ -40,34 +40,22 @@ namespace Dorsavan.ClientManagementServiceCommunicationHelper
     {
       public static string EncryptStringToStringB64(string plainText, System.Security.Cryptography.AsymmetricAlgorithm publicKey)
       {
-        string result = null;
-
         byte[] plainData = Encoding.UTF8.GetBytes(plainText);
         byte[] encryptedData = (publicKey as RSACryptoServiceProvider).Encrypt(plainData, true);
-        result = Convert.ToBase64String(encryptedData);
-
-        return result;
+        return Convert.ToBase64String(encryptedData);
       }
 
       public static string EncryptStringToStringB64(byte[] plainData, System.Security.Cryptography.AsymmetricAlgorithm publicKey)
       {
-        string result = null;
-
         byte[] encryptedData = (publicKey as RSACryptoServiceProvider).Encrypt(plainData, true);
-        result = Convert.ToBase64String(encryptedData);
-
-        return result;
+        return Convert.ToBase64String(encryptedData);
       }
 
       public static string DecryptStringB64ToString(string encryptedTextB64, System.Security.Cryptography.AsymmetricAlgorithm privateKey)
       {
-        string result = null;
-
         byte[] encryptedData = Convert.FromBase64String(encryptedTextB64);
         byte[] decryptedData = (privateKey as RSACryptoServiceProvider).Decrypt(encryptedData, true);
-        result = Encoding.UTF8.GetString(decryptedData);
-
-        return result;
+        return Encoding.UTF8.GetString(decryptedData);
       }
       public static string EncryptStringToStringB64(string plainText, string publicKeyXmlString)
       {
