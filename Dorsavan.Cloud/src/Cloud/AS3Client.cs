@@ -31,27 +31,27 @@ namespace Dorsavan.Cloud
         /// </summary>
         public string ServiceUrl { get; set; }
 
-        private string _aKeyId;
-        private string _aaSecretKeyId;
+        private string _accessKeyId;
+        private string _secretAccessKey;
 
         public AS3Client BackupAS3Client { get; set; }
 
         public event EventHandler<StreamTransferProgressArgs> PutObjectProgressEvent;
         public event EventHandler<WriteObjectProgressArgs> WriteObjectProgressEvent;
 
-        public AS3Client(string aKeyId, string aaSecretKeyId)
+        public AS3Client(string accessKeyId, string secretAccessKey)
         {
-            _aKeyId = aKeyId;
-            _aaSecretKeyId = aaSecretKeyId;
+            _accessKeyId = accessKeyId;
+            _secretAccessKey = secretAccessKey;
         }
 
         private AmazonS3Client CreateS3Client()
         {
             if (string.IsNullOrEmpty(ServiceUrl))
             {
-                return new AmazonS3Client(_aKeyId, _aaSecretKeyId, DEFAULT_REGION);
+                return new AmazonS3Client(_accessKeyId, _secretAccessKey, DEFAULT_REGION);
             }
-            return new AmazonS3Client(_aKeyId, _aaSecretKeyId, new AmazonS3Config { ServiceURL = ServiceUrl, ForcePathStyle = true });
+            return new AmazonS3Client(_accessKeyId, _secretAccessKey, new AmazonS3Config { ServiceURL = ServiceUrl, ForcePathStyle = true });
         }
 
         public ListObjectsResponse ListObjects(string amazonDir)

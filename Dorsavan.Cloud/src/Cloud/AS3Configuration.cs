@@ -49,10 +49,9 @@ namespace Dorsavan.Cloud
                 string groupCode = _configuration.Local.Common.GroupCode.GetValue();
 
                 // generate hash
-                string first = HashString(groupCode, passwordHash.Data);
+                string hash = HashString(groupCode, passwordHash.Data);
                 // replace every char but letters, numbers and _-.@ with _
-                string dirPath = ROOT_PATH + SanitizeString(first);
-                return dirPath;
+                return ROOT_PATH + SanitizeString(hash);
             }
         }
 
@@ -63,45 +62,43 @@ namespace Dorsavan.Cloud
         /// <returns>bucket name</returns>
         public string GetBucket(Bucket bucket)
         {
-            string s = null;
+            string bucketName = null;
             switch (bucket)
             {
                 case Bucket.Settings:
-                    s = _configuration.Configuration.Cloud.AS3SettingsBucket.GetValue();
+                    bucketName = _configuration.Configuration.Cloud.AS3SettingsBucket.GetValue();
                     break;
                 case Bucket.Logs:
                 // Logs and web categories share one bucket. Only settings has its own.
                 case Bucket.WebCategories:
                 default:
-                    s = _configuration.Configuration.Cloud.AS3Bucket.GetValue();
+                    bucketName = _configuration.Configuration.Cloud.AS3Bucket.GetValue();
                     break;
             }
 
             // if not specified
-            if (String.IsNullOrEmpty(s))
+            if (String.IsNullOrEmpty(bucketName))
             {
                 // An unset value returns null and is not unprotected.
                 return null;
             }
 
-            return Utils.Unprotect(s);
+            return Utils.Unprotect(bucketName);
         }
 
         /// <summary>
         /// Generates hash for string
         /// </summary>
-        private string HashString(string key, byte[] str)
+        private string HashString(string key, byte[] data)
         {
             // Encoding.Default is the machine's ANSI code page, so a non-ASCII group code can give
             // a different key, and a different folder, on another machine.
             byte[] keyBytes = Encoding.Default.GetBytes(key);
-            byte[] hash = str;
-
             byte[] ret;
             // The group code is the HMAC key and the password hash is the message.
             using (var provider = new System.Security.Cryptography.HMACSHA256(keyBytes))
             {
-                ret = provider.ComputeHash(hash, 0, hash.Length);
+                ret = provider.ComputeHash(data, 0, data.Length);
             }
 
             // The 32 HMAC-SHA256 bytes give 44 Base64 characters, the last one '=', so the folder

@@ -223,7 +223,7 @@ namespace Dorsavan.Cloud
 
         public List<DataId> ListSettings()
         {
-            var versions = new List<DataId>();
+            var settings = new List<DataId>();
             Boolean allFetched = false;
             string marker = null;
             while (!allFetched)
@@ -232,16 +232,16 @@ namespace Dorsavan.Cloud
                 {
                     allFetched = !response.IsTruncated;
                     marker = response.NextMarker;
-                    foreach (var version in response.S3Objects)
+                    foreach (var s3Object in response.S3Objects)
                     {
-                        versions.Add(new DataId
+                        settings.Add(new DataId
                         {
-                            Key = version.Key
+                            Key = s3Object.Key
                         });
                     }
                 }
             }
-            return versions;
+            return settings;
         }
 
         public DataId GetNextSetting(DataId remoteId)

@@ -26,12 +26,11 @@ namespace Dorsavan.Cloud
 
         AS3Client CreateAS3Client(string key, string secretKey, string bucket)
         {
-            var bucketSpecificClient = new AS3Client(key, secretKey)
+            return new AS3Client(key, secretKey)
             {
                 BucketName = bucket,
                 ServiceUrl = _configuration.Configuration.Cloud.AS3ServiceUrl.GetValue()
             };
-            return bucketSpecificClient;
         }
 
         public byte[] GetWebCategories()
