@@ -65,8 +65,8 @@ namespace Dorsavan.SettingManager
                 DownloadConfigurationJob jobDownload = new DownloadConfigurationJob(this);
                 // The cron expression is read once per Run, so a changed trigger takes effect only
                 // after the plugin restarts.
-                ITrigger triggerCheckLicence = TriggerFactory.CreateCronTrigger("triggerCronDownload", cronExpression);
-                scheduler.ScheduleJob(jobDownload, triggerCheckLicence);
+                ITrigger triggerDownload = TriggerFactory.CreateCronTrigger("triggerCronDownload", cronExpression);
+                scheduler.ScheduleJob(jobDownload, triggerDownload);
 
                 base.DieSignal.WaitOne();
                 WriteLog("SettingManagerPlugin.DoWorkInternal() die set");
@@ -150,8 +150,7 @@ namespace Dorsavan.SettingManager
             {
                 WriteLog("DownloadConfigurationJob.Execute() send signal");
                 //dame vedet vsem o zmene nastaveni
-                OperationEvent e = new OperationEvent(ConfigurationHasChangedEvent);
-                CommunicationFactory.SendEvent(e);
+                CommunicationFactory.SendEvent(new OperationEvent(ConfigurationHasChangedEvent));
             }
         }
 
@@ -324,11 +323,11 @@ namespace Dorsavan.SettingManager
                         propSets.Add(cps);
                         success = true;
                     }
-                    catch (Exception ex1)
+                    catch (Exception ex)
                     {
-                        WriteLog(ex1);
+                        WriteLog(ex);
                         AppLogClient.QuickSendException(
-                            ex1
+                            ex
                             , new Property("AS3Key", item.Key)
                             , new Property("AS3Version",  item.Version == null ? "(null)" : item.Version));
                         // Asks for the version after the one that failed, so the loop ends on
