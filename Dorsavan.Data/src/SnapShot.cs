@@ -18,8 +18,7 @@ namespace Talderia.Dorsavan.Data
         {
             // The output order is Working, Neutral, NonWorking, Pause. Keep it in step with
             // SnapShot2.
-            string msg = string.Format("{0} - {1}, {2}, {3}, {4}", this.DateTime, this.Working, this.Neutral, this.NonWorking, this.Pause);
-            return msg;
+            return string.Format("{0} - {1}, {2}, {3}, {4}", this.DateTime, this.Working, this.Neutral, this.NonWorking, this.Pause);
         }
     }
 }

@@ -16,8 +16,7 @@ namespace Talderia.Dorsavan.Data
         public override string ToString()
         {
             // Uses the same field order as SnapShot.ToString.
-            string msg = string.Format("{0} - {1}, {2}, {3}, {4}", this.DateTime, this.Working, this.Neutral, this.NonWorking, this.Pause);
-            return msg;
+            return string.Format("{0} - {1}, {2}, {3}, {4}", this.DateTime, this.Working, this.Neutral, this.NonWorking, this.Pause);
         }
     }
 }

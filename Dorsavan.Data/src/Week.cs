@@ -12,8 +12,7 @@ namespace Talderia.Dorsavan.Data
 
         public override string ToString()
         {
-            string msg = string.Format("{0} - {1}", this.From.ToShortDateString(), this.To.ToShortDateString());
-            return msg;
+            return string.Format("{0} - {1}", this.From.ToShortDateString(), this.To.ToShortDateString());
         }
     }
 }
