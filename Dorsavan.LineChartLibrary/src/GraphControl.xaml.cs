@@ -22,21 +22,21 @@ namespace Talderia.Dorsavan.LineChartLibrary
             InitializeComponent();
         }
 
-        private void myCanvas_MouseMove(object sender, MouseEventArgs e)
+        private void graphGrid_MouseMove(object sender, MouseEventArgs e)
         {
             if (_vm == null) return;
 
             Point point = e.GetPosition(this);
             double pos_x = point.X;
             double pos_y = point.Y;
-            double canvasDataWidth = this.ActualWidth - 50;
+            double canvasDataWidth = this.ActualWidth - GraphControlViewModel.MARGIN_GRAPH_X;
             // Spacing between neighbouring data points across the plot width, which excludes the
             // 50-pixel left margin. For example, a width of 650 gives 600, and 11 points give 60
             // pixels per step.
             double delta_w = canvasDataWidth / (_vm._data.Count - 1);
             // The hover band reaches half a step past the first and last points, so the end points
             // can still be picked. The bottom 10 pixels are excluded.
-            if (pos_x > 50 - delta_w / 2
+            if (pos_x > GraphControlViewModel.MARGIN_GRAPH_X - delta_w / 2
                 && pos_x < this.ActualWidth + delta_w / 2
                 && pos_y > 0 && pos_y < this.ActualHeight - 10)
             {
@@ -44,7 +44,7 @@ namespace Talderia.Dorsavan.LineChartLibrary
                 double left;
                 // Put the tooltip on the side away from the nearer edge, 30 pixels from the
                 // cursor.
-                if (point.X < 50 + canvasDataWidth / 2)
+                if (point.X < GraphControlViewModel.MARGIN_GRAPH_X + canvasDataWidth / 2)
                 {
                     left = _vm._mouse.Value.X + 30;
                 }
@@ -97,7 +97,7 @@ namespace Talderia.Dorsavan.LineChartLibrary
             }
         }
 
-        private void SaveGraphToImage(string fileName, GraphControlViewModel _vm)
+        private void SaveGraphToImage(string fileName, GraphControlViewModel viewModel)
         {
             // This copy is never shown, so Measure and Arrange are called to give it a layout.
             GraphControl gc = new GraphControl();
@@ -108,18 +108,18 @@ namespace Talderia.Dorsavan.LineChartLibrary
             gc.Arrange(new Rect(size));
 
             // A separate view model leaves the on-screen one's data size and callbacks untouched.
-            GraphControlViewModel vm1 = new GraphControlViewModel(_vm._parent, null);
-            vm1._data = _vm._data;
+            GraphControlViewModel imageViewModel = new GraphControlViewModel(viewModel._parent, null);
+            imageViewModel._data = viewModel._data;
             // 1288 is the 1338 image width minus the 50-pixel left margin.
-            vm1._dataPosition = new DataPosition() { Data = _vm._dataPosition.Data, Width = 1288, Height = 260 };
-            vm1._from = _vm._from;
-            vm1._interval = _vm._interval;
-            vm1._to = _vm._to;
-            vm1._graphType = _vm._graphType;
-            vm1._fromTime = _vm._fromTime;
-            vm1.RequestClearMyCanvas += () => gc.myCanvas.Children.Clear();
-            vm1.RequestAddToMyCanvas += (item) => gc.myCanvas.Children.Add(item);
-            vm1.DrawGraph();
+            imageViewModel._dataPosition = new DataPosition() { Data = viewModel._dataPosition.Data, Width = 1288, Height = 260 };
+            imageViewModel._from = viewModel._from;
+            imageViewModel._interval = viewModel._interval;
+            imageViewModel._to = viewModel._to;
+            imageViewModel._graphType = viewModel._graphType;
+            imageViewModel._fromTime = viewModel._fromTime;
+            imageViewModel.RequestClearMyCanvas += () => gc.myCanvas.Children.Clear();
+            imageViewModel.RequestAddToMyCanvas += (item) => gc.myCanvas.Children.Add(item);
+            imageViewModel.DrawGraph();
 
             SaveCanvasUtils.SaveCanvas(1338, 260, gc.myCanvas, 96, fileName);
         }

@@ -181,7 +181,6 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
             double height = dataPosition.Height;
             int maxValue = (int)Math.Round(dataPosition.MaxValue * MAX_Y_FACTOR);
             long yAxisStep = dataPosition.YAxisStep;
-            int countInnerAxeX = 1;
             for (long i = yAxisStep; i <= maxValue; i += yAxisStep)
             {
                 // Maps seconds to pixels inside the plot, which excludes the label strip at the
@@ -202,7 +201,6 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
                 TimeSpan time = TimeSpan.FromSeconds(i);
                 String text = Convert(time);
                 Text(MARGIN + 10, scaleHeight, text, Colors.Gray);
-                countInnerAxeX++;
             }
         }
 
@@ -241,8 +239,6 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
             {
                 case EGraphType.Area:
                     {
-                        double graphWidth = width - MARGIN - MARGIN_GRAPH_X;
-                        double innerAxeXstep = graphWidth / (_data.Count - 1);
                         double innerAxeXheight = height - MARGIN - AXES_X_LABEL_HEIGHT + 3;
                         for (int i = 0; i < _data.Count; i++)
                         {
@@ -257,7 +253,7 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
                         // Bars get one slot per item. For example, with width 650 the graph is 600
                         // px wide, so 4 items give 150 px slots and the first label is centered at
                         // 50 + 75.
-                        double innerAxeXstep = graphWidth / (_data.Count - 1 + 1);
+                        double innerAxeXstep = graphWidth / _data.Count;
                         double innerAxeXheight = height - MARGIN - AXES_X_LABEL_HEIGHT + 3;
                         for (int i = 0; i < _data.Count; i++)
                         {
@@ -334,10 +330,10 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
                     }
                     break;
                 case EGraphType.Bar:
-                    _sloupcovyGraphViewModel.DrawPolyLine2(dataPosition, maxValue, ERowTypeEx.Pause);
-                    _sloupcovyGraphViewModel.DrawPolyLine2(dataPosition, maxValue, ERowTypeEx.NonWorking);
-                    _sloupcovyGraphViewModel.DrawPolyLine2(dataPosition, maxValue, ERowTypeEx.Neutral);
-                    _sloupcovyGraphViewModel.DrawPolyLine2(dataPosition, maxValue, ERowTypeEx.Working);
+                    _sloupcovyGraphViewModel.DrawBars(dataPosition, maxValue, ERowTypeEx.Pause);
+                    _sloupcovyGraphViewModel.DrawBars(dataPosition, maxValue, ERowTypeEx.NonWorking);
+                    _sloupcovyGraphViewModel.DrawBars(dataPosition, maxValue, ERowTypeEx.Neutral);
+                    _sloupcovyGraphViewModel.DrawBars(dataPosition, maxValue, ERowTypeEx.Working);
                     break;
             }
         }
@@ -361,8 +357,7 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
                 default:
                     throw new InvalidOperationException();
             }
-            SolidColorBrush brush = new SolidColorBrush(color);
-            return brush;
+            return new SolidColorBrush(color);
         }
         /// <summary>
         /// Darkens each channel to 90% to draw the edge line. For example, 251 becomes 226 and 83
@@ -372,11 +367,10 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
         {
             double step = 0.9;
             byte max = 255;
-            byte r = (byte)Math.Min(max, (byte)Math.Round(c.R * step));
-            byte g = (byte)Math.Min(max, (byte)Math.Round(c.G * step));
-            byte b = (byte)Math.Min(max, (byte)Math.Round(c.B * step));
-            Color ret = Color.FromRgb(r, g, b);
-            return ret;
+            byte r = Math.Min(max, (byte)Math.Round(c.R * step));
+            byte g = Math.Min(max, (byte)Math.Round(c.G * step));
+            byte b = Math.Min(max, (byte)Math.Round(c.B * step));
+            return Color.FromRgb(r, g, b);
         }
         public Brush GetFillBrush(ERowTypeEx rowTypeEx)
         {
@@ -398,8 +392,7 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
                 default:
                     throw new InvalidOperationException();
             }
-            SolidColorBrush brush = new SolidColorBrush(color);
-            return brush;
+            return new SolidColorBrush(color);
         }
         public TimeSpan GetData(ERowTypeEx rowTypeEx, SnapShot2 d)
         {
@@ -531,8 +524,6 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
                         case ESelectedInterval.Month:
                             {
                                 DateTime d = _from.AddDays(i).Date;
-                                DateTime from = d;
-                                DateTime to = from;
                                 _parent.SetFromToAndRefreshUI(d, d, ESelectedInterval.Day, null, manual);
                             }
                             break;

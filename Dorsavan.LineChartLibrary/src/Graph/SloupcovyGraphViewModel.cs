@@ -18,7 +18,7 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
         /// <summary>
         /// Draws one layer of every bar, up to the cumulative total for rowTypeEx.
         /// </summary>
-        public void DrawPolyLine2(DataPosition dataPosition, int maxValue, ERowTypeEx rowTypeEx)
+        public void DrawBars(DataPosition dataPosition, int maxValue, ERowTypeEx rowTypeEx)
         {
             double height = dataPosition.Height;
             for (int i = 0; i < _data.Count; i++)

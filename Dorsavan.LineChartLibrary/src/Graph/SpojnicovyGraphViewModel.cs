@@ -104,7 +104,6 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
         }
         public void DrawPoints(DataPosition dataPosition)
         {
-            double width = dataPosition.Width;
             double height = dataPosition.Height;
             if (_data.Count == 0) { return; }
             int maxValue = (int)Math.Round(dataPosition.MaxValue * GraphControlViewModel.MAX_Y_FACTOR);
@@ -135,7 +134,6 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
 
         private void DrawPoint(DataPosition dataPosition, int maxValue)
         {
-            double width = dataPosition.Width;
             double height = dataPosition.Height;
             for (int i = 0; i < _data.Count; i++)
             {
@@ -145,16 +143,16 @@ namespace Talderia.Dorsavan.LineChartLibrary.Graph
                 }
             }
         }
-        private void DrawPoint(int x, int maxValue, double height, bool isHighlighted, bool isSelected)
+        private void DrawPoint(int i, int maxValue, double height, bool isHighlighted, bool isSelected)
         {
             double workingSum, neutralSum, nonWorkingSum, pauseSum, pointX;
-            workingSum = _data[x].Working.TotalSeconds;
-            neutralSum = workingSum + _data[x].Neutral.TotalSeconds;
-            nonWorkingSum = neutralSum + _data[x].NonWorking.TotalSeconds;
+            workingSum = _data[i].Working.TotalSeconds;
+            neutralSum = workingSum + _data[i].Neutral.TotalSeconds;
+            nonWorkingSum = neutralSum + _data[i].NonWorking.TotalSeconds;
             // The sums are cumulative, matching GetAgregateData, so each marker sits on top of its
             // layer.
-            pauseSum = nonWorkingSum + _data[x].Pause.TotalSeconds;
-            pointX = _parent._dataPosition.GetX(x);
+            pauseSum = nonWorkingSum + _data[i].Pause.TotalSeconds;
+            pointX = _parent._dataPosition.GetX(i);
             DrawPoint(pointX, pauseSum, maxValue, Colors.Blue, height, isHighlighted, isSelected);
             DrawPoint(pointX, nonWorkingSum, maxValue, Colors.Red, height, isHighlighted, isSelected);
             DrawPoint(pointX, neutralSum, maxValue, Colors.Gray, height, isHighlighted, isSelected);
