@@ -61,7 +61,7 @@ namespace Talderia.Dorsavan.MyListLibrary
         private void Expander_Expanded(object sender, RoutedEventArgs e)
         {
             var expander = sender as System.Windows.Controls.Expander;
-            var pop = expander.FindName("popup1") as Popup;
+            var pop = expander.FindName("filterPopup") as Popup;
             pop.PlacementTarget = expander;
             pop.Placement = PlacementMode.Bottom;
             pop.IsOpen = true;
@@ -70,7 +70,7 @@ namespace Talderia.Dorsavan.MyListLibrary
         /// <summary>
         /// 在Popup的Open事件中对PopViewModel实例化
         /// </summary>
-        private void popup1_Opened(object sender, EventArgs e)
+        private void filterPopup_Opened(object sender, EventArgs e)
         {
             // A new PopViewModel is built on every opening. Checkboxes left unsubmitted last time
             // are discarded and reloaded from FirstColumnFilter.
@@ -81,12 +81,11 @@ namespace Talderia.Dorsavan.MyListLibrary
             // up across openings.
             popVM.RequestCloseFilterPopup += () =>
                 {
-                    expander1.IsExpanded = false;
-                    var expander = expander1 as System.Windows.Controls.Expander;
-                    var pop = expander.FindName("popup1") as Popup;
+                    filterExpander.IsExpanded = false;
+                    var pop = filterExpander.FindName("filterPopup") as Popup;
                     pop.IsOpen = false;
                 };
-            this.popup1.DataContext = popVM;
+            this.filterPopup.DataContext = popVM;
         }
 
         /// <summary>
