@@ -21,8 +21,8 @@ namespace Talderia.Dorsavan.Navigation
 			if(computers == null)
 				throw new ArgumentNullException("computers");
 
-			foreach(var uoc in computers)
-				this.Add(uoc.Id);
+			foreach(var computer in computers)
+				this.Add(computer.Id);
 		}
 
 		/// <summary>

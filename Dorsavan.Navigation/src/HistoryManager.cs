@@ -20,16 +20,14 @@ namespace Talderia.Dorsavan.Navigation
 		{
 			get
 			{
-				var clone = ObjectCopier.Clone(_undo);
-				return clone;
+				return ObjectCopier.Clone(_undo);
 			}
 		}
 		public Stack<T> RedoStack
 		{
 			get
 			{
-				var clone = ObjectCopier.Clone(_redo);
-				return clone;
+				return ObjectCopier.Clone(_redo);
 			}
 		}
 		public bool CanUndo
@@ -50,8 +48,7 @@ namespace Talderia.Dorsavan.Navigation
 		{
 			get
 			{
-				var clone = ObjectCopier.Clone(_current);
-				return clone;
+				return ObjectCopier.Clone(_current);
 			}
 		}
 
@@ -82,13 +79,11 @@ namespace Talderia.Dorsavan.Navigation
 
 		public void SetHome(T init)
 		{
-			var home = ObjectCopier.Clone(init);
-			_home = home;
+			_home = ObjectCopier.Clone(init);
 		}
 		public T GetHome()
 		{
-			var home = ObjectCopier.Clone(_home);
-			return home;
+			return ObjectCopier.Clone(_home);
 		}
 
 		public void Undo()

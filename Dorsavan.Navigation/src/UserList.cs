@@ -18,8 +18,8 @@ namespace Talderia.Dorsavan.Navigation
 			if(users == null)
 				throw new ArgumentNullException("users");
 
-			foreach (var uoc in users)
-				this.Add(uoc.Id);
+			foreach (var user in users)
+				this.Add(user.Id);
 		}
 
 		/// <summary>
@@ -42,8 +42,8 @@ namespace Talderia.Dorsavan.Navigation
 			if(items == null)
 				throw new ArgumentNullException("items");
 
-			foreach(var info in items)
-				this.Add(info);
+			foreach(var item in items)
+				this.Add(item);
 		}
 
 		public void Set(IEnumerable<long> items)
