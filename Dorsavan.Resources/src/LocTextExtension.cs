@@ -55,13 +55,13 @@ namespace Talderia.Dorsavan.Resources {
                 return this;
             }
             // Provide Markup Value
-            var provideValue = serviceProvider.GetService(typeof (IProvideValueTarget)) as IProvideValueTarget;
+            var provideValueTarget = serviceProvider.GetService(typeof (IProvideValueTarget)) as IProvideValueTarget;
             // return, if no Target found
-            if (provideValue == null) {
+            if (provideValueTarget == null) {
                 return this;
             }
             // Fehler if!
-            if (provideValue.TargetObject is Binding) {
+            if (provideValueTarget.TargetObject is Binding) {
                 // A Binding asks its properties for values as well, and a fixed looked-up string
                 // would be meaningless there, so this is rejected instead of quietly handing over
                 // text.
@@ -77,8 +77,7 @@ namespace Talderia.Dorsavan.Resources {
             }
             // The text runs through the shared Wave.Apply step both when the key was found and
             // when the "?" placeholder is used.
-            var resourceString = Wave.Apply(resourceContent);
-            return resourceString;
+            return Wave.Apply(resourceContent);
 
         }
 
